@@ -8,7 +8,6 @@ using System.Web.UI.WebControls;
 using BralaRia.ClassManager;
 using BralaRia.ClassManager.ExUtility;
 using BralaRia.ClassManager.Model;
-using BralaRia.ClassManager.DAL;
 using BralaRia.ClassManager.BLL;
 using System.Data.SqlClient;
 namespace BralaRia.WebSite.novel
@@ -29,9 +28,10 @@ namespace BralaRia.WebSite.novel
             {
                 try
                 {
+                    wap_novel_comments_Model cvo = new wap_novel_comments_BLL(InstanceName).GetModel(long.Parse(id));
                     MainBll.UpdateSQL("delete from [wap_novel_comments] where id=" + long.Parse(id) + " and siteid=" + siteid);
                     MainBll.UpdateSQL("update [wap_novel] set book_re=book_re-1 where id=" + long.Parse(bookid) + " and siteid=" + siteid);
-                    MainBll.UpdateSQL("update [wap_novel_sections] set book_re=book_re-1 where sectionid=" + long.Parse(id) + " and siteid=" + siteid);
+                    MainBll.UpdateSQL("update [wap_novel_sections] set book_re=book_re-1 where sectionid=" + cvo.sectionId + " and siteid=" + siteid);
 
                     INFO = "OK";
                 }

@@ -9,7 +9,6 @@ using System.Web.UI.WebControls;
 using BralaRia.ClassManager;
 using BralaRia.ClassManager.ExUtility;
 using BralaRia.ClassManager.Model;
-using BralaRia.ClassManager.DAL;
 using BralaRia.ClassManager.BLL;
 using System.Data.SqlClient;
 namespace BralaRia.WebSite.novel

@@ -11,8 +11,6 @@ using BralaRia.ClassManager.Tool;
 using BralaRia.ClassManager;
 using BralaRia.ClassManager.BLL;
 using BralaRia.ClassManager.Model;
-using BralaRia.Web.ZenroMexService;
-using RunCode;
 using System.Data.SqlClient;
 
 namespace BralaRia.WebSite.novel
@@ -364,7 +362,7 @@ namespace BralaRia.WebSite.novel
                         con.Open();     //打开数据库
                         for (int i = 0; i < strIDArray.Length; i++)
                         {
-                            cmd = new SqlCommand("update wap_novel_volume set ischeck=0 where id=@id and siteid=@siteid", con);
+                            cmd = new SqlCommand("update wap_novel_volume set ischeck=0 where VolumeID=@id and siteid=@siteid", con);
                             cmd.Parameters.AddWithValue("@id", strIDArray[i].ToString());
                             cmd.Parameters.AddWithValue("@siteid", SiteId);
                             //实例化命令对象
@@ -415,7 +413,7 @@ namespace BralaRia.WebSite.novel
                         con.Open();     //打开数据库
                         for (int i = 0; i < strIDArray.Length; i++)
                         {
-                            cmd = new SqlCommand("update wap_novel_volume set ischeck=1 where id=@id and siteid=@siteid", con);
+                            cmd = new SqlCommand("update wap_novel_volume set ischeck=1 where VolumeID=@id and siteid=@siteid", con);
                             cmd.Parameters.AddWithValue("@id", strIDArray[i].ToString());
                             cmd.Parameters.AddWithValue("@siteid", SiteId);
                             cmd.ExecuteNonQuery();  //执行Sql语句

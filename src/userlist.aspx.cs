@@ -11,8 +11,6 @@ using BralaRia.ClassManager.Model;
 using BralaRia.ClassManager.Tool;
 using BralaRia.WebSite.ExUtility;
 using Wuqi.Webdiyer;
-using UBB_Expand;
-using BralaRia_ClassManager;
 using System.Web.SessionState;
 
 namespace BralaRia.WebSite.novel

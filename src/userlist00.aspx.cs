@@ -11,8 +11,6 @@ using BralaRia.ClassManager.Tool;
 using BralaRia.ClassManager;
 using BralaRia.ClassManager.BLL;
 using BralaRia.ClassManager.Model;
-using BralaRia.Web.ZenroMexService;
-using RunCode;
 using System.Data.SqlClient;
 
 namespace BralaRia.WebSite.novel

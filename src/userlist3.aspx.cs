@@ -7,7 +7,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
-using BralaRia.WebSite.CustomControl;
 using BralaRia.WebSite.ExUtility;
 using System.Data.SqlClient;
 using BralaRia.ClassManager.BLL;
@@ -16,7 +15,6 @@ using BralaRia.ClassManager.Model;
 using Wuqi.Webdiyer;
 using BralaRia.ClassManager;
 using BralaRia.WebSite.ExUtility;
-using BralaRia.Website.MemberLab;
 
 //---------------
 //实现小说章节管理功能

@@ -1,0 +1,16 @@
+namespace BralaRia.ClassManager.Model
+{
+    /// <summary>A column of a site (table [class]; userid is the site id, which the pages themselves do not read).</summary>
+    public class class_Model
+    {
+        public long classid { get; set; }
+        public long userid { get; set; }
+        public string classname { get; set; } = "";
+        public string adminusername { get; set; } = "";
+        public string smallimg { get; set; } = "";
+        public string position { get; set; } = "";
+        public string siteimg { get; set; } = "";
+        public long total { get; set; }
+        public long ismodel { get; set; }
+    }
+}

@@ -1,0 +1,90 @@
+using System;
+using System.Resources;
+using System.Web;
+using BralaRia.ClassManager;
+using BralaRia.ClassManager.BLL;
+using BralaRia.ClassManager.Model;
+
+namespace BralaRia.WebSite
+{
+    /// <summary>
+    /// The back-office base page: the signed-in manager (the [user] row whose sid the request carries) and his site.
+    /// </summary>
+    public class BasePage : System.Web.UI.Page
+    {
+        public string KL_VERSION = PubConstant.GetAppString("KL_VERSION");
+
+        /// <summary>The manager's site.</summary>
+        public string SiteId { get; set; }
+        public string Domain { get; set; }
+        public string ManagerLvl { get; set; }
+        /// <summary>"1" where the super manager reviews the site's content.</summary>
+        public string IsCheckSite { get; set; }
+        public ResourceManager ResourceSet { get; set; }
+
+        /// <summary>The grids' page size: the site's, until the manager picks another, which the page keeps.</summary>
+        public string PageSize
+        {
+            get { return ViewState["PageSize"] as string ?? defaultPageSize; }
+            set { ViewState["PageSize"] = value; }
+        }
+
+        private string defaultPageSize = "10";
+
+        protected override void OnInit(EventArgs e)
+        {
+            string instanceName = PubConstant.GetAppString("InstanceName");
+            string sid = GetRequestValue("sid");
+            user_BLL bll = new user_BLL(instanceName);
+            user_Model manager = sid == "" ? null : bll.GetModelBySid(sid);
+            user_Model site = manager == null ? null : bll.GetModel(manager.siteid);
+            SiteId = manager == null ? "0" : manager.siteid.ToString();
+            ManagerLvl = manager == null ? "" : manager.managerlvl ?? "";
+            IsCheckSite = site == null ? "0" : site.isCheckSite.ToString();
+            if (site != null && site.MaxPerPage_Default > 0)
+                defaultPageSize = site.MaxPerPage_Default.ToString();
+            Domain = Request.Url.Scheme + "://" + (Request.Headers["Host"] ?? Request.Url.Authority) + "/";
+            ResourceSet = new ResourceManager("BralaRia.WebSite.Strings", typeof(BasePage).Assembly);
+            base.OnInit(e);
+        }
+
+        public string GetRequestValue(string name)
+        {
+            return Request.Form[name] ?? Request.QueryString[name] ?? "";
+        }
+
+        /// <summary>Ends the request unless the manager is of level lvl or above ("03" lets 00, 01 and 03 in).</summary>
+        public void CheckManagerLvl(string lvl)
+        {
+            if (ManagerLvl == "" || PageWap.LevelsUpTo(lvl).IndexOf("|" + ManagerLvl + "|") < 0)
+                Refuse("您没有权限操作此功能！");
+        }
+
+        public void CheckFunction(string function, long page)
+        {
+            if (KL_VERSION == "3" && !PageWap.SiteHasFunction(SiteId, function))
+                Refuse("本站没有开通此功能！");
+        }
+
+        private void Refuse(string message)
+        {
+            Response.Clear();
+            Response.ContentType = "text/html";
+            Response.Write("<!DOCTYPE html><html><head><meta charset=\"utf-8\"/><title>提示</title></head><body><div class=\"tip\">" + message + "</div></body></html>");
+            // a page that catches the end of the response goes on, but writes nothing more
+            Response.Flush();
+            Response.SuppressContent = true;
+            Response.End();
+        }
+
+        public string ToHtm(string str)
+        {
+            return HttpUtility.HtmlEncode(str ?? "");
+        }
+
+        /// <summary>The grids' own scripts come with their views; the back office adds none here.</summary>
+        public void GetJavascript()
+        {
+        }
+    }
+}
