@@ -1,6 +1,4 @@
 using System;
-using System.Data;
-using System.Data.SqlClient;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
@@ -8,6 +6,7 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
+using BralaRia.ClassManager.BLL;
 
 namespace BralaRia.ClassManager.Tool
 {
@@ -89,7 +88,7 @@ namespace BralaRia.ClassManager.Tool
 
         public static void setTotal(string siteid, string classid, long total)
         {
-            Execute("update [class] set total=@total where userid=@siteid and classid=@classid",
+            DbAccess.Execute(_ConnStr, "update [class] set total=@total where userid=@siteid and classid=@classid",
                 "@total", total, "@siteid", long.Parse(siteid), "@classid", long.Parse(classid));
         }
 
@@ -195,7 +194,7 @@ namespace BralaRia.ClassManager.Tool
 
         public static void SaveUploadFileToLog(string siteid, string userid, string type, string title, string ext, string sizeKb, string filePath, string isCheck)
         {
-            Execute("insert into wap_upload_log (siteid,userid,filetype,title,ext,sizeKB,filepath,ischeck,addtime) values (@siteid,@userid,@type,@title,@ext,@size,@path,@ischeck,getdate())",
+            DbAccess.Execute(_ConnStr, "insert into wap_upload_log (siteid,userid,filetype,title,ext,sizeKB,filepath,ischeck,addtime) values (@siteid,@userid,@type,@title,@ext,@size,@path,@ischeck,getdate())",
                 "@siteid", long.Parse(siteid), "@userid", long.Parse(userid), "@type", type, "@title", title, "@ext", ext,
                 "@size", long.Parse(sizeKb), "@path", filePath, "@ischeck", long.Parse(isCheck));
         }
@@ -204,10 +203,10 @@ namespace BralaRia.ClassManager.Tool
         public static string getFcountSubMoneyFlag(string siteid, string userid, string ip)
         {
             object[] keys = { "@ip", ip, "@siteid", long.Parse(siteid), "@userid", long.Parse(userid) };
-            object flag = Scalar("select SubMoneyFlag from [fcount] where fip=@ip and fuserid=@siteid and userid=@userid", keys);
+            object flag = DbAccess.Scalar(_ConnStr, "select SubMoneyFlag from [fcount] where fip=@ip and fuserid=@siteid and userid=@userid", keys);
             if (flag != null && flag != DBNull.Value) return flag.ToString();
             if (flag == null)
-                Execute("insert into [fcount] (fip,fuserid,userid,SubMoneyFlag,ftime) values (@ip,@siteid,@userid,'',getdate())", keys);
+                DbAccess.Execute(_ConnStr, "insert into [fcount] (fip,fuserid,userid,SubMoneyFlag,ftime) values (@ip,@siteid,@userid,'',getdate())", keys);
             return "";
         }
 
@@ -230,47 +229,10 @@ namespace BralaRia.ClassManager.Tool
             foreach (string id in (ids ?? "").Split('|'))
             {
                 if (!IsNumeric(id)) continue;
-                object name = Scalar("select top 1 idname from [user] where siteid=@siteid and SessionTimeout=@id", "@siteid", long.Parse(siteid), "@id", long.Parse(id));
+                object name = DbAccess.Scalar(_ConnStr, "select top 1 idname from [user] where siteid=@siteid and SessionTimeout=@id", "@siteid", long.Parse(siteid), "@id", long.Parse(id));
                 names.Append(names.Length > 0 ? "," : "").Append(name == null || name == DBNull.Value ? id : name.ToString());
             }
             return names.ToString();
-        }
-
-        private static SqlCommand Command(SqlConnection conn, string sql, object[] nameValues)
-        {
-            SqlCommand cmd = new SqlCommand(sql, conn);
-            for (int i = 0; i < nameValues.Length; i += 2)
-                cmd.Parameters.AddWithValue((string)nameValues[i], nameValues[i + 1] ?? DBNull.Value);
-            return cmd;
-        }
-
-        internal static void Execute(string sql, params object[] nameValues)
-        {
-            using (SqlConnection conn = new SqlConnection(_ConnStr))
-            {
-                conn.Open();
-                Command(conn, sql, nameValues).ExecuteNonQuery();
-            }
-        }
-
-        internal static DataTable Table(string sql, params object[] nameValues)
-        {
-            using (SqlConnection conn = new SqlConnection(_ConnStr))
-            using (SqlDataAdapter da = new SqlDataAdapter(Command(conn, sql, nameValues)))
-            {
-                DataTable table = new DataTable();
-                da.Fill(table);
-                return table;
-            }
-        }
-
-        internal static object Scalar(string sql, params object[] nameValues)
-        {
-            using (SqlConnection conn = new SqlConnection(_ConnStr))
-            {
-                conn.Open();
-                return Command(conn, sql, nameValues).ExecuteScalar();
-            }
         }
     }
 }

@@ -138,7 +138,7 @@ namespace BralaRia.WebSite
         /// <summary>True when the site's record grants the function ("|nov|"); asked only where KL_VERSION is "3".</summary>
         internal static bool SiteHasFunction(string siteid, string function)
         {
-            object granted = WapTool.Scalar("select functions from [user] where userid=@siteid", "@siteid", long.Parse(NumberOrZero(siteid)));
+            object granted = DbAccess.Scalar(WapTool._ConnStr, "select functions from [user] where userid=@siteid", "@siteid", long.Parse(NumberOrZero(siteid)));
             return granted != null && ("|" + granted + "|").IndexOf("|" + function + "|") >= 0;
         }
 
@@ -165,7 +165,7 @@ namespace BralaRia.WebSite
         /// <summary>Records what the visitor is doing; [sid] in the text stands for the reader's own sid.</summary>
         public void VisiteCount(string userAction)
         {
-            WapTool.Execute("insert into wap_visit_log (siteid,userid,nickname,ip,action,addtime) values (@siteid,@userid,@nickname,@ip,@action,getdate())",
+            DbAccess.Execute(WapTool._ConnStr, "insert into wap_visit_log (siteid,userid,nickname,ip,action,addtime) values (@siteid,@userid,@nickname,@ip,@action,getdate())",
                 "@siteid", long.Parse(siteid), "@userid", long.Parse(userid), "@nickname", nickname, "@ip", IP, "@action", userAction);
         }
 
@@ -196,7 +196,7 @@ namespace BralaRia.WebSite
         /// <summary>The site's word filter (wap_char_replace) applied to the text.</summary>
         public string CharReplaceToChar(string siteid, string content)
         {
-            foreach (DataRow pair in WapTool.Table("select oldchar,newchar from wap_char_replace where siteid=@siteid", "@siteid", long.Parse(siteid)).Rows)
+            foreach (DataRow pair in DbAccess.Query(WapTool._ConnStr, "select oldchar,newchar from wap_char_replace where siteid=@siteid", "@siteid", long.Parse(siteid)).Tables[0].Rows)
                 if (pair[0].ToString() != "") content = content.Replace(pair[0].ToString(), pair[1].ToString());
             return content;
         }
@@ -204,7 +204,7 @@ namespace BralaRia.WebSite
         /// <summary>An entry of the site's money ledger (wap_bankLog).</summary>
         public void SaveBankLog(string userid, string actionName, string money, string operUserid, string operNickname, string remark)
         {
-            WapTool.Execute("insert into wap_bankLog (siteid,userid,actionname,money,opera_userid,opera_nickname,remark,addtime) values (@siteid,@userid,@action,@money,@operid,@opername,@remark,getdate())",
+            DbAccess.Execute(WapTool._ConnStr, "insert into wap_bankLog (siteid,userid,actionname,money,opera_userid,opera_nickname,remark,addtime) values (@siteid,@userid,@action,@money,@operid,@opername,@remark,getdate())",
                 "@siteid", long.Parse(siteid), "@userid", long.Parse(userid), "@action", actionName, "@money", long.Parse(money),
                 "@operid", long.Parse(operUserid), "@opername", operNickname, "@remark", remark);
         }
