@@ -63,6 +63,10 @@ namespace BralaRia.WebSite.novel
             {
                 condition = " siteid=" + siteid;
             }
+            else
+            {
+                condition = " 1=1 ";
+            }
             if (classid == "0")
             {
                 classVo.classid = 0;

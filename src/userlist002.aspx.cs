@@ -371,7 +371,7 @@ namespace BralaRia.WebSite.novel
                             conn.Open();
                             for (int i = 0; i < ids.Length; i++)
                             {
-                                SqlCommand cmd = new SqlCommand("update wap_novel_volume set ischeck=0 where id=@id and siteid=@siteid", conn);
+                                SqlCommand cmd = new SqlCommand("update wap_novel_volume set ischeck=0 where VolumeID=@id and siteid=@siteid", conn);
                                 cmd.Parameters.AddWithValue("@id", ids[i].ToString());
                                 cmd.Parameters.AddWithValue("@siteid", SiteId);
                                 cmd.ExecuteNonQuery();
@@ -425,7 +425,7 @@ namespace BralaRia.WebSite.novel
                             conn.Open();
                             for (int i = 0; i < ids.Length; i++)
                             {
-                                SqlCommand cmd = new SqlCommand("update wap_novel_volume set ischeck=1 where id=@id and siteid=@siteid", conn);
+                                SqlCommand cmd = new SqlCommand("update wap_novel_volume set ischeck=1 where VolumeID=@id and siteid=@siteid", conn);
                                 cmd.Parameters.AddWithValue("@id", ids[i].ToString());
                                 cmd.Parameters.AddWithValue("@siteid", SiteId);
                                 cmd.ExecuteNonQuery();

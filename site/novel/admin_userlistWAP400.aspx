@@ -1,0 +1,23 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="BralaRia.WebSite.novel.admin_userlistWAP400" %>
+<!DOCTYPE html>
+<html><head><meta charset="utf-8"/><title><%= classVo.classname %></title></head>
+<body>
+<h1><%= classVo.classname %></h1>
+<% string here = http_start + "novel/admin_userlistWAP400.aspx?siteid=" + siteid + "&amp;classid=" + classid + "&amp;bookid=" + bookid + "&amp;key=" + HttpUtility.UrlEncode(key) + "&amp;page=" + CurrentPage + "&amp;sid=" + sid; %>
+<% if (ERROR != "") { %><div class="error"><%= ERROR %></div><% } %>
+<form action="<%= http_start %>novel/admin_userlistWAP400.aspx" method="get">
+<input type="hidden" name="action" value="class"/><input type="hidden" name="siteid" value="<%= siteid %>"/>
+<input type="hidden" name="classid" value="<%= classid %>"/><input type="hidden" name="bookid" value="<%= bookid %>"/>
+<input type="hidden" name="sid" value="<%= sid %>"/>
+<input type="text" name="key" value="<%= ToHtm(key) %>"/> <input type="submit" value="搜索"/>
+</form>
+<div class="checkall"><a href="<%= here %>&amp;action=gocheckall&amp;state=0">全部审核通过</a> <a href="<%= here %>&amp;action=gocheckall&amp;state=1">全部设为待审</a></div>
+<%= linkTOP.Replace("&amp;page=", "&amp;sid=" + sid + "&amp;page=") %>
+<ul class="list">
+<% if (listVo != null) foreach (var s in listVo) { index++; %><li><%= index %>. <%= ToHtm(s.nickname + "：" + s.book_content) %>
+ [<%= s.ischeck == 0 ? "已审核" : "待审核" %>] <a href="<%= here %>&amp;action=gocheck&amp;id=<%= s.id %>&amp;state=<%= s.ischeck == 0 ? 1 : 0 %>"><%= s.ischeck == 0 ? "设为待审" : "审核通过" %></a>
+ <a href="<%= http_start %>novel/admin_WAPdel400.aspx?siteid=<%= siteid %>&amp;classid=<%= classid %>&amp;bookid=<%= s.bookId %>&amp;id=<%= s.id %>&amp;page=<%= CurrentPage %>&amp;sid=<%= sid %>">删除</a></li>
+<% } %>
+</ul>
+<%= linkURL.Replace("&amp;page=", "&amp;sid=" + sid + "&amp;page=") %>
+</body></html>

@@ -1,0 +1,253 @@
+using System.Net;
+using System.Text.RegularExpressions;
+using Microsoft.Data.Sqlite;
+using Xunit;
+
+namespace Novel.Tests;
+
+/// <summary>
+/// Issue 7: the mobile admin lists (search, paging, review state) and deletions. Every test works on a site and books
+/// it makes itself (a new [user] row owning the site, level 01), so the seed rows stay as they are.
+/// </summary>
+[Collection("site")]
+public class AdminListTests(SiteFixture site)
+{
+    private const string Denied = "您没有权限操作此功能";
+
+    private record Book(long Id, long Volume, long[] Sections, long[] Comments, string[] Files);
+
+    private long Exec(string sql)
+    {
+        using var conn = new SqliteConnection($"Data Source={site.DbPath}");
+        conn.Open();
+        using var cmd = conn.CreateCommand();
+        cmd.CommandText = sql + ";select last_insert_rowid()";
+        return (long)cmd.ExecuteScalar();
+    }
+
+    private long Num(string sql) => Convert.ToInt64(site.Scalar(sql));
+
+    /// <summary>A new site: the row of its owner, a level 01 manager signed in with the returned sid.</summary>
+    private (long Id, string Sid) NewSite(int isCheckSite = 0)
+    {
+        string sid = "sid7-" + Guid.NewGuid().ToString("N")[..8];
+        long id = Exec($"insert into [user] (nickname,managerlvl,sid,isCheckSite,MaxPerPage_Default) values ('t7','01','{sid}',{isCheckSite},10)");
+        Exec($"update [user] set siteid={id} where userid={id}");
+        return (id, sid);
+    }
+
+    /// <summary>A book under review with a cover, a volume, two chapters with text files, and two comments on the first chapter.</summary>
+    private Book NewBook(long siteid, string title)
+    {
+        string dir = $"upload/{siteid}/t7{Guid.NewGuid():N}/";
+        Directory.CreateDirectory(Path.Combine(site.SiteDir, "novel", dir));
+        string[] files = { dir + "cover.jpg", dir + "1.txt", dir + "2.txt" };
+        foreach (string f in files) File.WriteAllText(Path.Combine(site.SiteDir, "novel", f), "t7");
+        long id = Exec($"insert into wap_novel (siteid,book_title,book_img,book_re,ischeck) values ({siteid},'{title}','{files[0]}',2,1)");
+        long vol = Exec($"insert into wap_novel_volume (SiteId,BookId,VolumeName,ischeck) values ({siteid},{id},'{title}卷',1)");
+        long[] s = new long[2], c = new long[2];
+        for (int i = 0; i < 2; i++)
+            s[i] = Exec($"insert into wap_novel_sections (Siteid,BookId,VolumeId,SectionTitle,ContentURL,ischeck,book_re) values ({siteid},{id},{vol},'{title}章{i + 1}','{files[i + 1]}',1,{2 - 2 * i})");
+        for (int i = 0; i < 2; i++)
+            c[i] = Exec($"insert into wap_novel_comments (siteid,bookid,sectionid,book_content,ischeck) values ({siteid},{id},{s[0]},'{title}评{i + 1}',1)");
+        return new Book(id, vol, s, c, files);
+    }
+
+    private bool FileLeft(string file) => File.Exists(Path.Combine(site.SiteDir, "novel", file));
+
+    private static int Items(string html) => Regex.Matches(html, "<li>").Count;
+
+    /// <summary>A link of the page (by its text or a part of its address) as a path below the site root.</summary>
+    private static string Link(string html, string pattern)
+    {
+        Match m = Regex.Match(html, "href=\"([^\"]*)\">" + pattern + "<|href=\"([^\"]*" + pattern + "[^\"]*)\"");
+        Assert.True(m.Success, html);
+        return new Uri(WebUtility.HtmlDecode(m.Groups[1].Value + m.Groups[2].Value)).PathAndQuery.TrimStart('/');
+    }
+
+    /// <summary>Opens the confirm step, follows its action=godel link and checks the result.</summary>
+    private void ConfirmThenDelete(string url)
+    {
+        string done = site.Get(Link(site.Get(url), "action=godel"));
+        Assert.Contains("删除成功", done);
+    }
+
+    private static string Key(string key) => "&key=" + Uri.EscapeDataString(key);
+
+    [Fact]
+    public void SiteListsSearchByKeyAndPageWithTheSignIn()
+    {
+        var (s, sid) = NewSite();
+        Book b = NewBook(s, "检索书");
+        for (int i = 0; i < 11; i++) Exec($"insert into wap_novel_volume (SiteId,BookId,VolumeName) values ({s},{b.Id},'翻页卷{i}')");
+        string q = $"siteid={s}&classid=0&bookid={b.Id}&sid={sid}";
+
+        string first = site.Get($"novel/admin_userlistWAP2.aspx?{q}");
+        Assert.Equal(10, Items(first));
+        string second = site.Get(Link(first, "下一页"));
+        Assert.Equal(2, Items(second));
+        Assert.Contains("检索书卷", second); // the oldest volume comes last
+        Assert.Equal(1, Items(site.Get($"novel/admin_userlistWAP2.aspx?{q}{Key("翻页卷10")}")));
+
+        string chapters = site.Get($"novel/admin_userlistWAP3.aspx?{q}{Key("章2")}");
+        Assert.Equal(1, Items(chapters));
+        Assert.Contains("检索书章2", chapters);
+        string comments = site.Get($"novel/admin_userlistWAP4.aspx?{q}{Key("评1")}");
+        Assert.Equal(1, Items(comments));
+        Assert.Contains("检索书评1", comments);
+    }
+
+    [Fact]
+    public void SuperListsReachEverySite()
+    {
+        var (s, _) = NewSite();
+        Book b = NewBook(s, "超管书");
+        string q = $"siteid=1&classid=0&bookid={b.Id}&sid=sid00";
+
+        string books = site.Get($"novel/admin_userlistWAP00.aspx?siteid=1&classid=0&sid=sid00{Key("超管书")}");
+        Assert.Equal(1, Items(books));
+        Assert.Contains($"admin_WAPdel00.aspx?siteid=1&amp;classid=0&amp;id={b.Id}", books);
+        Assert.Contains("超管书卷", site.Get($"novel/admin_userlistWAP200.aspx?{q}"));
+        Assert.Equal(2, Items(site.Get($"novel/admin_userlistWAP300.aspx?{q}")));
+        Assert.Equal(2, Items(site.Get($"novel/admin_userlistWAP400.aspx?{q}{Key("超管书评")}")));
+    }
+
+    [Fact]
+    public void GocheckSetsTheReviewStateWhereTheCodeRoutesIt()
+    {
+        var (s, sid) = NewSite();
+        Book b = NewBook(s, "审核书");
+        string mine = $"siteid={s}&classid=0&bookid={b.Id}&sid={sid}&action=gocheck&state=0&id=";
+        string super = $"siteid={s}&classid=0&bookid={b.Id}&sid=sid00&action=gocheck&state=0&id=";
+
+        Assert.Contains("已审核", site.Get($"novel/admin_userlistWAP3.aspx?{mine}{b.Sections[0]}"));
+        Assert.Equal(0, Num($"select ischeck from wap_novel_sections where sectionid={b.Sections[0]}"));
+        site.Get($"novel/admin_userlistWAP4.aspx?{mine}{b.Comments[0]}");
+        Assert.Equal(0, Num($"select ischeck from wap_novel_comments where id={b.Comments[0]}"));
+        site.Get($"novel/admin_userlistWAP00.aspx?{super}{b.Id}");
+        Assert.Equal(0, Num($"select ischeck from wap_novel where id={b.Id}"));
+        site.Get($"novel/admin_userlistWAP300.aspx?{super}{b.Sections[1]}");
+        Assert.Equal(0, Num($"select ischeck from wap_novel_sections where sectionid={b.Sections[1]}"));
+        site.Get($"novel/admin_userlistWAP400.aspx?{super}{b.Comments[1]}");
+        Assert.Equal(0, Num($"select ischeck from wap_novel_comments where id={b.Comments[1]}"));
+
+        // the volume lists route gocheck to a plain return: the volume keeps its state
+        site.Get($"novel/admin_userlistWAP2.aspx?{mine}{b.Volume}");
+        site.Get($"novel/admin_userlistWAP200.aspx?{super}{b.Volume}");
+        Assert.Equal(1, Num($"select ischeck from wap_novel_volume where volumeid={b.Volume}"));
+    }
+
+    [Fact]
+    public void GocheckallSetsEveryRowOfTheSite()
+    {
+        var (s, sid) = NewSite();
+        NewBook(s, "全审甲");
+        NewBook(s, "全审乙");
+        site.Get($"novel/admin_userlistWAP3.aspx?siteid={s}&classid=0&sid={sid}&action=gocheckall&state=0");
+        Assert.Equal(0, Num($"select count(*) from wap_novel_sections where siteid={s} and ischeck<>0"));
+        site.Get($"novel/admin_userlistWAP4.aspx?siteid={s}&classid=0&sid={sid}&action=gocheckall&state=0");
+        Assert.Equal(0, Num($"select count(*) from wap_novel_comments where siteid={s} and ischeck<>0"));
+        site.Get($"novel/admin_userlistWAP400.aspx?siteid={s}&classid=0&sid=sid00&action=gocheckall&state=1");
+        Assert.Equal(0, Num($"select count(*) from wap_novel_comments where siteid={s} and ischeck<>1"));
+    }
+
+    [Fact]
+    public void LowerLevelsAndOtherSitesAreRefused()
+    {
+        var (s, sid) = NewSite();
+        Book b = NewBook(s, "拒绝书");
+        string[] refused =
+        {
+            $"admin_userlistWAP3.aspx?siteid={s}&classid=0&sid=sidmember",
+            $"admin_userlistWAP4.aspx?siteid={s}&classid=0",
+            $"admin_userlistWAP2.aspx?siteid={s}&classid=0&sid=sid01",                    // a manager of another site
+            $"admin_userlistWAP3.aspx?siteid=1&classid=10&action=gocheck&id={b.Sections[0]}&state=0&sid=sid03", // 03 lists, does not review
+            $"admin_userlistWAP400.aspx?siteid=1&classid=10&action=gocheck&id={b.Comments[0]}&state=0&sid=sid03",
+            $"admin_userlistWAP00.aspx?siteid={s}&classid=0&sid={sid}",
+            $"admin_userlistWAP200.aspx?siteid={s}&classid=0&sid={sid}",
+            $"admin_userlistWAP300.aspx?siteid={s}&classid=0&sid={sid}",
+            $"admin_WAPdel3.aspx?action=godel&siteid={s}&classid=0&id={b.Sections[0]}&sid=sidmember",
+            $"admin_WAPdel00.aspx?action=godel&siteid={s}&classid=0&id={b.Id}&sid={sid}",
+            $"admin_WAPdel200.aspx?action=godel&siteid={s}&classid=0&id={b.Volume}&sid={sid}",
+            $"admin_WAPdel300.aspx?action=godel&siteid={s}&classid=0&id={b.Sections[0]}&sid={sid}",
+            $"admin_WAPdel400.aspx?action=godel&siteid={s}&classid=0&id={b.Comments[0]}&bookid={b.Id}&sid={sid}",
+        };
+        foreach (string url in refused)
+            Assert.True(site.Get("novel/" + url).Contains(Denied), url);
+        Assert.Equal(1, Num($"select count(*) from wap_novel where id={b.Id}"));
+        Assert.Equal(2, Num($"select count(*) from wap_novel_sections where bookid={b.Id}"));
+        Assert.Equal(2, Num($"select count(*) from wap_novel_comments where bookid={b.Id}"));
+        Assert.Equal(1, Num($"select min(ischeck) from wap_novel_sections where bookid={b.Id}"));
+    }
+
+    [Fact]
+    public void ReviewedSiteGivesTheLowerManagerTheTip()
+    {
+        var (s, sid) = NewSite(isCheckSite: 1);
+        Book b = NewBook(s, "待审站书");
+        string url = $"novel/admin_userlistWAP3.aspx?siteid={s}&classid=0&bookid={b.Id}&action=gocheck&id={b.Sections[0]}&state=0&sid=";
+        Assert.Contains("超级管理员设置您网站内容需要审核", site.Get(url + sid));
+        Assert.Equal(1, Num($"select ischeck from wap_novel_sections where sectionid={b.Sections[0]}"));
+        site.Get(url + "sid00");
+        Assert.Equal(0, Num($"select ischeck from wap_novel_sections where sectionid={b.Sections[0]}"));
+    }
+
+    [Fact]
+    public void BookDeletionTakesItsVolumesChaptersFilesAndComments()
+    {
+        foreach (string page in new[] { "admin_WAPdel", "admin_WAPdel00" })
+        {
+            var (s, sid) = NewSite();
+            Book b = NewBook(s, "删书");
+            ConfirmThenDelete($"novel/{page}.aspx?siteid={s}&classid=0&id={b.Id}&sid=" + (page == "admin_WAPdel" ? sid : "sid00"));
+            Assert.Equal(0, Num($"select count(*) from wap_novel where id={b.Id}")
+                + Num($"select count(*) from wap_novel_volume where bookid={b.Id}")
+                + Num($"select count(*) from wap_novel_sections where bookid={b.Id}")
+                + Num($"select count(*) from wap_novel_comments where bookid={b.Id}"));
+            Assert.False(FileLeft(b.Files[1]) || FileLeft(b.Files[2]), page);
+            Assert.Equal(page == "admin_WAPdel00", FileLeft(b.Files[0])); // only the site's page takes the cover
+        }
+    }
+
+    [Fact]
+    public void VolumeDeletionTakesTheVolumeOnly()
+    {
+        foreach (string page in new[] { "admin_WAPdel2", "admin_WAPdel200" })
+        {
+            var (s, sid) = NewSite();
+            Book b = NewBook(s, "删卷");
+            ConfirmThenDelete($"novel/{page}.aspx?siteid={s}&classid=0&bookid={b.Id}&id={b.Volume}&sid=" + (page == "admin_WAPdel2" ? sid : "sid00"));
+            Assert.Equal(0, Num($"select count(*) from wap_novel_volume where volumeid={b.Volume}"));
+            Assert.Equal(2, Num($"select count(*) from wap_novel_sections where bookid={b.Id}"));
+        }
+    }
+
+    [Fact]
+    public void ChapterDeletionTakesItsFileAndComments()
+    {
+        foreach (string page in new[] { "admin_WAPdel3", "admin_WAPdel300" })
+        {
+            var (s, sid) = NewSite();
+            Book b = NewBook(s, "删章");
+            ConfirmThenDelete($"novel/{page}.aspx?siteid={s}&classid=0&bookid={b.Id}&id={b.Sections[0]}&sid=" + (page == "admin_WAPdel3" ? sid : "sid00"));
+            Assert.Equal(0, Num($"select count(*) from wap_novel_sections where sectionid={b.Sections[0]}"));
+            Assert.Equal(0, Num($"select count(*) from wap_novel_comments where bookid={b.Id}"));
+            Assert.False(FileLeft(b.Files[1]), page);
+            Assert.True(FileLeft(b.Files[2]), page);
+        }
+    }
+
+    [Fact]
+    public void CommentDeletionLowersTheBookAndChapterCounts()
+    {
+        foreach (string page in new[] { "admin_WAPdel4", "admin_WAPdel400" })
+        {
+            var (s, sid) = NewSite();
+            Book b = NewBook(s, "删评");
+            ConfirmThenDelete($"novel/{page}.aspx?siteid={s}&classid=0&bookid={b.Id}&id={b.Comments[0]}&sid=" + (page == "admin_WAPdel4" ? sid : "sid00"));
+            Assert.Equal(1, Num($"select count(*) from wap_novel_comments where bookid={b.Id}"));
+            Assert.Equal(1, Num($"select book_re from wap_novel where id={b.Id}"));
+            Assert.Equal(1, Num($"select book_re from wap_novel_sections where sectionid={b.Sections[0]}"));
+        }
+    }
+}
