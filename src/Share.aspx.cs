@@ -372,11 +372,11 @@ namespace BralaRia.WebSite.novel
             string url = "";
             if (id != "0")
             {
-                url = "novel/book_view.aspx?sitei=" + siteid + "&amp;classid=" + classid + "&amp;bookid=" + bookid + "&amp;id=" + id + "&amp;vpage=" + vpage + "&amp;lpage=" + lpage;
+                url = "novel/book_view.aspx?siteid=" + siteid + "&amp;classid=" + classid + "&amp;bookid=" + bookid + "&amp;id=" + id + "&amp;vpage=" + vpage + "&amp;lpage=" + lpage;
             }
             else
             {
-                url = "novel/book_listsect.aspx?sitei=" + siteid + "&amp;classid=" + classid + "&amp;bookid=" + bookid;
+                url = "novel/book_listsect.aspx?siteid=" + siteid + "&amp;classid=" + classid + "&amp;bookid=" + bookid;
             }
             MainBll.UpdateSQL("insert into favdetail (siteid,userid,favtypeid,title,url)values(" + siteid + "," + userid + ",0,'" + bookVo.book_title.Replace("'", "''") + "','" + url.Replace("'", "''") + "')");
             MainBll.UpdateSQL("update wap_novel set collectionnum=collectionnum+1 where siteid=" + siteid + " and id=" + bookid);

@@ -174,9 +174,11 @@ namespace BralaRia.WebSite
             return HttpUtility.HtmlEncode(str ?? "");
         }
 
-        /// <summary>Sends the file at realPath as a download of its type and ends the response.</summary>
+        /// <summary>Sends the file at realPath as a download of its type (the tip page when there is no such file) and ends the response.</summary>
         public void ResponseFile(string realPath, string fileExt)
         {
+            if (!File.Exists(realPath))
+                ShowTipInfo("文件不存在：" + HttpUtility.HtmlEncode(Path.GetFileName(realPath)), "");
             string type;
             switch (fileExt.ToLower())
             {
