@@ -58,16 +58,6 @@ namespace BralaRia.WebSite
         {
             if (ManagerLvl == "" || PageWap.LevelsUpTo(lvl).IndexOf("|" + ManagerLvl + "|") < 0)
                 Refuse("您没有权限操作此功能！");
-            if (!IsPostBack && ViewState["PageManagerLvl"] == null)
-                ViewState["PageManagerLvl"] = lvl;
-        }
-
-        /// <summary>The pages name their level on the first request only; their postbacks are checked here against it.</summary>
-        protected override void OnLoad(EventArgs e)
-        {
-            if (IsPostBack)
-                CheckManagerLvl(ViewState["PageManagerLvl"] as string ?? "");
-            base.OnLoad(e);
         }
 
         public void CheckFunction(string function, long page)
