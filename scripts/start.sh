@@ -12,6 +12,8 @@ SITE="$(cd "${NOVEL_SITE_DIR:-$ROOT/site}" && pwd)"
 DB=${NOVEL_DB:-$ROOT/data/novel.db}
 RUN=$(mktemp -d /tmp/novel-run.XXXXXX)
 mkdir -p "$(dirname "$DB")" "$RUN/tmp"
+# nginx workers (user nobody when started as root) keep large request bodies here
+chmod 755 "$RUN" && chmod 1777 "$RUN/tmp"
 trap 'kill $(jobs -p) 2>/dev/null; wait; rm -rf "$RUN"' EXIT
 trap 'exit 0' INT TERM
 

@@ -103,6 +103,8 @@ namespace BralaRia.WebSite.novel
                         }
                         else
                         {
+                            vo.siteid = siteVo.siteid; vo.bookId = bookVo.id;
+                            vo.userid = userVo.userid; vo.nickname = userVo.nickname;
                             bll.Add(vo);
                             INFO = "ADDOK";
                         }

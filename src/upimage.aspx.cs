@@ -193,7 +193,7 @@ namespace BralaRia.WebSite.novel
 
                     }
                     showimg = newfilepath;
-                    INFO = "OK";
+                    if (INFO == "") INFO = "OK";
                 }
                 catch (Exception ex)
                 {
