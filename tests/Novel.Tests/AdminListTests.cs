@@ -1,6 +1,5 @@
 using System.Net;
 using System.Text.RegularExpressions;
-using Microsoft.Data.Sqlite;
 using Xunit;
 
 namespace Novel.Tests;
@@ -16,23 +15,12 @@ public class AdminListTests(SiteFixture site)
 
     private record Book(long Id, long Volume, long[] Sections, long[] Comments, string[] Files);
 
-    private long Exec(string sql)
-    {
-        using var conn = new SqliteConnection($"Data Source={site.DbPath}");
-        conn.Open();
-        using var cmd = conn.CreateCommand();
-        cmd.CommandText = sql + ";select last_insert_rowid()";
-        return (long)cmd.ExecuteScalar();
-    }
-
-    private long Num(string sql) => Convert.ToInt64(site.Scalar(sql));
-
     /// <summary>A new site: the row of its owner, a level 01 manager signed in with the returned sid.</summary>
     private (long Id, string Sid) NewSite(int isCheckSite = 0)
     {
         string sid = "sid7-" + Guid.NewGuid().ToString("N")[..8];
-        long id = Exec($"insert into [user] (nickname,managerlvl,sid,isCheckSite,MaxPerPage_Default) values ('t7','01','{sid}',{isCheckSite},10)");
-        Exec($"update [user] set siteid={id} where userid={id}");
+        long id = site.Exec($"insert into [user] (nickname,managerlvl,sid,isCheckSite,MaxPerPage_Default) values ('t7','01','{sid}',{isCheckSite},10)");
+        site.Exec($"update [user] set siteid={id} where userid={id}");
         return (id, sid);
     }
 
@@ -43,13 +31,13 @@ public class AdminListTests(SiteFixture site)
         Directory.CreateDirectory(Path.Combine(site.SiteDir, "novel", dir));
         string[] files = { dir + "cover.jpg", dir + "1.txt", dir + "2.txt" };
         foreach (string f in files) File.WriteAllText(Path.Combine(site.SiteDir, "novel", f), "t7");
-        long id = Exec($"insert into wap_novel (siteid,book_title,book_img,book_re,ischeck) values ({siteid},'{title}','{files[0]}',2,1)");
-        long vol = Exec($"insert into wap_novel_volume (SiteId,BookId,VolumeName,ischeck) values ({siteid},{id},'{title}卷',1)");
+        long id = site.Exec($"insert into wap_novel (siteid,book_title,book_img,book_re,ischeck) values ({siteid},'{title}','{files[0]}',2,1)");
+        long vol = site.Exec($"insert into wap_novel_volume (SiteId,BookId,VolumeName,ischeck) values ({siteid},{id},'{title}卷',1)");
         long[] s = new long[2], c = new long[2];
         for (int i = 0; i < 2; i++)
-            s[i] = Exec($"insert into wap_novel_sections (Siteid,BookId,VolumeId,SectionTitle,ContentURL,ischeck,book_re) values ({siteid},{id},{vol},'{title}章{i + 1}','{files[i + 1]}',1,{2 - 2 * i})");
+            s[i] = site.Exec($"insert into wap_novel_sections (Siteid,BookId,VolumeId,SectionTitle,ContentURL,ischeck,book_re) values ({siteid},{id},{vol},'{title}章{i + 1}','{files[i + 1]}',1,{2 - 2 * i})");
         for (int i = 0; i < 2; i++)
-            c[i] = Exec($"insert into wap_novel_comments (siteid,bookid,sectionid,book_content,ischeck) values ({siteid},{id},{s[0]},'{title}评{i + 1}',1)");
+            c[i] = site.Exec($"insert into wap_novel_comments (siteid,bookid,sectionid,book_content,ischeck) values ({siteid},{id},{s[0]},'{title}评{i + 1}',1)");
         return new Book(id, vol, s, c, files);
     }
 
@@ -79,7 +67,7 @@ public class AdminListTests(SiteFixture site)
     {
         var (s, sid) = NewSite();
         Book b = NewBook(s, "检索书");
-        for (int i = 0; i < 11; i++) Exec($"insert into wap_novel_volume (SiteId,BookId,VolumeName) values ({s},{b.Id},'翻页卷{i}')");
+        for (int i = 0; i < 11; i++) site.Exec($"insert into wap_novel_volume (SiteId,BookId,VolumeName) values ({s},{b.Id},'翻页卷{i}')");
         string q = $"siteid={s}&classid=0&bookid={b.Id}&sid={sid}";
 
         string first = site.Get($"novel/admin_userlistWAP2.aspx?{q}");
@@ -121,20 +109,20 @@ public class AdminListTests(SiteFixture site)
         string super = $"siteid={s}&classid=0&bookid={b.Id}&sid=sid00&action=gocheck&state=0&id=";
 
         Assert.Contains("已审核", site.Get($"novel/admin_userlistWAP3.aspx?{mine}{b.Sections[0]}"));
-        Assert.Equal(0, Num($"select ischeck from wap_novel_sections where sectionid={b.Sections[0]}"));
+        Assert.Equal(0, site.Num($"select ischeck from wap_novel_sections where sectionid={b.Sections[0]}"));
         site.Get($"novel/admin_userlistWAP4.aspx?{mine}{b.Comments[0]}");
-        Assert.Equal(0, Num($"select ischeck from wap_novel_comments where id={b.Comments[0]}"));
+        Assert.Equal(0, site.Num($"select ischeck from wap_novel_comments where id={b.Comments[0]}"));
         site.Get($"novel/admin_userlistWAP00.aspx?{super}{b.Id}");
-        Assert.Equal(0, Num($"select ischeck from wap_novel where id={b.Id}"));
+        Assert.Equal(0, site.Num($"select ischeck from wap_novel where id={b.Id}"));
         site.Get($"novel/admin_userlistWAP300.aspx?{super}{b.Sections[1]}");
-        Assert.Equal(0, Num($"select ischeck from wap_novel_sections where sectionid={b.Sections[1]}"));
+        Assert.Equal(0, site.Num($"select ischeck from wap_novel_sections where sectionid={b.Sections[1]}"));
         site.Get($"novel/admin_userlistWAP400.aspx?{super}{b.Comments[1]}");
-        Assert.Equal(0, Num($"select ischeck from wap_novel_comments where id={b.Comments[1]}"));
+        Assert.Equal(0, site.Num($"select ischeck from wap_novel_comments where id={b.Comments[1]}"));
 
         // the volume lists route gocheck to a plain return: the volume keeps its state
         site.Get($"novel/admin_userlistWAP2.aspx?{mine}{b.Volume}");
         site.Get($"novel/admin_userlistWAP200.aspx?{super}{b.Volume}");
-        Assert.Equal(1, Num($"select ischeck from wap_novel_volume where volumeid={b.Volume}"));
+        Assert.Equal(1, site.Num($"select ischeck from wap_novel_volume where volumeid={b.Volume}"));
     }
 
     [Fact]
@@ -144,11 +132,11 @@ public class AdminListTests(SiteFixture site)
         NewBook(s, "全审甲");
         NewBook(s, "全审乙");
         site.Get($"novel/admin_userlistWAP3.aspx?siteid={s}&classid=0&sid={sid}&action=gocheckall&state=0");
-        Assert.Equal(0, Num($"select count(*) from wap_novel_sections where siteid={s} and ischeck<>0"));
+        Assert.Equal(0, site.Num($"select count(*) from wap_novel_sections where siteid={s} and ischeck<>0"));
         site.Get($"novel/admin_userlistWAP4.aspx?siteid={s}&classid=0&sid={sid}&action=gocheckall&state=0");
-        Assert.Equal(0, Num($"select count(*) from wap_novel_comments where siteid={s} and ischeck<>0"));
+        Assert.Equal(0, site.Num($"select count(*) from wap_novel_comments where siteid={s} and ischeck<>0"));
         site.Get($"novel/admin_userlistWAP400.aspx?siteid={s}&classid=0&sid=sid00&action=gocheckall&state=1");
-        Assert.Equal(0, Num($"select count(*) from wap_novel_comments where siteid={s} and ischeck<>1"));
+        Assert.Equal(0, site.Num($"select count(*) from wap_novel_comments where siteid={s} and ischeck<>1"));
     }
 
     [Fact]
@@ -174,10 +162,10 @@ public class AdminListTests(SiteFixture site)
         };
         foreach (string url in refused)
             Assert.True(site.Get("novel/" + url).Contains(Denied), url);
-        Assert.Equal(1, Num($"select count(*) from wap_novel where id={b.Id}"));
-        Assert.Equal(2, Num($"select count(*) from wap_novel_sections where bookid={b.Id}"));
-        Assert.Equal(2, Num($"select count(*) from wap_novel_comments where bookid={b.Id}"));
-        Assert.Equal(1, Num($"select min(ischeck) from wap_novel_sections where bookid={b.Id}"));
+        Assert.Equal(1, site.Num($"select count(*) from wap_novel where id={b.Id}"));
+        Assert.Equal(2, site.Num($"select count(*) from wap_novel_sections where bookid={b.Id}"));
+        Assert.Equal(2, site.Num($"select count(*) from wap_novel_comments where bookid={b.Id}"));
+        Assert.Equal(1, site.Num($"select min(ischeck) from wap_novel_sections where bookid={b.Id}"));
     }
 
     [Fact]
@@ -187,9 +175,9 @@ public class AdminListTests(SiteFixture site)
         Book b = NewBook(s, "待审站书");
         string url = $"novel/admin_userlistWAP3.aspx?siteid={s}&classid=0&bookid={b.Id}&action=gocheck&id={b.Sections[0]}&state=0&sid=";
         Assert.Contains("超级管理员设置您网站内容需要审核", site.Get(url + sid));
-        Assert.Equal(1, Num($"select ischeck from wap_novel_sections where sectionid={b.Sections[0]}"));
+        Assert.Equal(1, site.Num($"select ischeck from wap_novel_sections where sectionid={b.Sections[0]}"));
         site.Get(url + "sid00");
-        Assert.Equal(0, Num($"select ischeck from wap_novel_sections where sectionid={b.Sections[0]}"));
+        Assert.Equal(0, site.Num($"select ischeck from wap_novel_sections where sectionid={b.Sections[0]}"));
     }
 
     [Fact]
@@ -200,10 +188,10 @@ public class AdminListTests(SiteFixture site)
             var (s, sid) = NewSite();
             Book b = NewBook(s, "删书");
             ConfirmThenDelete($"novel/{page}.aspx?siteid={s}&classid=0&id={b.Id}&sid=" + (page == "admin_WAPdel" ? sid : "sid00"));
-            Assert.Equal(0, Num($"select count(*) from wap_novel where id={b.Id}")
-                + Num($"select count(*) from wap_novel_volume where bookid={b.Id}")
-                + Num($"select count(*) from wap_novel_sections where bookid={b.Id}")
-                + Num($"select count(*) from wap_novel_comments where bookid={b.Id}"));
+            Assert.Equal(0, site.Num($"select count(*) from wap_novel where id={b.Id}")
+                + site.Num($"select count(*) from wap_novel_volume where bookid={b.Id}")
+                + site.Num($"select count(*) from wap_novel_sections where bookid={b.Id}")
+                + site.Num($"select count(*) from wap_novel_comments where bookid={b.Id}"));
             Assert.False(FileLeft(b.Files[1]) || FileLeft(b.Files[2]), page);
             Assert.Equal(page == "admin_WAPdel00", FileLeft(b.Files[0])); // only the site's page takes the cover
         }
@@ -217,8 +205,8 @@ public class AdminListTests(SiteFixture site)
             var (s, sid) = NewSite();
             Book b = NewBook(s, "删卷");
             ConfirmThenDelete($"novel/{page}.aspx?siteid={s}&classid=0&bookid={b.Id}&id={b.Volume}&sid=" + (page == "admin_WAPdel2" ? sid : "sid00"));
-            Assert.Equal(0, Num($"select count(*) from wap_novel_volume where volumeid={b.Volume}"));
-            Assert.Equal(2, Num($"select count(*) from wap_novel_sections where bookid={b.Id}"));
+            Assert.Equal(0, site.Num($"select count(*) from wap_novel_volume where volumeid={b.Volume}"));
+            Assert.Equal(2, site.Num($"select count(*) from wap_novel_sections where bookid={b.Id}"));
         }
     }
 
@@ -230,8 +218,8 @@ public class AdminListTests(SiteFixture site)
             var (s, sid) = NewSite();
             Book b = NewBook(s, "删章");
             ConfirmThenDelete($"novel/{page}.aspx?siteid={s}&classid=0&bookid={b.Id}&id={b.Sections[0]}&sid=" + (page == "admin_WAPdel3" ? sid : "sid00"));
-            Assert.Equal(0, Num($"select count(*) from wap_novel_sections where sectionid={b.Sections[0]}"));
-            Assert.Equal(0, Num($"select count(*) from wap_novel_comments where bookid={b.Id}"));
+            Assert.Equal(0, site.Num($"select count(*) from wap_novel_sections where sectionid={b.Sections[0]}"));
+            Assert.Equal(0, site.Num($"select count(*) from wap_novel_comments where bookid={b.Id}"));
             Assert.False(FileLeft(b.Files[1]), page);
             Assert.True(FileLeft(b.Files[2]), page);
         }
@@ -245,9 +233,9 @@ public class AdminListTests(SiteFixture site)
             var (s, sid) = NewSite();
             Book b = NewBook(s, "删评");
             ConfirmThenDelete($"novel/{page}.aspx?siteid={s}&classid=0&bookid={b.Id}&id={b.Comments[0]}&sid=" + (page == "admin_WAPdel4" ? sid : "sid00"));
-            Assert.Equal(1, Num($"select count(*) from wap_novel_comments where bookid={b.Id}"));
-            Assert.Equal(1, Num($"select book_re from wap_novel where id={b.Id}"));
-            Assert.Equal(1, Num($"select book_re from wap_novel_sections where sectionid={b.Sections[0]}"));
+            Assert.Equal(1, site.Num($"select count(*) from wap_novel_comments where bookid={b.Id}"));
+            Assert.Equal(1, site.Num($"select book_re from wap_novel where id={b.Id}"));
+            Assert.Equal(1, site.Num($"select book_re from wap_novel_sections where sectionid={b.Sections[0]}"));
         }
     }
 }

@@ -1,5 +1,4 @@
 using System.Text.RegularExpressions;
-using Microsoft.Data.Sqlite;
 using Xunit;
 
 namespace Novel.Tests;
@@ -34,17 +33,6 @@ public class GridTests(SiteFixture site)
     /// </summary>
     private record Data(long Site, string Tag, Dictionary<string, string> Sid, long Class1, long Class2, Dictionary<string, long[]> Rows, string[] Files);
 
-    private long Exec(string sql)
-    {
-        using var conn = new SqliteConnection($"Data Source={site.DbPath}");
-        conn.Open();
-        using var cmd = conn.CreateCommand();
-        cmd.CommandText = sql + ";select last_insert_rowid()";
-        return (long)cmd.ExecuteScalar();
-    }
-
-    private long Num(string sql) => Convert.ToInt64(site.Scalar(sql));
-
     private Data NewSite(int isCheckSite = 0)
     {
         string key = Guid.NewGuid().ToString("N")[..8];
@@ -53,14 +41,14 @@ public class GridTests(SiteFixture site)
         foreach (string lvl in new[] { "00", "01", "03", "02" })
         {
             sid[lvl] = $"sid8-{key}-{lvl}";
-            long u = Exec($"insert into [user] (siteid,nickname,managerlvl,sid,isCheckSite,functions) values ({s},'t8','{lvl}','{sid[lvl]}',{isCheckSite},'|nov|')");
+            long u = site.Exec($"insert into [user] (siteid,nickname,managerlvl,sid,isCheckSite,functions) values ({s},'t8','{lvl}','{sid[lvl]}',{isCheckSite},'|nov|')");
             if (s != 0) continue;
             s = u;
-            Exec($"update [user] set siteid={s} where userid={s}");
+            site.Exec($"update [user] set siteid={s} where userid={s}");
         }
         string tag = "g" + s;
-        long c1 = Exec($"insert into [class] (userid,typeid,classname) values ({s},16,'c1')");
-        long c2 = Exec($"insert into [class] (userid,typeid,classname) values ({s},16,'c2')");
+        long c1 = site.Exec($"insert into [class] (userid,typeid,classname) values ({s},16,'c1')");
+        long c2 = site.Exec($"insert into [class] (userid,typeid,classname) values ({s},16,'c2')");
         var rows = new Dictionary<string, long[]> { ["wap_novel"] = new long[2], ["wap_novel_volume"] = new long[2], ["wap_novel_sections"] = new long[2], ["wap_novel_comments"] = new long[2] };
         string dir = $"upload/{s}/t8/";
         Directory.CreateDirectory(Path.Combine(site.SiteDir, "novel", dir));
@@ -70,15 +58,15 @@ public class GridTests(SiteFixture site)
         {
             string n = tag + "ab"[i];
             File.WriteAllText(Path.Combine(site.SiteDir, "novel", files[i]), n);
-            rows["wap_novel"][i] = Exec($"insert into wap_novel (siteid,book_classid,book_title,ischeck) values ({s},{c1},'{n}',1)");
+            rows["wap_novel"][i] = site.Exec($"insert into wap_novel (siteid,book_classid,book_title,ischeck) values ({s},{c1},'{n}',1)");
         }
         long book = rows["wap_novel"][0];
         for (int i = 1; i >= 0; i--)
         {
             string n = tag + "ab"[i];
-            rows["wap_novel_volume"][i] = Exec($"insert into wap_novel_volume (SiteId,BookId,VolumeName,ischeck) values ({s},{book},'{n}',1)");
-            rows["wap_novel_sections"][i] = Exec($"insert into wap_novel_sections (Siteid,BookId,SectionTitle,ContentURL,rank,ischeck) values ({s},{book},'{n}','{files[i]}',{i + 1},1)");
-            rows["wap_novel_comments"][i] = Exec($"insert into wap_novel_comments (siteid,bookid,book_content,ischeck) values ({s},{book},'{n}',1)");
+            rows["wap_novel_volume"][i] = site.Exec($"insert into wap_novel_volume (SiteId,BookId,VolumeName,ischeck) values ({s},{book},'{n}',1)");
+            rows["wap_novel_sections"][i] = site.Exec($"insert into wap_novel_sections (Siteid,BookId,SectionTitle,ContentURL,rank,ischeck) values ({s},{book},'{n}','{files[i]}',{i + 1},1)");
+            rows["wap_novel_comments"][i] = site.Exec($"insert into wap_novel_comments (siteid,bookid,book_content,ischeck) values ({s},{book},'{n}',1)");
         }
         return new Data(s, tag, sid, c1, c2, rows, files);
     }
@@ -101,7 +89,7 @@ public class GridTests(SiteFixture site)
         return Postback(url, site.Get(url), more.Concat(new[] { ("CommandType", type), ("hidHangBiaoShis", ids) }).ToArray());
     }
 
-    private long State(Grid g, long id) => Num($"select ischeck from {g.Table} where {g.Key}={id}");
+    private long State(Grid g, long id) => site.Num($"select ischeck from {g.Table} where {g.Key}={id}");
 
     /// <summary>The names of the rows shown, in order.</summary>
     private static string Shown(string html, Data d) => string.Concat(Regex.Matches(html, ">" + d.Tag + "([ab])<").Select(m => m.Groups[1].Value));
@@ -121,7 +109,7 @@ public class GridTests(SiteFixture site)
             Assert.True(Shown(Postback(url, html, set.ToArray()), d) == "b", g.Page);
         }
         // the state list of the site's book grid
-        Exec($"update wap_novel set ischeck=0 where id={d.Rows["wap_novel"][0]}");
+        site.Exec($"update wap_novel set ischeck=0 where id={d.Rows["wap_novel"][0]}");
         string books = site.Get(Url(Grids[0], d));
         Assert.Equal("a", Shown(Postback(Url(Grids[0], d), books, ("DropDownList1", "0"), ("bt_DoSearch", "搜索")), d));
     }
@@ -179,18 +167,18 @@ public class GridTests(SiteFixture site)
             Grid g = Grids[i];
             long id = d.Rows[g.Table][g.Super ? 1 : 0];
             Assert.Contains("删除成功", Command(g, d, "del", id.ToString()));
-            Assert.True(Num($"select count(*) from {g.Table} where {g.Key}={id}") == 0, g.Page);
+            Assert.True(site.Num($"select count(*) from {g.Table} where {g.Key}={id}") == 0, g.Page);
         }
         Assert.False(File.Exists(Path.Combine(site.SiteDir, "novel", d.Files[0])));
         Assert.False(File.Exists(Path.Combine(site.SiteDir, "novel", d.Files[1])));
 
         // book a keeps a new chapter; the super manager's grid deletes it with the book
         long book = d.Rows["wap_novel"][0];
-        Exec($"insert into wap_novel_sections (Siteid,BookId,SectionTitle) values ({d.Site},{book},'x')");
+        site.Exec($"insert into wap_novel_sections (Siteid,BookId,SectionTitle) values ({d.Site},{book},'x')");
         Command(Grids[0], d, "del", d.Rows["wap_novel"][1].ToString());
         Command(Grids[1], d, "del", book.ToString());
-        Assert.Equal(0, Num($"select count(*) from wap_novel where siteid={d.Site}"));
-        Assert.Equal(0, Num($"select count(*) from wap_novel_sections where bookid={book}"));
+        Assert.Equal(0, site.Num($"select count(*) from wap_novel where siteid={d.Site}"));
+        Assert.Equal(0, site.Num($"select count(*) from wap_novel_sections where bookid={book}"));
     }
 
     [Fact]
@@ -201,8 +189,8 @@ public class GridTests(SiteFixture site)
         string html = Command(Grids[0], d, "myitem", books[0].ToString(), null, ("DropDownList2", d.Class2.ToString()));
         Assert.Contains("成功转移：1条记录", html);
         Assert.Contains($"value=\"{d.Class2}\">{d.Class2}_c2</option>", html);
-        Assert.Equal(d.Class2, Num($"select book_classid from wap_novel where id={books[0]}"));
-        Assert.Equal(d.Class1, Num($"select book_classid from wap_novel where id={books[1]}"));
+        Assert.Equal(d.Class2, site.Num($"select book_classid from wap_novel where id={books[0]}"));
+        Assert.Equal(d.Class1, site.Num($"select book_classid from wap_novel where id={books[1]}"));
     }
 
     [Fact]
@@ -211,10 +199,10 @@ public class GridTests(SiteFixture site)
         Data d = NewSite();
         long[] s = d.Rows["wap_novel_sections"];
         Assert.Contains("更新成功", Command(Grids[4], d, "saverank", $"{s[0]},{s[1]}", null, ("myrank", "20,10")));
-        Assert.Equal(20, Num($"select rank from wap_novel_sections where sectionid={s[0]}"));
-        Assert.Equal(10, Num($"select rank from wap_novel_sections where sectionid={s[1]}"));
+        Assert.Equal(20, site.Num($"select rank from wap_novel_sections where sectionid={s[0]}"));
+        Assert.Equal(10, site.Num($"select rank from wap_novel_sections where sectionid={s[1]}"));
         Command(Grids[5], d, "saverank", s[1].ToString(), null, ("myrank", "30"));
-        Assert.Equal(30, Num($"select rank from wap_novel_sections where sectionid={s[1]}"));
+        Assert.Equal(30, site.Num($"select rank from wap_novel_sections where sectionid={s[1]}"));
     }
 
     [Fact]
@@ -238,7 +226,7 @@ public class GridTests(SiteFixture site)
         foreach (Grid g in Grids.Where(g => !g.Super))
         {
             long id = d.Rows[g.Table][0];
-            Exec($"update {g.Table} set ischeck=0 where {g.Key}={id}");
+            site.Exec($"update {g.Table} set ischeck=0 where {g.Key}={id}");
             Assert.Contains("alert('超级管理员设置您网站内容需要审核，请联系超级管理员审核！')", Command(g, d, "uncheck", id.ToString()));
             Assert.True(State(g, id) == 0, g.Page);
         }

@@ -12,8 +12,6 @@ public class ReaderTests(SiteFixture site)
 {
     private const string Book1 = "siteid=1&classid=10&bookid=1";
 
-    private long Number(string sql) => Convert.ToInt64(site.Scalar(sql));
-
     /// <summary>Posts, e-books and favourites wait KL_CheckIPTime (1 s in the tests) after the last one of the page.</summary>
     private static void WaitOut() => Thread.Sleep(1100);
 
@@ -47,16 +45,16 @@ public class ReaderTests(SiteFixture site)
 
     /// <summary>A novel column of site 1 whose settings turn off anonymous comments and downloads.</summary>
     private long ClosedColumn() =>
-        Number("insert into [class] (userid,typeid,classname,smallimg) values (1,16,'reader closed','0|0||0|0|0|') returning classid");
+        site.Num("insert into [class] (userid,typeid,classname,smallimg) values (1,16,'reader closed','0|0||0|0|0|') returning classid");
 
     [Fact]
     public void ChapterListVotesOncePerVisitorCountsClicksAndFiltersVolumes()
     {
-        long flowers = Number("select flowerclick from wap_novel where id=1"), clicks = Number("select book_click from wap_novel where id=1");
+        long flowers = site.Num("select flowerclick from wap_novel where id=1"), clicks = site.Num("select book_click from wap_novel where id=1");
         site.Get($"novel/book_listsect.aspx?{Book1}&flower=1&sid=sid01");
         site.Get($"novel/book_listsect.aspx?{Book1}&flower=1&sid=sid01");
-        Assert.Equal(flowers + 1, Number("select flowerclick from wap_novel where id=1"));
-        Assert.Equal(clicks + 2, Number("select book_click from wap_novel where id=1"));
+        Assert.Equal(flowers + 1, site.Num("select flowerclick from wap_novel where id=1"));
+        Assert.Equal(clicks + 2, site.Num("select book_click from wap_novel where id=1"));
         Assert.Contains("NOVFL1,", (string)site.Scalar("select SubMoneyFlag from [fcount] where userid=2"));
 
         string html = site.Get($"novel/book_listsect.aspx?{Book1}&volumeid=2&ordertype=1");
@@ -96,14 +94,14 @@ public class ReaderTests(SiteFixture site)
         Assert.Contains("waplogin.aspx?siteid=1", site.Get(url));
         Assert.Contains("你当前只有:5个金币", site.Get(url + "&sid=sidmember"));
 
-        long money = Number("select money from [user] where userid=3");
+        long money = site.Num("select money from [user] where userid=3");
         string offer = site.Get(url + "&sid=sid03");
         Assert.Contains("buy=yes&amp;sid=sid03", offer);
         Assert.DoesNotContain("传说东海的最深处", offer);
         Assert.Contains("传说东海的最深处", site.Get(url + "&sid=sid03&buy=yes"));
         Assert.Contains("传说东海的最深处", site.Get(url + "&sid=sid03")); // bought: no second charge
-        Assert.Equal(money - 10, Number("select money from [user] where userid=3"));
-        Assert.Equal(1, Number("select count(*) from wap_bankLog where userid=3 and money=-10 and remark='阅读小说[6]'"));
+        Assert.Equal(money - 10, site.Num("select money from [user] where userid=3"));
+        Assert.Equal(1, site.Num("select count(*) from wap_bankLog where userid=3 and money=-10 and remark='阅读小说[6]'"));
         Assert.Contains("NOVEL6,", (string)site.Scalar("select SubMoneyFlag from [fcount] where userid=3"));
     }
 
@@ -130,9 +128,9 @@ public class ReaderTests(SiteFixture site)
         WaitOut();
         string text = "读者测试评论" + Guid.NewGuid().ToString("N")[..6];
         Assert.Contains(text, PostComment("10", "", text)); // anonymous, as the column allows
-        Assert.Equal(0, Number($"select userid from wap_novel_comments where book_content='{text}'"));
+        Assert.Equal(0, site.Num($"select userid from wap_novel_comments where book_content='{text}'"));
         Assert.Contains("发表太快了", PostComment("10", "", text + "又一条"));
-        Assert.Equal(0, Number($"select count(*) from wap_novel_comments where book_content='{text}又一条'"));
+        Assert.Equal(0, site.Num($"select count(*) from wap_novel_comments where book_content='{text}又一条'"));
     }
 
     [Fact]
@@ -143,7 +141,7 @@ public class ReaderTests(SiteFixture site)
         Assert.Contains("请先登录", PostComment(classid, "", "匿名不可以"));
         string text = "会员评论" + Guid.NewGuid().ToString("N")[..6];
         Assert.Contains("发表成功", PostComment(classid, "sidmember", text));
-        Assert.Equal(4, Number($"select userid from wap_novel_comments where book_content='{text}'"));
+        Assert.Equal(4, site.Num($"select userid from wap_novel_comments where book_content='{text}'"));
     }
 
     [Fact]
@@ -169,13 +167,13 @@ public class ReaderTests(SiteFixture site)
     [Fact]
     public void FavouriteIsStoredWithTheSiteIdAndRedirects()
     {
-        long collected = Number("select collectionnum from wap_novel where id=1");
+        long collected = site.Num("select collectionnum from wap_novel where id=1");
         WaitOut();
         HttpResponseMessage response = site.Send($"novel/share.aspx?{Book1}&id=2&vpage=905&action=fav&sid=sidmember");
         Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
         Assert.Contains("bbs/myfav.aspx?siteid=1", response.Headers.Location.ToString());
-        Assert.Equal(1, Number("select count(*) from favdetail where userid=4 and url like 'novel/book_view.aspx?siteid=1&amp;%vpage=905%'"));
-        Assert.Equal(collected + 1, Number("select collectionnum from wap_novel where id=1"));
+        Assert.Equal(1, site.Num("select count(*) from favdetail where userid=4 and url like 'novel/book_view.aspx?siteid=1&amp;%vpage=905%'"));
+        Assert.Equal(collected + 1, site.Num("select collectionnum from wap_novel where id=1"));
     }
 
     [Fact]
@@ -189,10 +187,10 @@ public class ReaderTests(SiteFixture site)
     [Fact]
     public void WholeBookRecommendsAndDownloadsAsTxtAndJar()
     {
-        long recommended = Number("select recommendnum from wap_novel where id=1");
+        long recommended = site.Num("select recommendnum from wap_novel where id=1");
         WaitOut();
         Assert.Contains("推荐成功", site.Get($"novel/book-ajax.aspx?{Book1}&action=up"));
-        Assert.True(Number("select recommendnum from wap_novel where id=1") > recommended);
+        Assert.True(site.Num("select recommendnum from wap_novel where id=1") > recommended);
 
         string txt = Encoding.UTF8.GetString(Download($"novel/book-ajax.aspx?{Book1}&action=txt", "application/octet-stream"));
         Assert.StartsWith("书名:山海行记", txt);

@@ -100,6 +100,11 @@ public sealed class SiteFixture : IDisposable
         return cmd.ExecuteScalar();
     }
 
+    public long Num(string sql) => Convert.ToInt64(Scalar(sql));
+
+    /// <summary>Runs a statement on the site's database and returns the id of the last row it inserted.</summary>
+    public long Exec(string sql) => (long)Scalar(sql + ";select last_insert_rowid()");
+
     public void Dispose()
     {
         Http?.Dispose();
