@@ -17,6 +17,7 @@ public sealed class SiteFixture : IDisposable
     public readonly string SiteDir;
     public readonly string DbPath;
     public readonly HttpClient Http;
+    public readonly Uri Address;
     private readonly string work = Directory.CreateTempSubdirectory("novel-test.").FullName;
     private readonly Process server;
 
@@ -41,9 +42,9 @@ public sealed class SiteFixture : IDisposable
         string line;
         while ((line = server.StandardOutput.ReadLine()) != null && !line.StartsWith("novel site:")) { }
         if (line == null) throw new InvalidOperationException("the site did not start");
-        Http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, UseCookies = true, CookieContainer = new CookieContainer() })
+        Http = new HttpClient(new AddressSignIn())
         {
-            BaseAddress = new Uri($"http://127.0.0.1:{http}/"),
+            BaseAddress = Address = new Uri($"http://127.0.0.1:{http}/"),
             Timeout = TimeSpan.FromMinutes(3),
         };
         // the first request compiles the views; wait until the site answers
@@ -135,6 +136,20 @@ public sealed class SiteFixture : IDisposable
         string dir = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(dir, "scripts", "start.sh"))) dir = Path.GetDirectoryName(dir);
         return dir;
+    }
+}
+
+/// <summary>
+/// Keeps the session cookie, but signs each request in by the sid in its own address alone: the sid cookie
+/// that a page gives the browser is dropped before the next request.
+/// </summary>
+sealed class AddressSignIn() : DelegatingHandler(new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = new CookieContainer() })
+{
+    protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+    {
+        foreach (Cookie cookie in ((HttpClientHandler)InnerHandler).CookieContainer.GetCookies(request.RequestUri))
+            if (cookie.Name == "sid") cookie.Expired = true;
+        return base.SendAsync(request, cancellationToken);
     }
 }
 

@@ -34,4 +34,14 @@ public class SiteTests(SiteFixture site)
     {
         Assert.Contains("站点不存在", site.Get("novel/book_listsect.aspx?siteid=77&classid=10&bookid=1"));
     }
+
+    [Fact]
+    public void SignInCarriesOverToLinksThatLeaveTheSidOut()
+    {
+        using var browser = new HttpClient { BaseAddress = site.Address };
+        browser.GetStringAsync("novel/book_listsect.aspx?siteid=1&classid=10&bookid=1&sid=sid03").Wait();
+        // the paid chapter offers the signed-in reader to buy it, where an anonymous one is asked to sign in
+        string html = browser.GetStringAsync("novel/book_view.aspx?siteid=1&classid=10&bookid=1&id=6").Result;
+        Assert.Contains("buy=yes", html);
+    }
 }

@@ -8,7 +8,7 @@ using BralaRia.ClassManager.Model;
 namespace BralaRia.WebSite
 {
     /// <summary>
-    /// The back-office base page: the signed-in manager (the [user] row whose sid the request carries) and his site.
+    /// The back-office base page: the signed-in manager (the [user] row whose sid the request carries, as on PageWap) and his site.
     /// </summary>
     public class BasePage : System.Web.UI.Page
     {
@@ -34,7 +34,7 @@ namespace BralaRia.WebSite
         protected override void OnInit(EventArgs e)
         {
             string instanceName = PubConstant.GetAppString("InstanceName");
-            string sid = GetRequestValue("sid");
+            string sid = PageWap.RequestSid(Request, Response);
             user_BLL bll = new user_BLL(instanceName);
             user_Model manager = sid == "" ? null : bll.GetModelBySid(sid);
             user_Model site = manager == null ? null : bll.GetModel(manager.siteid);

@@ -20,6 +20,7 @@ namespace BralaRia.WebSite
     /// <summary>
     /// The WAP base page: the site, the column and the visitor of the request (the [user] row whose sid the
     /// request carries, else an anonymous visitor with userid "0"), and the portal services the pages call.
+    /// The portal's sign-in is not part of this module: a visitor signs in with the sid in the address.
     /// </summary>
     public class PageWap : System.Web.UI.Page
     {
@@ -54,7 +55,7 @@ namespace BralaRia.WebSite
             UA = Request.UserAgent ?? "";
             siteid = NumberOrZero(GetRequestValue("siteid"));
             classid = NumberOrZero(GetRequestValue("classid"));
-            sid = GetRequestValue("sid");
+            sid = RequestSid(Request, Response);
             string instanceName = PubConstant.GetAppString("InstanceName");
             classVo = new class_BLL(instanceName).GetModel(long.Parse(classid)) ?? new class_Model();
             siteVo = MainBll.GetModel(long.Parse(siteid));
@@ -74,6 +75,20 @@ namespace BralaRia.WebSite
         internal static string NumberOrZero(string value)
         {
             return WapTool.IsNumeric(value) ? value : "0";
+        }
+
+        /// <summary>
+        /// The sid of the address or form, which the browser then keeps in a cookie; without one, the kept sid
+        /// (many links the pages build leave the sid out).
+        /// </summary>
+        internal static string RequestSid(HttpRequest request, HttpResponse response)
+        {
+            string sid = request.Form["sid"] ?? request.QueryString["sid"] ?? "";
+            if (sid != "")
+                response.Cookies.Set(new HttpCookie("sid", sid) { HttpOnly = true });
+            else if (request.Cookies["sid"] != null)
+                sid = request.Cookies["sid"].Value;
+            return sid;
         }
 
         /// <summary>The form or query-string value of name, "" when there is none.</summary>
