@@ -43,7 +43,7 @@ namespace BralaRia.WebSite
             IsCheckSite = site == null ? "0" : site.isCheckSite.ToString();
             if (site != null && site.MaxPerPage_Default > 0)
                 defaultPageSize = site.MaxPerPage_Default.ToString();
-            Domain = Request.Url.Scheme + "://" + (Request.Headers["Host"] ?? Request.Url.Authority) + "/";
+            Domain = Request.Url.Scheme + "://" + Request.Url.Authority + "/";
             ResourceSet = new ResourceManager("BralaRia.WebSite.Strings", typeof(BasePage).Assembly);
             base.OnInit(e);
         }

@@ -62,11 +62,11 @@ namespace BralaRia.WebSite
             userVo = sid == "" ? null : MainBll.GetModelBySid(sid);
             if (userVo == null)
             {
-                userVo = new user_Model { managerlvl = "", nickname = "", idname = "" };
+                userVo = new user_Model();
                 sid = "";
             }
             userid = userVo.userid.ToString();
-            nickname = userVo.nickname ?? "";
+            nickname = userVo.nickname;
             if (siteVo == null)
                 ShowTipInfo("站点不存在！", "");
             base.OnInit(e);

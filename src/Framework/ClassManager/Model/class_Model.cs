@@ -1,10 +1,9 @@
 namespace BralaRia.ClassManager.Model
 {
-    /// <summary>A column of a site (table [class]; userid is the site id, which the pages themselves do not read).</summary>
+    /// <summary>A column of a site (table [class]; its userid is the site id).</summary>
     public class class_Model
     {
         public long classid { get; set; }
-        public long userid { get; set; }
         public string classname { get; set; } = "";
         public string adminusername { get; set; } = "";
         public string smallimg { get; set; } = "";

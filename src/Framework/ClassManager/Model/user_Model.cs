@@ -7,7 +7,6 @@ namespace BralaRia.ClassManager.Model
         public long siteid { get; set; }
         public string nickname { get; set; } = "";
         public string managerlvl { get; set; } = "";
-        public string sid { get; set; } = "";
         public long money { get; set; }
         public long SessionTimeout { get; set; }
         public string idname { get; set; } = "";
