@@ -54,7 +54,8 @@ public sealed class SiteFixture : IDisposable
             {
                 if (Http.GetAsync("novel/view.aspx?id=0").Result.StatusCode != HttpStatusCode.BadGateway) break;
             }
-            catch (AggregateException) when (i < 120) { }
+            catch (AggregateException) { }
+            if (i == 240) throw new InvalidOperationException("the site did not answer");
             Thread.Sleep(500);
         }
     }
