@@ -50,31 +50,20 @@ namespace BralaRia.WebSite
 
         public string GetRequestValue(string name)
         {
-            return Request.Form[name] ?? Request.QueryString[name] ?? "";
+            return PageWap.RequestValue(Request, name);
         }
 
         /// <summary>Ends the request unless the manager is of level lvl or above ("03" lets 00, 01 and 03 in).</summary>
         public void CheckManagerLvl(string lvl)
         {
             if (ManagerLvl == "" || PageWap.LevelsUpTo(lvl).IndexOf("|" + ManagerLvl + "|") < 0)
-                Refuse("您没有权限操作此功能！");
+                PageWap.EndWithTip(Response, "您没有权限操作此功能！", "");
         }
 
         public void CheckFunction(string function, long page)
         {
             if (KL_VERSION == "3" && !PageWap.SiteHasFunction(SiteId, function))
-                Refuse("本站没有开通此功能！");
-        }
-
-        private void Refuse(string message)
-        {
-            Response.Clear();
-            Response.ContentType = "text/html";
-            Response.Write("<!DOCTYPE html><html><head><meta charset=\"utf-8\"/><title>提示</title></head><body><div class=\"tip\">" + message + "</div></body></html>");
-            // a page that catches the end of the response goes on, but writes nothing more
-            Response.Flush();
-            Response.SuppressContent = true;
-            Response.End();
+                PageWap.EndWithTip(Response, "本站没有开通此功能！", "");
         }
 
         public string ToHtm(string str)

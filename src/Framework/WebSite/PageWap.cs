@@ -83,7 +83,7 @@ namespace BralaRia.WebSite
         /// </summary>
         internal static string RequestSid(HttpRequest request, HttpResponse response)
         {
-            string sid = request.Form["sid"] ?? request.QueryString["sid"] ?? "";
+            string sid = RequestValue(request, "sid");
             if (sid != "")
                 response.Cookies.Set(new HttpCookie("sid", sid) { HttpOnly = true });
             else if (request.Cookies["sid"] != null)
@@ -92,9 +92,14 @@ namespace BralaRia.WebSite
         }
 
         /// <summary>The form or query-string value of name, "" when there is none.</summary>
+        internal static string RequestValue(HttpRequest request, string name)
+        {
+            return request.Form[name] ?? request.QueryString[name] ?? "";
+        }
+
         public string GetRequestValue(string name)
         {
-            return Request.Form[name] ?? Request.QueryString[name] ?? "";
+            return RequestValue(Request, name);
         }
 
         /// <summary>This page's address below the site root, with its query string, for links back to it.</summary>
@@ -106,14 +111,19 @@ namespace BralaRia.WebSite
         /// <summary>Writes the tip page, with a link back to backUrl (below the site root) when it is given, and ends the response.</summary>
         public void ShowTipInfo(string message, string backUrl)
         {
-            Response.Clear();
-            Response.ContentType = "text/html";
-            Response.Write("<!DOCTYPE html><html><head><meta charset=\"utf-8\"/><title>提示</title></head><body><div class=\"tip\">"
-                + message + "</div>" + (backUrl == "" ? "" : "<a href=\"" + http_start + backUrl + "\">返回</a>") + "</body></html>");
+            EndWithTip(Response, message, backUrl == "" ? "" : "<a href=\"" + http_start + backUrl + "\">返回</a>");
+        }
+
+        /// <summary>Replaces the response with the tip page showing message and the back link (HTML, may be ""), and ends it.</summary>
+        internal static void EndWithTip(HttpResponse response, string message, string backLink)
+        {
+            response.Clear();
+            response.ContentType = "text/html";
+            response.Write("<!DOCTYPE html><html><head><meta charset=\"utf-8\"/><title>提示</title></head><body><div class=\"tip\">" + message + "</div>" + backLink + "</body></html>");
             // a page that catches the end of the response goes on, but writes nothing more
-            Response.Flush();
-            Response.SuppressContent = true;
-            Response.End();
+            response.Flush();
+            response.SuppressContent = true;
+            response.End();
         }
 
         /// <summary>True when the visitor is a manager of one of the levels in lvls ("|00|01|") of this site (00 of any site), or one of the column's managers.</summary>
