@@ -16,7 +16,6 @@ static class Program
             Console.Error.WriteLine("usage: SqlServerStandIn PORT DBFILE [SQLFILE ...]");
             return 2;
         }
-        System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
         var listener = new TcpListener(IPAddress.Loopback, port);
         try { listener.Start(); }
         catch (SocketException e)
@@ -73,7 +72,7 @@ sealed class StatementResult
     public ushort CurCmd;      // TDS DONE CurCmd: 0xC1 select, 0xC3 insert, 0xC4 delete, 0xC5 update, 0 other
     public long Count = -1;    // -1: no DONE_COUNT
     public string[] Names;
-    public char[] Kinds;       // 'I' bigint, 'F' float, 'D' datetime, 'S' nvarchar(4000), 'M' nvarchar(max)
+    public char[] Kinds;       // 'I' bigint, 'D' datetime, 'S' nvarchar(4000), 'M' nvarchar(max)
     public List<object[]> Rows;
 }
 
@@ -101,7 +100,6 @@ static class Engine
             var res = new StatementResult();
             results.Add(res);
             string verb = FirstWord(sql);
-            if (verb == "set") continue; // session options SqlClient may send; nothing to do here
             try
             {
                 using var cmd = db.CreateCommand();
@@ -131,7 +129,7 @@ static class Engine
                     res.CurCmd = 0xC1;
                     res.Count = res.Rows.Count;
                 }
-                else if (verb == "insert" || verb == "update" || verb == "delete" || verb == "replace")
+                else if (verb == "insert" || verb == "update" || verb == "delete")
                 {
                     res.CurCmd = verb == "update" ? (ushort)0xC5 : verb == "delete" ? (ushort)0xC4 : (ushort)0xC3;
                     res.Count = r.RecordsAffected;
@@ -158,29 +156,25 @@ static class Engine
     static char Kind(string decl, List<object[]> rows, int col)
     {
         string d = (decl ?? "").ToUpperInvariant();
-        char pref = d.Length == 0 || d == "BLOB" ? '\0'
-            : d.Contains("INT") || d == "BIT" ? 'I'
-            : d.Contains("REAL") || d.Contains("FLOA") || d.Contains("DOUB") || d.Contains("MONEY") || d.Contains("DEC") || d.Contains("NUM") ? 'F'
-            : d.Contains("DATE") || d.Contains("TIME") ? 'D'
+        char pref = d.Length == 0 ? '\0'
+            : d.Contains("INT") ? 'I'
+            : d.Contains("DATE") ? 'D'
             : 'S';
-        bool any = false, allLong = true, allNum = true, allDate = true, longText = false;
+        bool any = false, allLong = true, allDate = true, longText = false;
         foreach (var row in rows)
         {
             object v = row[col];
             if (v == null) continue;
             any = true;
             allLong &= v is long;
-            allNum &= v is long || v is double;
             allDate &= v is string s && ParseDate(s, out _);
-            longText |= v is string t && t.Length > 4000 || v is byte[] b && b.Length > 4000;
+            longText |= v is string t && t.Length > 4000;
         }
         char text = longText ? 'M' : 'S';
         if (!any) return pref == '\0' ? 'S' : pref;
         if (pref == 'D') return allDate ? 'D' : text;
         if (pref == 'S') return text;
-        if (allLong && pref != 'F') return 'I';
-        if (allNum) return 'F';
-        return text;
+        return allLong ? 'I' : text;
     }
 
     public static bool ParseDate(string s, out DateTime value) =>

@@ -1,7 +1,7 @@
 // Stand-in for Microsoft SQL Server (TDS on loopback, work handed on to SQLite): this file splits a T-SQL batch
 // into statements and rewrites the little T-SQL the project sends that SQLite does not take:
-// "select [distinct] top N" -> "LIMIT N" at the end of that (sub)query, getdate(), isnull(, SCOPE_IDENTITY(),
-// @@IDENTITY, and string "+" beside a string literal or a CAST(... as nvarchar(n)) -> "||".
+// "select top N" -> "LIMIT N" at the end of that (sub)query, getdate(), SCOPE_IDENTITY() and string "+" beside
+// a string literal or a CAST(... as nvarchar(n)) -> "||".
 // Text inside string literals, [bracketed] and "quoted" names and comments is never touched.
 using System.Text;
 
@@ -121,21 +121,15 @@ static class TSql
                 string limit = limits.Count > 1 ? limits.Pop() : null;
                 if (limit != null) sb.Append(" LIMIT ").Append(limit);
             }
-            else if (Is(t, "select") && next >= 0)
+            else if (Is(t, "select") && Is(nextTok, "top"))
             {
-                int k = next;
-                if (Is(tk[k], "distinct") || Is(tk[k], "all")) k = Next(tk, k);
-                if (k >= 0 && Is(tk[k], "top"))
+                int n = Next(tk, next);
+                if (n >= 0 && IsNumber(tk[n]))
                 {
-                    int n = Next(tk, k), last = n;
-                    if (n >= 0 && tk[n] == "(") { n = Next(tk, n); last = n < 0 ? -1 : Next(tk, n); }
-                    if (n >= 0 && last >= 0 && IsNumber(tk[n]) && (last == n || tk[last] == ")"))
-                    {
-                        limits.Pop();
-                        limits.Push(tk[n]);
-                        for (int r = k; r <= last; r++) tk[r] = "";
-                        if (last + 1 < tk.Length && !Significant(tk[last + 1])) tk[last + 1] = "";
-                    }
+                    limits.Pop();
+                    limits.Push(tk[n]);
+                    for (int r = next; r <= n; r++) tk[r] = "";
+                    if (n + 1 < tk.Length && !Significant(tk[n + 1])) tk[n + 1] = "";
                 }
             }
             else if (Is(t, "getdate") && nextTok == "(" && Next(tk, next) >= 0 && tk[Next(tk, next)] == ")")
@@ -144,17 +138,9 @@ static class TSql
                 for (int r = i + 1; r <= close; r++) tk[r] = "";
                 t = "datetime('now','localtime')";
             }
-            else if (Is(t, "isnull") && nextTok == "(")
-            {
-                t = "ifnull";
-            }
             else if (Is(t, "scope_identity") && nextTok == "(")
             {
                 t = "last_insert_rowid";
-            }
-            else if (Is(t, "@@identity"))
-            {
-                t = "last_insert_rowid()";
             }
             else if (t.StartsWith('@'))
             {

@@ -1,10 +1,9 @@
 // Stand-in for Microsoft SQL Server (TDS on loopback, work handed on to SQLite): this file is one client
-// connection's side of TDS 7.4 -- PRELOGIN, LOGIN7, SQL batches, RPC calls of sp_executesql with typed
-// parameters, the reset flag of a pooled connection, attention -- answered with token streams
+// connection's side of TDS 7.4 -- PRELOGIN, LOGIN7, SQL batches, RPC calls of sp_executesql with bigint,
+// nvarchar and datetime parameters, the reset flag of a pooled connection -- answered with token streams
 // (LOGINACK, ENVCHANGE, COLMETADATA, ROW, DONE/DONEINPROC/DONEPROC, ERROR).
 using System.Globalization;
 using System.Net.Sockets;
-using System.Numerics;
 using System.Text;
 using Microsoft.Data.Sqlite;
 
@@ -42,9 +41,8 @@ sealed class TdsSession
                     case 0x10: Login(msg); break;
                     case 0x01: Send(Batch(msg)); break;
                     case 0x03: Send(Rpc(msg)); break;
-                    case 0x06: var w = new W(); w.Done(0xFD, 0x20, 0, 0); Send(w); break; // attention
                     default:
-                        var e = new W();
+                        var e = new ResponseWriter();
                         e.Error("request type 0x" + type.ToString("X2") + " is not supported by the stand-in");
                         e.Done(0xFD, 0x02, 0, 0);
                         Send(e);
@@ -101,7 +99,7 @@ sealed class TdsSession
         return buf;
     }
 
-    void Send(W w)
+    void Send(ResponseWriter w)
     {
         byte[] data = w.ToArray();
         int max = packetSize - 8, pos = 0;
@@ -123,12 +121,12 @@ sealed class TdsSession
 
     // ---- login ----
 
-    static W PreLoginAnswer()
+    static ResponseWriter PreLoginAnswer()
     {
         // options: VERSION, ENCRYPTION (NOT_SUP), INSTOPT, MARS; 4 * 5 bytes + terminator = 21
         byte[][] values = { new byte[] { 11, 0, 0x0C, 0x38, 0, 0 }, new byte[] { 0x02 }, new byte[] { 0 }, new byte[] { 0 } };
         byte[] tokens = { 0, 1, 2, 4 };
-        var w = new W();
+        var w = new ResponseWriter();
         int offset = 21;
         for (int i = 0; i < tokens.Length; i++)
         {
@@ -144,13 +142,13 @@ sealed class TdsSession
 
     void Login(byte[] m)
     {
-        var r = new R(m);
+        var r = new RequestReader(m);
         int asked = (int)r.U32At(8);
         int dbOffset = r.U16At(68), dbLength = r.U16At(70);
         string database = dbLength > 0 ? Encoding.Unicode.GetString(m, dbOffset, dbLength * 2) : "master";
         int size = asked == 0 ? 4096 : Math.Clamp(asked, 512, 32767);
 
-        var w = new W();
+        var w = new ResponseWriter();
         try
         {
             db?.Dispose();
@@ -166,7 +164,7 @@ sealed class TdsSession
         w.EnvChange(1, database, "master");
         w.EnvChangeBytes(7, Collation);
         // LOGINACK: interface, TDS 7.4, program name, version 11.0.3128
-        var ack = new W();
+        var ack = new ResponseWriter();
         ack.U8(1);
         ack.Bytes(new byte[] { 0x74, 0x00, 0x00, 0x04 });
         ack.BVarChar("Microsoft SQL Server");
@@ -181,19 +179,19 @@ sealed class TdsSession
 
     // ---- requests ----
 
-    W Batch(byte[] m)
+    ResponseWriter Batch(byte[] m)
     {
-        var r = new R(m);
+        var r = new RequestReader(m);
         r.Skip((int)r.U32At(0)); // ALL_HEADERS
         string sql = Encoding.Unicode.GetString(m, r.Pos, m.Length - r.Pos);
         return Results(Engine.Run(db, sql, null), false);
     }
 
-    W Rpc(byte[] m)
+    ResponseWriter Rpc(byte[] m)
     {
-        var r = new R(m);
+        var r = new RequestReader(m);
         r.Skip((int)r.U32At(0)); // ALL_HEADERS
-        var w = new W();
+        var w = new ResponseWriter();
         while (r.Pos < m.Length)
         {
             int nameLength = r.U16();
@@ -227,9 +225,9 @@ sealed class TdsSession
     }
 
     // One batch's token stream: per statement its result set and DONE (DONEINPROC within an RPC), then the final DONE.
-    static W Results(List<StatementResult> results, bool rpc)
+    static ResponseWriter Results(List<StatementResult> results, bool rpc)
     {
-        var w = new W();
+        var w = new ResponseWriter();
         byte doneToken = rpc ? (byte)0xFF : (byte)0xFD;
         for (int i = 0; i < results.Count; i++)
         {
@@ -250,7 +248,7 @@ sealed class TdsSession
         return w;
     }
 
-    static void ResultSet(W w, StatementResult res)
+    static void ResultSet(ResponseWriter w, StatementResult res)
     {
         int n = res.Names.Length;
         w.U8(0x81);
@@ -262,7 +260,6 @@ sealed class TdsSession
             switch (res.Kinds[i])
             {
                 case 'I': w.U8(0x26); w.U8(8); break;
-                case 'F': w.U8(0x6D); w.U8(8); break;
                 case 'D': w.U8(0x6F); w.U8(8); break;
                 default: w.U8(0xE7); w.U16(res.Kinds[i] == 'M' ? (ushort)0xFFFF : (ushort)8000); w.Bytes(Collation); break;
             }
@@ -285,7 +282,6 @@ sealed class TdsSession
                 switch (kind)
                 {
                     case 'I': w.U8(8); w.U64((ulong)(long)v); break;
-                    case 'F': w.U8(8); w.Bytes(BitConverter.GetBytes(Convert.ToDouble(v, CultureInfo.InvariantCulture))); break;
                     case 'D':
                         Engine.ParseDate((string)v, out DateTime d);
                         long ticks300 = (long)Math.Round(d.TimeOfDay.Ticks * 300.0 / TimeSpan.TicksPerSecond);
@@ -308,92 +304,38 @@ sealed class TdsSession
     static string AsText(object v) => v switch
     {
         string s => s,
-        byte[] b => Encoding.UTF8.GetString(b),
         IFormattable f => f.ToString(null, CultureInfo.InvariantCulture),
         _ => v.ToString(),
     };
 
     // ---- RPC parameter values (TYPE_INFO then the value) ----
 
-    static object ReadValue(R r)
+    static object ReadValue(RequestReader r)
     {
         byte type = r.U8();
         switch (type)
         {
-            case 0x1F: return null;                                          // NULL
-            case 0x30: return (long)r.U8();                                  // tinyint
-            case 0x32: return (long)(r.U8() != 0 ? 1 : 0);                   // bit
-            case 0x34: return (long)(short)r.U16();                          // smallint
-            case 0x38: return (long)(int)r.U32();                            // int
-            case 0x7F: return (long)r.U64();                                 // bigint
-            case 0x3B: return (double)BitConverter.ToSingle(r.Bytes(4));    // real
-            case 0x3E: return BitConverter.ToDouble(r.Bytes(8));            // float
-            case 0x3C: return Fixed(0x6E, r.Bytes(8));                       // money
-            case 0x7A: return Fixed(0x6E, r.Bytes(4));                       // smallmoney
-            case 0x3D: return Fixed(0x6F, r.Bytes(8));                       // datetime
-            case 0x3A: return Fixed(0x6F, r.Bytes(4));                       // smalldatetime
-            case 0x26: case 0x68: case 0x6D: case 0x6E: case 0x6F: case 0x24: // intn bitn fltn moneyn datetimn guid
+            case 0x26: case 0x6F:                                            // intn (bigint), datetimen (datetime)
             {
                 r.U8();
                 int n = r.U8();
                 return n == 0 ? null : Fixed(type, r.Bytes(n));
             }
-            case 0x6A: case 0x6C: case 0x37: case 0x3F:                      // decimal / numeric
-            {
-                r.U8(); r.U8();
-                int scale = r.U8(), n = r.U8();
-                if (n == 0) return null;
-                bool positive = r.U8() == 1;
-                var magnitude = new BigInteger(r.Bytes(n - 1), isUnsigned: true);
-                if (!positive) magnitude = -magnitude;
-                if (scale == 0 && magnitude >= long.MinValue && magnitude <= long.MaxValue) return (long)magnitude;
-                return (double)magnitude / Math.Pow(10, scale);
-            }
-            case 0x28:                                                       // date
-            {
-                int n = r.U8();
-                return n == 0 ? null : Engine.FormatDate(DateTime.MinValue.AddDays(LittleEndian(r.Bytes(3))));
-            }
-            case 0x29: case 0x2A: case 0x2B:                                 // time, datetime2, datetimeoffset
-            {
-                int scale = r.U8(), n = r.U8();
-                if (n == 0) return null;
-                byte[] b = r.Bytes(n);
-                int timeBytes = scale <= 2 ? 3 : scale <= 4 ? 4 : 5;
-                long time = LittleEndian(b[..timeBytes]) * (long)Math.Pow(10, 7 - scale);
-                if (type == 0x29) return new TimeSpan(time).ToString(@"hh\:mm\:ss", CultureInfo.InvariantCulture);
-                DateTime d = DateTime.MinValue.AddDays(LittleEndian(b[timeBytes..(timeBytes + 3)])).AddTicks(time);
-                if (type == 0x2B) d = d.AddMinutes((short)LittleEndian(b[(timeBytes + 3)..]));
-                return Engine.FormatDate(d);
-            }
-            case 0xA7: case 0xAF: case 0xE7: case 0xEF: case 0xA5: case 0xAD: // (n)(var)char, (var)binary
+            case 0xE7:                                                       // nvarchar
             {
                 int max = r.U16();
-                bool binary = type == 0xA5 || type == 0xAD;
-                if (!binary) r.Bytes(5);
+                r.Bytes(5); // collation
                 byte[] data;
                 if (max == 0xFFFF) data = ReadPlp(r);
                 else { int n = r.U16(); data = n == 0xFFFF ? null : r.Bytes(n); }
-                return data == null ? null : binary ? data : Decode(type, data);
-            }
-            case 0x23: case 0x63: case 0x22:                                 // text, ntext, image
-            {
-                r.U32();
-                if (type != 0x22) r.Bytes(5);
-                uint n = r.U32();
-                if (n == 0xFFFFFFFF) return null;
-                byte[] data = r.Bytes((int)n);
-                return type == 0x22 ? data : Decode(type, data);
+                return data == null ? null : Encoding.Unicode.GetString(data);
             }
             default:
                 throw new NotSupportedException("parameter type 0x" + type.ToString("X2") + " is not supported by the stand-in");
         }
     }
 
-    static string Decode(byte type, byte[] data) =>
-        type == 0xE7 || type == 0xEF || type == 0x63 ? Encoding.Unicode.GetString(data) : Encoding.GetEncoding(1252).GetString(data);
-
-    static byte[] ReadPlp(R r)
+    static byte[] ReadPlp(RequestReader r)
     {
         ulong total = r.U64();
         if (total == ulong.MaxValue) return null;
@@ -402,39 +344,20 @@ sealed class TdsSession
         return ms.ToArray();
     }
 
-    static long LittleEndian(byte[] b)
-    {
-        long v = 0;
-        for (int i = b.Length - 1; i >= 0; i--) v = (v << 8) | b[i];
-        return v;
-    }
-
     static object Fixed(byte type, byte[] b)
     {
-        switch (type)
-        {
-            case 0x26: return b.Length == 1 ? b[0] : b.Length == 2 ? BitConverter.ToInt16(b) : b.Length == 4 ? BitConverter.ToInt32(b) : BitConverter.ToInt64(b);
-            case 0x68: return b[0] != 0 ? 1L : 0L;
-            case 0x6D: return b.Length == 4 ? BitConverter.ToSingle(b) : BitConverter.ToDouble(b);
-            case 0x6E:
-                long money = b.Length == 4 ? BitConverter.ToInt32(b) : ((long)BitConverter.ToInt32(b, 0) << 32) | BitConverter.ToUInt32(b, 4);
-                return money / 10000.0;
-            case 0x6F:
-                DateTime d = b.Length == 4
-                    ? Epoch1900.AddDays(BitConverter.ToUInt16(b, 0)).AddMinutes(BitConverter.ToUInt16(b, 2))
-                    : Epoch1900.AddDays(BitConverter.ToInt32(b, 0)).AddTicks((long)Math.Round(BitConverter.ToUInt32(b, 4) * (TimeSpan.TicksPerSecond / 300.0)));
-                return Engine.FormatDate(d);
-            default: return new Guid(b).ToString();
-        }
+        if (type == 0x26) return BitConverter.ToInt64(b);
+        DateTime d = Epoch1900.AddDays(BitConverter.ToInt32(b, 0)).AddTicks((long)Math.Round(BitConverter.ToUInt32(b, 4) * (TimeSpan.TicksPerSecond / 300.0)));
+        return Engine.FormatDate(d);
     }
 }
 
 // Reader over a request's bytes (little-endian).
-sealed class R
+sealed class RequestReader
 {
     readonly byte[] b;
     public int Pos;
-    public R(byte[] b) { this.b = b; }
+    public RequestReader(byte[] b) { this.b = b; }
     public void Skip(int n) => Pos += n;
     public byte U8() => b[Pos++];
     public ushort U16() { ushort v = BitConverter.ToUInt16(b, Pos); Pos += 2; return v; }
@@ -447,11 +370,11 @@ sealed class R
 }
 
 // Writer of a token stream (little-endian).
-sealed class W
+sealed class ResponseWriter
 {
     readonly MemoryStream ms = new MemoryStream();
     public byte[] ToArray() => ms.ToArray();
-    public void Append(W other) => Bytes(other.ToArray());
+    public void Append(ResponseWriter other) => Bytes(other.ToArray());
     public void U8(byte v) => ms.WriteByte(v);
     public void U16(ushort v) => Bytes(BitConverter.GetBytes(v));
     public void U32(uint v) => Bytes(BitConverter.GetBytes(v));
@@ -495,7 +418,7 @@ sealed class W
     public void Error(string message)
     {
         if (message.Length > 4000) message = message.Substring(0, 4000);
-        var e = new W();
+        var e = new ResponseWriter();
         e.U32(50000);  // number
         e.U8(1);       // state
         e.U8(16);      // class
