@@ -14,7 +14,7 @@
 <%= linkTOP.Replace("&amp;page=", "&amp;sid=" + sid + "&amp;page=") %>
 <ul class="list">
 <% if (listVo != null) foreach (var b in listVo) { index++;
-   string sub = "?siteid=" + siteid + "&amp;classid=" + classid + "&amp;bookid=" + b.id + "&amp;sid=" + sid; %><li><%= index %>. <%= ToHtm(b.book_title) %> (站<%= b.siteid %>)
+   string sub = "?siteid=" + b.siteid + "&amp;classid=" + classid + "&amp;bookid=" + b.id + "&amp;sid=" + sid; %><li><%= index %>. <%= ToHtm(b.book_title) %> (站<%= b.siteid %>)
  [<%= b.ischeck == 0 ? "已审核" : "待审核" %>] <a href="<%= here %>&amp;action=gocheck&amp;id=<%= b.id %>&amp;state=<%= b.ischeck == 0 ? 1 : 0 %>"><%= b.ischeck == 0 ? "设为待审" : "审核通过" %></a>
  <a href="<%= http_start %>novel/admin_userlistWAP200.aspx<%= sub %>">分卷</a>
  <a href="<%= http_start %>novel/admin_userlistWAP300.aspx<%= sub %>">章节</a>

@@ -16,7 +16,7 @@
  <a href="<%= http_start %>novel/book_listsect.aspx?siteid=<%= siteid %>&amp;classid=<%= classid %>&amp;bookid=<%= bookid %>&amp;volumeid=<%= volumeid %>&amp;ordertype=1&amp;sid=<%= sid %>">倒序</a></div>
 <%= linkTOP %>
 <ul class="sections">
-<% if (listVo != null) foreach (var s in listVo) { index++; %><li><%= index %>. <a href="<%= http_start %>novel/book_view.aspx?siteid=<%= siteid %>&amp;classid=<%= classid %>&amp;bookid=<%= bookid %>&amp;id=<%= s.SectionId %>&amp;sid=<%= sid %>"><%= s.SectionTitle %></a></li>
+<% if (listVo != null) foreach (var s in listVo) { index++; %><li><%= index %>. <a href="<%= http_start %>novel/book_view.aspx?siteid=<%= siteid %>&amp;classid=<%= classid %>&amp;bookid=<%= bookid %>&amp;id=<%= s.SectionId %>&amp;lpage=<%= CurrentPage %>&amp;sid=<%= sid %>"><%= s.SectionTitle %></a></li>
 <% } %>
 </ul>
 <%= linkURL %>

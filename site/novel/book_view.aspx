@@ -7,7 +7,7 @@
    string q = "siteid=" + siteid + "&amp;classid=" + classid + "&amp;bookid=" + bookid + "&amp;sid=" + sid; %>
 <h1><%= sectionVo.SectionTitle %></h1>
 <div class="info"><a href="<%= http_start %>novel/book_listsect.aspx?<%= q %>&amp;page=<%= lpage %>"><%= bookVo.book_title %></a><%= volumeName != "" ? " - " + volumeName : "" %> 字数：<%= charnum %></div>
-<% if (adVo != null) { %><div class="ad"><%= adVo.secondShowTop %></div><% } %>
+<% if (adVo != null) { %><div class="ad"><%= adVo.threeShowTop %></div><% } %>
 <div class="content"><%= content %></div>
 <%= linkURL %>
 <div class="nav"><a href="<%= http_start %>novel/book_view.aspx?<%= q %>&amp;volumeid=<%= volumeid %>&amp;rank=<%= sectionVo.rank %>&amp;pn=pre&amp;lpage=<%= lpage %>">上一章</a>
@@ -15,7 +15,7 @@
  <a href="<%= http_start %>novel/book_view.aspx?<%= q %>&amp;id=<%= id %>&amp;view=all&amp;lpage=<%= lpage %>">全文</a></div>
 <div class="share">下载：<% foreach (string a in new string[] { "txt", "jar", "umd", "pdf", "epub", "chm", "eml" }) { %><a href="<%= http_start %>novel/share.aspx?<%= q %>&amp;id=<%= id %>&amp;action=<%= a %>"><%= a %></a> <% } %>
  <a href="<%= http_start %>novel/share.aspx?<%= q %>&amp;id=<%= id %>&amp;action=fav&amp;vpage=<%= CurrentPage %>&amp;lpage=<%= lpage %>">收藏</a></div>
-<% if (adVo != null) { %><div class="ad"><%= adVo.secondShowDown %></div><% } %>
+<% if (adVo != null) { %><div class="ad"><%= adVo.threeShowDown %></div><% } %>
 <div class="comments"><h2>本章评论</h2>
 <% if (relistVo != null) foreach (var c in relistVo) { %><div class="re"><%= ToHtm(c.nickname) %>：<%= ToHtm(c.book_content) %> (<%= c.addtime.ToString("yyyy-MM-dd HH:mm") %>)</div>
 <% } %>
