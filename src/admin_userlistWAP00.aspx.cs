@@ -18,7 +18,7 @@ namespace BralaRia.WebSite.novel
         public string action = "";
         public string linkURL = "";
         public string linkTOP = "";
-        public string condition = "";
+        public string condition = " 1=1 ";
         public string ERROR = "";
         public string key = "";
         public string tositeid ="";
@@ -62,10 +62,6 @@ namespace BralaRia.WebSite.novel
             if (tositeid != "0")
             {
                 condition = " siteid=" + siteid;
-            }
-            else
-            {
-                condition = " 1=1 ";
             }
             if (classid == "0")
             {

@@ -153,7 +153,7 @@ namespace BralaRia.WebSite.novel
             //更改数据库
             try
             {
-                MainBll.UpdateSQL("update wap_novel_volume set ischeck=" + long.Parse(state) + "  where volumeid=" + long.Parse(id) + " and siteid=" + siteid);
+                MainBll.UpdateSQL("update wap_novel_volume set ischeck=" + long.Parse(state) + "  where id=" + long.Parse(id) + " and siteid=" + siteid);
             }
             catch (Exception err)
             {

@@ -337,7 +337,7 @@ namespace BralaRia.WebSite.novel
                                 }
                                 else
                                 {
-                                    content = "您好，浏览此内容需要:" + sectionVo.needMoney + "个" + siteVo.sitemoneyname + "，您当前有:" + userVo.money + "个" + siteVo.sitemoneyname + "，<a href=\"" + http_start + "novel/book_view.aspx?siteid=" + siteid + "&amp;classid=" + classid + "&amp;bookid=" + bookVo.id + "&amp;id=" + sectionVo.SectionId + "&amp;buy=yes&amp;sid=" + sid + "\">点击此购买</a>。";
+                                    content = "您好，浏览此内容需要:" + sectionVo.needMoney + "个" + siteVo.sitemoneyname + "，您当前有:" + userVo.money + "个" + siteVo.sitemoneyname + "，<a href=\"" + http_start + "novel/book_view.aspx?siteid=" + siteid + "&amp;classid=" + classid + "&amp;bookid=" + bookVo.id + "&amp;id=" + sectionVo.SectionId + "&amp;buy=yes\">点击此购买</a>。";
                                 }
                             }
                         }

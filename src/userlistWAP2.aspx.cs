@@ -149,7 +149,7 @@ namespace BralaRia.WebSite.novel {
             #region 更新状态
             try
             {
-                MainBll.UpdateSQL("update wap_novel_volume set ischeck=" + long.Parse(state) + "  where volumeid=" + long.Parse(id) + " and siteid=" + siteid);
+                MainBll.UpdateSQL("update wap_novel_volume set ischeck=" + long.Parse(state) + "  where id=" + long.Parse(id) + " and siteid=" + siteid);
             }
             catch (Exception e)
             {

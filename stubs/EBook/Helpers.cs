@@ -1,4 +1,5 @@
-// Helpers shared by the e-book maker stand-ins (JarParse, EpubParse, ToUMD, ToPDF): zlib streams,
+// Part of the stand-in for the portal's e-book makers (outside libraries, not available here):
+// helpers shared by the e-book maker stand-ins (JarParse, EpubParse, ToUMD, ToPDF): zlib streams,
 // a small zip writer (EPUB needs its mimetype entry stored, which ZipArchive cannot be told to do),
 // XML text escaping and folder look-up.
 using System;

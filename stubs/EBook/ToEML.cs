@@ -14,8 +14,6 @@ namespace BralaRia.ClassManager.Tool
     {
         public static void SaveToEml(MailMessage message, string filePath)
         {
-            if (message.Attachments.Count > 0) throw new NotSupportedException("ToEML: attachments are not written.");
-
             StringBuilder sb = new StringBuilder();
             sb.Append("From: " + Address(message.From) + "\r\n");
             StringBuilder to = new StringBuilder();
