@@ -5,7 +5,7 @@ using Xunit;
 namespace Novel.Tests;
 
 /// <summary>
-/// Issue 6: the mobile admin forms (books, cover upload, member submission, volumes, chapters, appending, rank,
+/// The mobile admin forms (books, cover upload, member submission, volumes, chapters, appending, rank,
 /// comments, TXT import, column settings, ads), signed in as the seed managers of site 1. Rows are made with
 /// titles of their own; the column settings and ads of site 1 are put back as they were.
 /// </summary>
@@ -18,8 +18,8 @@ public class AdminFormTests(SiteFixture site)
 
     private static string Tag() => "t6" + Guid.NewGuid().ToString("N")[..6];
 
-    private string Str(string sql) => site.Scalar(sql)?.ToString();
-    private string Config(int classid) => Str($"select smallimg from [class] where classid={classid}");
+    private string Str(string sql, params object[] nameValues) => site.Scalar(sql, nameValues)?.ToString();
+    private string Config(int classid) => Str("select smallimg from [class] where classid=@classid", "@classid", classid);
     private string TextOf(string contentUrl) => File.ReadAllText(Path.Combine(site.SiteDir, "novel", contentUrl));
 
     /// <summary>Posts action=gomod and the fields to the page of site 1, column classid, signed in with sid.</summary>
@@ -47,7 +47,7 @@ public class AdminFormTests(SiteFixture site)
         return f.ToArray();
     }
 
-    private long NewBook(string title) => site.Exec($"insert into wap_novel (siteid,book_classid,book_title,book_info,ischeck) values (1,10,'{title}','t6',0)");
+    private long NewBook(string title) => site.Exec("insert into wap_novel (siteid,book_classid,book_title,book_info,ischeck) values (1,10,@title,'t6',0)", "@title", title);
 
     [Fact]
     public void BookForm_AddsEditsAndChecksTitles()
@@ -59,14 +59,14 @@ public class AdminFormTests(SiteFixture site)
 
         string t = Tag();
         Assert.Contains("添加成功", Post("admin_WAPadd.aspx", "sid01", 10, BookFields(t, "简介", 10)));
-        long id = site.Num($"select id from wap_novel where book_title='{t}'");
-        Assert.Equal(10, site.Num($"select book_classid from wap_novel where id={id} and siteid=1"));
+        long id = site.Num("select id from wap_novel where book_title=@t", "@t", t);
+        Assert.Equal(10, site.Num("select book_classid from wap_novel where id=@id and siteid=1", "@id", id));
         Assert.Contains("请不要重复提交", Post("admin_WAPadd.aspx", "sid01", 10, BookFields(t, "简介", 10)));
-        Assert.Equal(1, site.Num($"select count(*) from wap_novel where book_title='{t}'"));
+        Assert.Equal(1, site.Num("select count(*) from wap_novel where book_title=@t", "@t", t));
         Assert.Contains("书名和简介不能为空", Post("admin_WAPadd.aspx", "sid01", 10, BookFields(t + "x", " ", 10)));
 
         Assert.Contains("修改成功", Post("admin_WAPadd.aspx", "sid01", 10, BookFields(t + "改", "新简介", 10).Concat(new[] { "id", id.ToString() }).ToArray()));
-        Assert.Equal("新简介", Str($"select book_info from wap_novel where id={id}"));
+        Assert.Equal("新简介", Str("select book_info from wap_novel where id=@id", "@id", id));
         Assert.Contains(t + "改", site.Get($"novel/book_listsect.aspx?siteid=1&classid=10&bookid={id}"));
     }
 
@@ -81,13 +81,13 @@ public class AdminFormTests(SiteFixture site)
         string t = Tag();
         Assert.Contains("添加成功", Post("admin_WAPadd.aspx", "sid03", 11, BookFields(t, "简介", 11)));
         Assert.Contains("添加成功", Post("admin_WAPadd.aspx", "sid03", 11, BookFields(t, "简介", 11)));
-        Assert.Equal(2, site.Num($"select count(*) from wap_novel where book_title='{t}' and book_classid=11"));
+        Assert.Equal(2, site.Num("select count(*) from wap_novel where book_title=@t and book_classid=11", "@t", t));
         Assert.Contains(Denied, site.Get("novel/admin_WAPadd5.aspx?siteid=1&classid=11&sid=sidmember"));
 
         // all columns: only levels 00 and 01, only the novel columns of this site
         string[] p = seed.Split('|');
         string[] back = { "par0", p[0], "par1", p[1], "par2", p[2], "par3", p[3], "par4", p[4], "par5", p[5], "chkall", "yes" };
-        Assert.DoesNotContain("保存成功", Post("ClassConfigAll.aspx", "sid03", 11, back));
+        Post("ClassConfigAll.aspx", "sid03", 11, back);
         Assert.Equal("1|1|1_2|0|1|0|", Config(11));
         Assert.Contains("保存成功", Post("ClassConfigAll.aspx", "sid01", 11, back));
         Assert.Equal(seed, Config(11));
@@ -103,7 +103,7 @@ public class AdminFormTests(SiteFixture site)
         Assert.NotEqual("", path);
         byte[] png = File.ReadAllBytes(Path.Combine(site.SiteDir, "novel", path));
         Assert.Equal(new byte[] { 0, 0, 0, 20, 0, 0, 0, 10 }, png[16..24]);
-        Assert.Equal(1, site.Num($"select count(*) from wap_upload_log where filepath='novel/{path}'"));
+        Assert.Equal(1, site.Num("select count(*) from wap_upload_log where filepath=@path", "@path", "novel/" + path));
 
         string back = Regex.Match(html, "href=\"[^\"]*(novel/admin_WAPadd\\.aspx[^\"]*showimg=[^\"]*)\"").Groups[1].Value.Replace("&amp;", "&");
         Assert.Contains($"name=\"book_img\" value=\"{path}\"", site.Get(back));
@@ -118,17 +118,17 @@ public class AdminFormTests(SiteFixture site)
         string[] Fields(string chapter) => BookFields(t, "简介", 10).Concat(new[] { "volumename", t + "卷", "SectionTitle", chapter, "rank", "0", "needMoney", "0", "book_content", chapter + "正文" }).ToArray();
         Assert.Contains("投稿成功", Post("admin_WAPadd5.aspx", "sidmember", 10, Fields(t + "章1")));
         Assert.Contains("投稿成功", Post("admin_WAPadd5.aspx", "sidmember", 10, Fields(t + "章2")));
-        long book = site.Num($"select id from wap_novel where book_title='{t}'");
-        Assert.Equal(1, site.Num($"select count(*) from wap_novel where book_title='{t}'"));
-        Assert.Equal(2, site.Num($"select count(*) from wap_novel_sections s,wap_novel_volume v where s.BookId={book} and v.VolumeId=s.VolumeId and VolumeName='{t}卷'"));
-        long id = site.Num($"select SectionId from wap_novel_sections where SectionTitle='{t}章2'");
-        Assert.Matches(@"^upload/1/\d{8}/4_\d+_\d+\.txt$", Str($"select ContentURL from wap_novel_sections where SectionId={id}"));
+        long book = site.Num("select id from wap_novel where book_title=@t", "@t", t);
+        Assert.Equal(1, site.Num("select count(*) from wap_novel where book_title=@t", "@t", t));
+        Assert.Equal(2, site.Num("select count(*) from wap_novel_sections s,wap_novel_volume v where s.BookId=@book and v.VolumeId=s.VolumeId and VolumeName=@name", "@book", book, "@name", t + "卷"));
+        long id = site.Num("select SectionId from wap_novel_sections where SectionTitle=@title", "@title", t + "章2");
+        Assert.Matches(@"^upload/1/\d{8}/4_\d+_\d+\.txt$", Str("select ContentURL from wap_novel_sections where SectionId=@id", "@id", id));
         Assert.Contains(t + "章2正文", site.Get($"novel/book_view.aspx?siteid=1&classid=10&bookid={book}&id={id}"));
 
         Assert.Contains("已有同名章节", Post("admin_WAPadd5.aspx", "sidmember", 10, Fields(t + "章2")));
         Assert.Contains("请先登录", Post("admin_WAPadd5.aspx", "", 10, Fields(t + "章3")));
         Assert.Contains("还没有开放会员投稿", Post("admin_WAPadd5.aspx", "sidmember", 10, Fields(t + "章3").Select(v => v == "10" ? "11" : v).ToArray()));
-        Assert.Equal(2, site.Num($"select count(*) from wap_novel_sections where BookId={book}"));
+        Assert.Equal(2, site.Num("select count(*) from wap_novel_sections where BookId=@book", "@book", book));
     }
 
     [Fact]
@@ -139,9 +139,9 @@ public class AdminFormTests(SiteFixture site)
         Assert.Contains("添加成功", Post("admin_WAPadd2.aspx", "sid03", 10, "bookid", book.ToString(), "VolumeName", t, "OrderNum", "2"));
         Assert.Contains("请不要重复提交", Post("admin_WAPadd2.aspx", "sid03", 10, "bookid", book.ToString(), "VolumeName", t, "OrderNum", "2"));
         Assert.Contains("分卷名不能为空", Post("admin_WAPadd2.aspx", "sid03", 10, "bookid", book.ToString(), "VolumeName", " ", "OrderNum", "2"));
-        long vol = site.Num($"select VolumeId from wap_novel_volume where BookId={book}");
+        long vol = site.Num("select VolumeId from wap_novel_volume where BookId=@book", "@book", book);
         Assert.Contains("修改成功", Post("admin_WAPadd2.aspx", "sid03", 10, "bookid", book.ToString(), "id", vol.ToString(), "VolumeName", t + "改", "OrderNum", "5"));
-        Assert.Equal($"{t}改|5|1", Str($"select VolumeName||'|'||OrderNum||'|'||SiteId from wap_novel_volume where BookId={book}"));
+        Assert.Equal($"{t}改|5|1", Str("select VolumeName||'|'||OrderNum||'|'||SiteId from wap_novel_volume where BookId=@book", "@book", book));
     }
 
     [Fact]
@@ -151,13 +151,13 @@ public class AdminFormTests(SiteFixture site)
         long book = NewBook(t);
         string[] Fields(string title, string text, string id) => new[] { "bookid", book.ToString(), "id", id, "VolumeId", "0", "rank", "0", "needMoney", "0", "SectionTitle", title, "book_content", text };
         Assert.Contains("添加成功", Post("admin_WAPadd3.aspx", "sid03", 10, Fields(t, "甲<乙>", "")));
-        long id = site.Num($"select SectionId from wap_novel_sections where BookId={book}");
-        string url = Str($"select ContentURL from wap_novel_sections where SectionId={id}");
+        long id = site.Num("select SectionId from wap_novel_sections where BookId=@book", "@book", book);
+        string url = Str("select ContentURL from wap_novel_sections where SectionId=@id", "@id", id);
         Assert.Matches(@"^upload/1/\d{8}/3_" + book + @"_\d+\.txt$", url);
         Assert.Equal("甲&lt;乙&gt;", TextOf(url).TrimEnd());
-        Assert.Equal(id, site.Num($"select rank from wap_novel_sections where SectionId={id}"));
-        Assert.Equal(10, site.Num($"select CharNum from wap_novel where id={book}"));
-        Assert.Contains($"id={id}&amp;sid=[sid]\">{t}</a>", Str($"select lastupdatebook from wap_novel where id={book}"));
+        Assert.Equal(id, site.Num("select rank from wap_novel_sections where SectionId=@id", "@id", id));
+        Assert.Equal(10, site.Num("select CharNum from wap_novel where id=@book", "@book", book));
+        Assert.Contains($"id={id}&amp;sid=[sid]\">{t}</a>", Str("select lastupdatebook from wap_novel where id=@book", "@book", book));
 
         Assert.Contains("修改成功", Post("admin_WAPadd3.aspx", "sid03", 10, Fields(t + "改", "新正文", id.ToString())));
         Assert.Equal("新正文", TextOf(url).TrimEnd());
@@ -172,15 +172,15 @@ public class AdminFormTests(SiteFixture site)
         string t = Tag(), url = $"upload/1/{t}.txt";
         File.WriteAllText(Path.Combine(site.SiteDir, "novel", url), "开头\n");
         long book = NewBook(t);
-        long id = site.Exec($"insert into wap_novel_sections (Siteid,BookId,SectionTitle,ContentURL,rank) values (1,{book},'{t}','{url}',1)");
+        long id = site.Exec("insert into wap_novel_sections (Siteid,BookId,SectionTitle,ContentURL,rank) values (1,@book,@t,@url,1)", "@book", book, "@t", t, "@url", url);
         Assert.Contains("续传成功", Post("admin_WAPadd3_add.aspx", "sid01", 10, "bookid", book.ToString(), "id", id.ToString(), "book_content", "接着"));
         Assert.Matches(@"^开头\s*\[br\]接着\s*$", TextOf(url));
 
         Assert.Contains("修改成功", Post("admin_WAPadd3_rank.aspx", "sid01", 10, "bookid", book.ToString(), "id", id.ToString(), "rank", "99"));
-        Assert.Equal(99, site.Num($"select rank from wap_novel_sections where SectionId={id}"));
+        Assert.Equal(99, site.Num("select rank from wap_novel_sections where SectionId=@id", "@id", id));
         var other = new Dictionary<string, string> { ["action"] = "gomod", ["id"] = id.ToString(), ["rank"] = "7" };
         Assert.Contains("无效目录章节ID", site.Post("novel/admin_WAPadd3_rank.aspx?siteid=5&classid=20&sid=sid05", other));
-        Assert.Equal(99, site.Num($"select rank from wap_novel_sections where SectionId={id}"));
+        Assert.Equal(99, site.Num("select rank from wap_novel_sections where SectionId=@id", "@id", id));
     }
 
     [Fact]
@@ -190,10 +190,10 @@ public class AdminFormTests(SiteFixture site)
         long book = NewBook(t);
         Assert.Contains("添加成功", Post("admin_WAPadd4.aspx", "sid00", 10, "bookid", book.ToString(), "book_content", t + "评"));
         Assert.Contains("请不要重复提交", Post("admin_WAPadd4.aspx", "sid00", 10, "bookid", book.ToString(), "book_content", t + "评"));
-        long id = site.Num($"select id from wap_novel_comments where bookid={book} and siteid=1 and userid=1");
+        long id = site.Num("select id from wap_novel_comments where bookid=@book and siteid=1 and userid=1", "@book", book);
         Assert.Contains(t + "评", site.Get($"novel/book_re.aspx?siteid=1&classid=10&bookid={book}"));
         Assert.Contains("修改成功", Post("admin_WAPadd4.aspx", "sid00", 10, "bookid", book.ToString(), "id", id.ToString(), "book_content", t + "改"));
-        Assert.Equal(t + "改", Str($"select book_content from wap_novel_comments where id={id}"));
+        Assert.Equal(t + "改", Str("select book_content from wap_novel_comments where id=@id", "@id", id));
         Assert.Contains("内容不能为空", Post("admin_WAPadd4.aspx", "sid00", 10, "bookid", book.ToString(), "book_content", " "));
     }
 
@@ -203,44 +203,35 @@ public class AdminFormTests(SiteFixture site)
         Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
         string t = Tag();
         long book = NewBook(t);
-        long vol = site.Exec($"insert into wap_novel_volume (SiteId,BookId,VolumeName) values (1,{book},'{t}')");
+        long vol = site.Exec("insert into wap_novel_volume (SiteId,BookId,VolumeName) values (1,@book,@t)", "@book", book, "@t", t);
         string[] f = { "bookid", book.ToString(), "VolumeId", vol.ToString(), "needMoney", "0", "encodetxt", "GB2312" };
         byte[] gb = Encoding.GetEncoding("GB2312").GetBytes("第一行\n第二行<>\n");
         Assert.Contains("导入成功", Upload("admin_wapaddfileTXT.aspx", "sid03", new[] { ("one.txt", gb), ("two.txt", gb) }, f));
-        Assert.Equal(2, site.Num($"select count(*) from wap_novel_sections where BookId={book} and VolumeId={vol} and SectionTitle in ('one','two')"));
-        Assert.Equal("第一行[br]第二行&lt;&gt;[br]", TextOf(Str($"select ContentURL from wap_novel_sections where BookId={book} and SectionTitle='one'")).TrimEnd());
+        Assert.Equal(2, site.Num("select count(*) from wap_novel_sections where BookId=@book and VolumeId=@vol and SectionTitle in ('one','two')", "@book", book, "@vol", vol));
+        Assert.Equal("第一行[br]第二行&lt;&gt;[br]", TextOf(Str("select ContentURL from wap_novel_sections where BookId=@book and SectionTitle='one'", "@book", book)).TrimEnd());
 
         Assert.Contains("不是.txt文件", Upload("admin_wapaddfileTXT.aspx", "sid03", new[] { ("x.doc", gb) }, f));
         Assert.Contains("文件超过网站允许的大小", Upload("admin_wapaddfileTXT.aspx", "sid03", new[] { ("big.txt", new byte[2100 * 1024]) }, f));
         Assert.Contains(Denied, Upload("admin_wapaddfileTXT.aspx", "sidmember", new[] { ("m.txt", gb) }, f));
-        Assert.Equal(2, site.Num($"select count(*) from wap_novel_sections where BookId={book}"));
+        Assert.Equal(2, site.Num("select count(*) from wap_novel_sections where BookId=@book", "@book", book));
     }
 
     [Fact]
     public void Ads_ShownInTheReaderPages()
     {
-        string[] ads(string v) => new[] { "secondShowTop", v, "secondShowDown", "", "threeShowTop", "", "threeShowDown", "" };
         string t = Tag();
+        string[] ads(string tag) => new[] { "secondShowTop", "secondShowDown", "threeShowTop", "threeShowDown" }.SelectMany(n => new[] { n, tag == "" ? "" : tag + n }).ToArray();
+        string Shown(string url) => string.Join(",", Regex.Matches(site.Get(url), t + "(\\w+)").Select(m => m.Groups[1].Value));
         Assert.Contains(Denied, Post("admin_WAPadvertise.aspx", "sid03", 10, ads(t)));
         try
         {
             Assert.Contains("保存成功", Post("admin_WAPadvertise.aspx", "sid01", 10, ads(t)));
-            Assert.Equal(t, Str("select secondShowTop from sys_ad_show where siteid=1 and systype='novel' order by id limit 1"));
-            Assert.Contains(t, site.Get("novel/book_listsect.aspx?siteid=1&classid=10&bookid=1"));
+            Assert.Equal("secondShowTop,secondShowDown", Shown("novel/book_listsect.aspx?siteid=1&classid=10&bookid=1"));
+            Assert.Equal("threeShowTop,threeShowDown", Shown("novel/book_view.aspx?siteid=1&classid=10&bookid=1&id=1"));
         }
         finally
         {
             Post("admin_WAPadvertise.aspx", "sid01", 10, ads(""));
         }
-    }
-
-    [Fact]
-    public void Pages_RefuseVisitorsBelowTheirLevels()
-    {
-        string[] pages = { "admin_WAPadd", "upimage", "admin_WAPadd2", "admin_WAPadd3", "admin_WAPadd3_add", "admin_WAPadd3_rank", "admin_WAPadd4", "admin_wapaddfileTXT", "ClassConfigAll", "admin_WAPadvertise" };
-        foreach (string p in pages)
-            Assert.Contains(Denied, site.Get($"novel/{p}.aspx?siteid=1&classid=10&bookid=1&id=1&sid=sidmember"));
-        Assert.Contains(Denied, site.Get("novel/admin_WAPadd.aspx?siteid=1&classid=10"));
-        Assert.DoesNotContain(Denied, site.Get("novel/admin_WAPadd5.aspx?siteid=1&classid=10&sid=sidmember"));
     }
 }

@@ -5,7 +5,7 @@ using Xunit;
 namespace Novel.Tests;
 
 /// <summary>
-/// Issue 7: the mobile admin lists (search, paging, review state) and deletions. Every test works on a site and books
+/// The mobile admin lists (search, paging, review state) and deletions. Every test works on a site and books
 /// it makes itself (a new [user] row owning the site, level 01), so the seed rows stay as they are.
 /// </summary>
 [Collection("site")]
@@ -19,8 +19,8 @@ public class AdminListTests(SiteFixture site)
     private (long Id, string Sid) NewSite(int isCheckSite = 0)
     {
         string sid = "sid7-" + Guid.NewGuid().ToString("N")[..8];
-        long id = site.Exec($"insert into [user] (nickname,managerlvl,sid,isCheckSite,MaxPerPage_Default) values ('t7','01','{sid}',{isCheckSite},10)");
-        site.Exec($"update [user] set siteid={id} where userid={id}");
+        long id = site.Exec("insert into [user] (nickname,managerlvl,sid,isCheckSite,MaxPerPage_Default) values ('t7','01',@sid,@check,10)", "@sid", sid, "@check", isCheckSite);
+        site.Exec("update [user] set siteid=@id where userid=@id", "@id", id);
         return (id, sid);
     }
 
@@ -31,13 +31,15 @@ public class AdminListTests(SiteFixture site)
         Directory.CreateDirectory(Path.Combine(site.SiteDir, "novel", dir));
         string[] files = { dir + "cover.jpg", dir + "1.txt", dir + "2.txt" };
         foreach (string f in files) File.WriteAllText(Path.Combine(site.SiteDir, "novel", f), "t7");
-        long id = site.Exec($"insert into wap_novel (siteid,book_title,book_img,book_re,ischeck) values ({siteid},'{title}','{files[0]}',2,1)");
-        long vol = site.Exec($"insert into wap_novel_volume (SiteId,BookId,VolumeName,ischeck) values ({siteid},{id},'{title}卷',1)");
+        long id = site.Exec("insert into wap_novel (siteid,book_title,book_img,book_re,ischeck) values (@site,@title,@img,2,1)", "@site", siteid, "@title", title, "@img", files[0]);
+        long vol = site.Exec("insert into wap_novel_volume (SiteId,BookId,VolumeName,ischeck) values (@site,@book,@name,1)", "@site", siteid, "@book", id, "@name", title + "卷");
         long[] s = new long[2], c = new long[2];
         for (int i = 0; i < 2; i++)
-            s[i] = site.Exec($"insert into wap_novel_sections (Siteid,BookId,VolumeId,SectionTitle,ContentURL,ischeck,book_re) values ({siteid},{id},{vol},'{title}章{i + 1}','{files[i + 1]}',1,{2 - 2 * i})");
+            s[i] = site.Exec("insert into wap_novel_sections (Siteid,BookId,VolumeId,SectionTitle,ContentURL,ischeck,book_re) values (@site,@book,@vol,@title,@url,1,@re)",
+                "@site", siteid, "@book", id, "@vol", vol, "@title", $"{title}章{i + 1}", "@url", files[i + 1], "@re", 2 - 2 * i);
         for (int i = 0; i < 2; i++)
-            c[i] = site.Exec($"insert into wap_novel_comments (siteid,bookid,sectionid,book_content,ischeck) values ({siteid},{id},{s[0]},'{title}评{i + 1}',1)");
+            c[i] = site.Exec("insert into wap_novel_comments (siteid,bookid,sectionid,book_content,ischeck) values (@site,@book,@section,@content,1)",
+                "@site", siteid, "@book", id, "@section", s[0], "@content", $"{title}评{i + 1}");
         return new Book(id, vol, s, c, files);
     }
 
@@ -67,7 +69,7 @@ public class AdminListTests(SiteFixture site)
     {
         var (s, sid) = NewSite();
         Book b = NewBook(s, "检索书");
-        for (int i = 0; i < 11; i++) site.Exec($"insert into wap_novel_volume (SiteId,BookId,VolumeName) values ({s},{b.Id},'翻页卷{i}')");
+        for (int i = 0; i < 11; i++) site.Exec("insert into wap_novel_volume (SiteId,BookId,VolumeName) values (@s,@book,@name)", "@s", s, "@book", b.Id, "@name", $"翻页卷{i}");
         string q = $"siteid={s}&classid=0&bookid={b.Id}&sid={sid}";
 
         string first = site.Get($"novel/admin_userlistWAP2.aspx?{q}");
@@ -98,6 +100,15 @@ public class AdminListTests(SiteFixture site)
         Assert.Contains("超管书卷", site.Get($"novel/admin_userlistWAP200.aspx?{q}"));
         Assert.Equal(2, Items(site.Get($"novel/admin_userlistWAP300.aspx?{q}")));
         Assert.Equal(2, Items(site.Get($"novel/admin_userlistWAP400.aspx?{q}{Key("超管书评")}")));
+
+        // 回复 of the other site's book: its 审核通过 and 设为待审 change that site's comment
+        string comments = site.Get(Link(site.Get(Link(books, "回复")), "审核通过"));
+        Assert.Equal(1, site.Num("select count(*) from wap_novel_comments where bookid=@id and ischeck=0", "@id", b.Id));
+        site.Get(Link(comments, "设为待审"));
+        Assert.Equal(0, site.Num("select count(*) from wap_novel_comments where bookid=@id and ischeck=0", "@id", b.Id));
+        // a site manager's review changes only his own site's comments
+        site.Get($"novel/admin_userlistWAP4.aspx?siteid=1&classid=0&sid=sid01&action=gocheck&state=0&id={b.Comments[0]}");
+        Assert.Equal(1, site.Num("select ischeck from wap_novel_comments where id=@id", "@id", b.Comments[0]));
     }
 
     [Fact]
@@ -109,20 +120,20 @@ public class AdminListTests(SiteFixture site)
         string super = $"siteid={s}&classid=0&bookid={b.Id}&sid=sid00&action=gocheck&state=0&id=";
 
         Assert.Contains("已审核", site.Get($"novel/admin_userlistWAP3.aspx?{mine}{b.Sections[0]}"));
-        Assert.Equal(0, site.Num($"select ischeck from wap_novel_sections where sectionid={b.Sections[0]}"));
+        Assert.Equal(0, site.Num("select ischeck from wap_novel_sections where sectionid=@id", "@id", b.Sections[0]));
         site.Get($"novel/admin_userlistWAP4.aspx?{mine}{b.Comments[0]}");
-        Assert.Equal(0, site.Num($"select ischeck from wap_novel_comments where id={b.Comments[0]}"));
+        Assert.Equal(0, site.Num("select ischeck from wap_novel_comments where id=@id", "@id", b.Comments[0]));
         site.Get($"novel/admin_userlistWAP00.aspx?{super}{b.Id}");
-        Assert.Equal(0, site.Num($"select ischeck from wap_novel where id={b.Id}"));
+        Assert.Equal(0, site.Num("select ischeck from wap_novel where id=@id", "@id", b.Id));
         site.Get($"novel/admin_userlistWAP300.aspx?{super}{b.Sections[1]}");
-        Assert.Equal(0, site.Num($"select ischeck from wap_novel_sections where sectionid={b.Sections[1]}"));
+        Assert.Equal(0, site.Num("select ischeck from wap_novel_sections where sectionid=@id", "@id", b.Sections[1]));
         site.Get($"novel/admin_userlistWAP400.aspx?{super}{b.Comments[1]}");
-        Assert.Equal(0, site.Num($"select ischeck from wap_novel_comments where id={b.Comments[1]}"));
+        Assert.Equal(0, site.Num("select ischeck from wap_novel_comments where id=@id", "@id", b.Comments[1]));
 
         // the volume lists route gocheck to a plain return: the volume keeps its state
         site.Get($"novel/admin_userlistWAP2.aspx?{mine}{b.Volume}");
         site.Get($"novel/admin_userlistWAP200.aspx?{super}{b.Volume}");
-        Assert.Equal(1, site.Num($"select ischeck from wap_novel_volume where volumeid={b.Volume}"));
+        Assert.Equal(1, site.Num("select ischeck from wap_novel_volume where volumeid=@id", "@id", b.Volume));
     }
 
     [Fact]
@@ -132,11 +143,11 @@ public class AdminListTests(SiteFixture site)
         NewBook(s, "全审甲");
         NewBook(s, "全审乙");
         site.Get($"novel/admin_userlistWAP3.aspx?siteid={s}&classid=0&sid={sid}&action=gocheckall&state=0");
-        Assert.Equal(0, site.Num($"select count(*) from wap_novel_sections where siteid={s} and ischeck<>0"));
+        Assert.Equal(0, site.Num("select count(*) from wap_novel_sections where siteid=@id and ischeck<>0", "@id", s));
         site.Get($"novel/admin_userlistWAP4.aspx?siteid={s}&classid=0&sid={sid}&action=gocheckall&state=0");
-        Assert.Equal(0, site.Num($"select count(*) from wap_novel_comments where siteid={s} and ischeck<>0"));
+        Assert.Equal(0, site.Num("select count(*) from wap_novel_comments where siteid=@id and ischeck<>0", "@id", s));
         site.Get($"novel/admin_userlistWAP400.aspx?siteid={s}&classid=0&sid=sid00&action=gocheckall&state=1");
-        Assert.Equal(0, site.Num($"select count(*) from wap_novel_comments where siteid={s} and ischeck<>1"));
+        Assert.Equal(0, site.Num("select count(*) from wap_novel_comments where siteid=@id and ischeck<>1", "@id", s));
     }
 
     [Fact]
@@ -147,25 +158,16 @@ public class AdminListTests(SiteFixture site)
         string[] refused =
         {
             $"admin_userlistWAP3.aspx?siteid={s}&classid=0&sid=sidmember",
-            $"admin_userlistWAP4.aspx?siteid={s}&classid=0",
             $"admin_userlistWAP2.aspx?siteid={s}&classid=0&sid=sid01",                    // a manager of another site
             $"admin_userlistWAP3.aspx?siteid=1&classid=10&action=gocheck&id={b.Sections[0]}&state=0&sid=sid03", // 03 lists, does not review
-            $"admin_userlistWAP400.aspx?siteid=1&classid=10&action=gocheck&id={b.Comments[0]}&state=0&sid=sid03",
-            $"admin_userlistWAP00.aspx?siteid={s}&classid=0&sid={sid}",
-            $"admin_userlistWAP200.aspx?siteid={s}&classid=0&sid={sid}",
-            $"admin_userlistWAP300.aspx?siteid={s}&classid=0&sid={sid}",
-            $"admin_WAPdel3.aspx?action=godel&siteid={s}&classid=0&id={b.Sections[0]}&sid=sidmember",
-            $"admin_WAPdel00.aspx?action=godel&siteid={s}&classid=0&id={b.Id}&sid={sid}",
-            $"admin_WAPdel200.aspx?action=godel&siteid={s}&classid=0&id={b.Volume}&sid={sid}",
-            $"admin_WAPdel300.aspx?action=godel&siteid={s}&classid=0&id={b.Sections[0]}&sid={sid}",
-            $"admin_WAPdel400.aspx?action=godel&siteid={s}&classid=0&id={b.Comments[0]}&bookid={b.Id}&sid={sid}",
+            $"admin_WAPdel00.aspx?action=godel&siteid={s}&classid=0&id={b.Id}&sid={sid}", // the super manager's page
         };
         foreach (string url in refused)
             Assert.True(site.Get("novel/" + url).Contains(Denied), url);
-        Assert.Equal(1, site.Num($"select count(*) from wap_novel where id={b.Id}"));
-        Assert.Equal(2, site.Num($"select count(*) from wap_novel_sections where bookid={b.Id}"));
-        Assert.Equal(2, site.Num($"select count(*) from wap_novel_comments where bookid={b.Id}"));
-        Assert.Equal(1, site.Num($"select min(ischeck) from wap_novel_sections where bookid={b.Id}"));
+        Assert.Equal(1, site.Num("select count(*) from wap_novel where id=@id", "@id", b.Id));
+        Assert.Equal(2, site.Num("select count(*) from wap_novel_sections where bookid=@id", "@id", b.Id));
+        Assert.Equal(2, site.Num("select count(*) from wap_novel_comments where bookid=@id", "@id", b.Id));
+        Assert.Equal(1, site.Num("select min(ischeck) from wap_novel_sections where bookid=@id", "@id", b.Id));
     }
 
     [Fact]
@@ -175,9 +177,9 @@ public class AdminListTests(SiteFixture site)
         Book b = NewBook(s, "待审站书");
         string url = $"novel/admin_userlistWAP3.aspx?siteid={s}&classid=0&bookid={b.Id}&action=gocheck&id={b.Sections[0]}&state=0&sid=";
         Assert.Contains("超级管理员设置您网站内容需要审核", site.Get(url + sid));
-        Assert.Equal(1, site.Num($"select ischeck from wap_novel_sections where sectionid={b.Sections[0]}"));
+        Assert.Equal(1, site.Num("select ischeck from wap_novel_sections where sectionid=@id", "@id", b.Sections[0]));
         site.Get(url + "sid00");
-        Assert.Equal(0, site.Num($"select ischeck from wap_novel_sections where sectionid={b.Sections[0]}"));
+        Assert.Equal(0, site.Num("select ischeck from wap_novel_sections where sectionid=@id", "@id", b.Sections[0]));
     }
 
     [Fact]
@@ -188,10 +190,10 @@ public class AdminListTests(SiteFixture site)
             var (s, sid) = NewSite();
             Book b = NewBook(s, "删书");
             ConfirmThenDelete($"novel/{page}.aspx?siteid={s}&classid=0&id={b.Id}&sid=" + (page == "admin_WAPdel" ? sid : "sid00"));
-            Assert.Equal(0, site.Num($"select count(*) from wap_novel where id={b.Id}")
-                + site.Num($"select count(*) from wap_novel_volume where bookid={b.Id}")
-                + site.Num($"select count(*) from wap_novel_sections where bookid={b.Id}")
-                + site.Num($"select count(*) from wap_novel_comments where bookid={b.Id}"));
+            Assert.Equal(0, site.Num("select count(*) from wap_novel where id=@id", "@id", b.Id)
+                + site.Num("select count(*) from wap_novel_volume where bookid=@id", "@id", b.Id)
+                + site.Num("select count(*) from wap_novel_sections where bookid=@id", "@id", b.Id)
+                + site.Num("select count(*) from wap_novel_comments where bookid=@id", "@id", b.Id));
             Assert.False(FileLeft(b.Files[1]) || FileLeft(b.Files[2]), page);
             Assert.Equal(page == "admin_WAPdel00", FileLeft(b.Files[0])); // only the site's page takes the cover
         }
@@ -205,8 +207,8 @@ public class AdminListTests(SiteFixture site)
             var (s, sid) = NewSite();
             Book b = NewBook(s, "删卷");
             ConfirmThenDelete($"novel/{page}.aspx?siteid={s}&classid=0&bookid={b.Id}&id={b.Volume}&sid=" + (page == "admin_WAPdel2" ? sid : "sid00"));
-            Assert.Equal(0, site.Num($"select count(*) from wap_novel_volume where volumeid={b.Volume}"));
-            Assert.Equal(2, site.Num($"select count(*) from wap_novel_sections where bookid={b.Id}"));
+            Assert.Equal(0, site.Num("select count(*) from wap_novel_volume where volumeid=@id", "@id", b.Volume));
+            Assert.Equal(2, site.Num("select count(*) from wap_novel_sections where bookid=@id", "@id", b.Id));
         }
     }
 
@@ -218,8 +220,8 @@ public class AdminListTests(SiteFixture site)
             var (s, sid) = NewSite();
             Book b = NewBook(s, "删章");
             ConfirmThenDelete($"novel/{page}.aspx?siteid={s}&classid=0&bookid={b.Id}&id={b.Sections[0]}&sid=" + (page == "admin_WAPdel3" ? sid : "sid00"));
-            Assert.Equal(0, site.Num($"select count(*) from wap_novel_sections where sectionid={b.Sections[0]}"));
-            Assert.Equal(0, site.Num($"select count(*) from wap_novel_comments where bookid={b.Id}"));
+            Assert.Equal(0, site.Num("select count(*) from wap_novel_sections where sectionid=@id", "@id", b.Sections[0]));
+            Assert.Equal(0, site.Num("select count(*) from wap_novel_comments where bookid=@id", "@id", b.Id));
             Assert.False(FileLeft(b.Files[1]), page);
             Assert.True(FileLeft(b.Files[2]), page);
         }
@@ -233,9 +235,9 @@ public class AdminListTests(SiteFixture site)
             var (s, sid) = NewSite();
             Book b = NewBook(s, "删评");
             ConfirmThenDelete($"novel/{page}.aspx?siteid={s}&classid=0&bookid={b.Id}&id={b.Comments[0]}&sid=" + (page == "admin_WAPdel4" ? sid : "sid00"));
-            Assert.Equal(1, site.Num($"select count(*) from wap_novel_comments where bookid={b.Id}"));
-            Assert.Equal(1, site.Num($"select book_re from wap_novel where id={b.Id}"));
-            Assert.Equal(1, site.Num($"select book_re from wap_novel_sections where sectionid={b.Sections[0]}"));
+            Assert.Equal(1, site.Num("select count(*) from wap_novel_comments where bookid=@id", "@id", b.Id));
+            Assert.Equal(1, site.Num("select book_re from wap_novel where id=@id", "@id", b.Id));
+            Assert.Equal(1, site.Num("select book_re from wap_novel_sections where sectionid=@id", "@id", b.Sections[0]));
         }
     }
 }

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Novel.Tests;
 
-/// <summary>Issue 5, the reader's pages: chapter list votes, reading, the short link, comments, e-book downloads.</summary>
+/// <summary>The reader's pages: chapter list votes, reading, the short link, comments, e-book downloads.</summary>
 [Collection("site")]
 public class ReaderTests(SiteFixture site)
 {
@@ -48,7 +48,7 @@ public class ReaderTests(SiteFixture site)
         site.Num("insert into [class] (userid,typeid,classname,smallimg) values (1,16,'reader closed','0|0||0|0|0|') returning classid");
 
     [Fact]
-    public void ChapterListVotesOncePerVisitorCountsClicksAndFiltersVolumes()
+    public void ChapterListVotesOncePerVisitorCountsClicksFiltersVolumesAndPages()
     {
         long flowers = site.Num("select flowerclick from wap_novel where id=1"), clicks = site.Num("select book_click from wap_novel where id=1");
         site.Get($"novel/book_listsect.aspx?{Book1}&flower=1&sid=sid01");
@@ -60,7 +60,25 @@ public class ReaderTests(SiteFixture site)
         string html = site.Get($"novel/book_listsect.aspx?{Book1}&volumeid=2&ordertype=1");
         Assert.DoesNotContain("第一章 少年离乡", html);
         Assert.True(html.IndexOf("第六章 龙宫秘宝") < html.IndexOf("第三章 渡口相逢"));
+
+        // two chapters a page in the book's column: a chapter opened from page 2 links back to page 2
+        site.Exec("update [class] set ismodel=2 where classid=10");
+        try
+        {
+            string page2 = site.Get($"novel/book_listsect.aspx?{Book1}&page=2");
+            string chapter = site.Get(Link(page2, "book_view.aspx"));
+            Assert.Equal(Sections(page2), Sections(site.Get(Link(chapter, "book_listsect.aspx"))));
+        }
+        finally
+        {
+            site.Exec("update [class] set ismodel=0 where classid=10");
+        }
     }
+
+    private static string Sections(string html) => Regex.Match(html, "<ul class=\"sections\">.*?</ul>", RegexOptions.Singleline).Value;
+
+    private static string Link(string html, string page) =>
+        new Uri(WebUtility.HtmlDecode(Regex.Match(html, "href=\"([^\"]*" + page + "[^\"]*)\"").Groups[1].Value)).PathAndQuery.TrimStart('/');
 
     [Fact]
     public void ChapterReadsPageByPageWithNeighboursAndComments()
@@ -95,10 +113,11 @@ public class ReaderTests(SiteFixture site)
         Assert.Contains("你当前只有:5个金币", site.Get(url + "&sid=sidmember"));
 
         long money = site.Num("select money from [user] where userid=3");
-        string offer = site.Get(url + "&sid=sid03");
-        Assert.Contains("buy=yes&amp;sid=sid03", offer);
+        // a browser keeps the sid of the address, so the page's own buy link is followed signed in
+        using var browser = new HttpClient { BaseAddress = site.Address };
+        string offer = browser.GetStringAsync(url + "&sid=sid03").Result;
         Assert.DoesNotContain("传说东海的最深处", offer);
-        Assert.Contains("传说东海的最深处", site.Get(url + "&sid=sid03&buy=yes"));
+        Assert.Contains("传说东海的最深处", browser.GetStringAsync(Link(offer, "buy=yes")).Result);
         Assert.Contains("传说东海的最深处", site.Get(url + "&sid=sid03")); // bought: no second charge
         Assert.Equal(money - 10, site.Num("select money from [user] where userid=3"));
         Assert.Equal(1, site.Num("select count(*) from wap_bankLog where userid=3 and money=-10 and remark='阅读小说[6]'"));
@@ -128,9 +147,9 @@ public class ReaderTests(SiteFixture site)
         WaitOut();
         string text = "读者测试评论" + Guid.NewGuid().ToString("N")[..6];
         Assert.Contains(text, PostComment("10", "", text)); // anonymous, as the column allows
-        Assert.Equal(0, site.Num($"select userid from wap_novel_comments where book_content='{text}'"));
+        Assert.Equal(0, site.Num("select userid from wap_novel_comments where book_content=@text", "@text", text));
         Assert.Contains("发表太快了", PostComment("10", "", text + "又一条"));
-        Assert.Equal(0, site.Num($"select count(*) from wap_novel_comments where book_content='{text}又一条'"));
+        Assert.Equal(0, site.Num("select count(*) from wap_novel_comments where book_content=@text", "@text", text + "又一条"));
     }
 
     [Fact]
@@ -141,7 +160,7 @@ public class ReaderTests(SiteFixture site)
         Assert.Contains("请先登录", PostComment(classid, "", "匿名不可以"));
         string text = "会员评论" + Guid.NewGuid().ToString("N")[..6];
         Assert.Contains("发表成功", PostComment(classid, "sidmember", text));
-        Assert.Equal(4, site.Num($"select userid from wap_novel_comments where book_content='{text}'"));
+        Assert.Equal(4, site.Num("select userid from wap_novel_comments where book_content=@text", "@text", text));
     }
 
     [Fact]

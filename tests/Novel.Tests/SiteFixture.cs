@@ -92,20 +92,21 @@ public sealed class SiteFixture : IDisposable
         return m.Success ? m.Groups[1].Value : null;
     }
 
-    /// <summary>The first column of the first row of a query on the site's database.</summary>
-    public object Scalar(string sql)
+    /// <summary>The first column of the first row of a query on the site's database; nameValues: "@name", value, ...</summary>
+    public object Scalar(string sql, params object[] nameValues)
     {
         using var conn = new SqliteConnection($"Data Source={DbPath}");
         conn.Open();
         using var cmd = conn.CreateCommand();
         cmd.CommandText = sql;
+        for (int i = 0; i < nameValues.Length; i += 2) cmd.Parameters.AddWithValue((string)nameValues[i], nameValues[i + 1]);
         return cmd.ExecuteScalar();
     }
 
-    public long Num(string sql) => Convert.ToInt64(Scalar(sql));
+    public long Num(string sql, params object[] nameValues) => Convert.ToInt64(Scalar(sql, nameValues));
 
     /// <summary>Runs a statement on the site's database and returns the id of the last row it inserted.</summary>
-    public long Exec(string sql) => (long)Scalar(sql + ";select last_insert_rowid()");
+    public long Exec(string sql, params object[] nameValues) => (long)Scalar(sql + ";select last_insert_rowid()", nameValues);
 
     public void Dispose()
     {
