@@ -143,11 +143,11 @@ public class AdminListTests(SiteFixture site)
         NewBook(s, "全审甲");
         NewBook(s, "全审乙");
         site.Get($"novel/admin_userlistWAP3.aspx?siteid={s}&classid=0&sid={sid}&action=gocheckall&state=0");
-        Assert.Equal(0, site.Num("select count(*) from wap_novel_sections where siteid=@id and ischeck<>0", "@id", s));
+        Assert.Equal(0, site.Num("select count(*) from wap_novel_sections where siteid=@site and ischeck<>0", "@site", s));
         site.Get($"novel/admin_userlistWAP4.aspx?siteid={s}&classid=0&sid={sid}&action=gocheckall&state=0");
-        Assert.Equal(0, site.Num("select count(*) from wap_novel_comments where siteid=@id and ischeck<>0", "@id", s));
+        Assert.Equal(0, site.Num("select count(*) from wap_novel_comments where siteid=@site and ischeck<>0", "@site", s));
         site.Get($"novel/admin_userlistWAP400.aspx?siteid={s}&classid=0&sid=sid00&action=gocheckall&state=1");
-        Assert.Equal(0, site.Num("select count(*) from wap_novel_comments where siteid=@id and ischeck<>1", "@id", s));
+        Assert.Equal(0, site.Num("select count(*) from wap_novel_comments where siteid=@site and ischeck<>1", "@site", s));
     }
 
     [Fact]
