@@ -1,4 +1,3 @@
-using System.Net;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -47,18 +46,10 @@ public class AdminListTests(SiteFixture site)
 
     private static int Items(string html) => Regex.Matches(html, "<li>").Count;
 
-    /// <summary>A link of the page (by its text or a part of its address) as a path below the site root.</summary>
-    private static string Link(string html, string pattern)
-    {
-        Match m = Regex.Match(html, "href=\"([^\"]*)\">" + pattern + "<|href=\"([^\"]*" + pattern + "[^\"]*)\"");
-        Assert.True(m.Success, html);
-        return new Uri(WebUtility.HtmlDecode(m.Groups[1].Value + m.Groups[2].Value)).PathAndQuery.TrimStart('/');
-    }
-
     /// <summary>Opens the confirm step, follows its action=godel link and checks the result.</summary>
     private void ConfirmThenDelete(string url)
     {
-        string done = site.Get(Link(site.Get(url), "action=godel"));
+        string done = site.Get(SiteFixture.Link(site.Get(url), "action=godel"));
         Assert.Contains("删除成功", done);
     }
 
@@ -74,7 +65,7 @@ public class AdminListTests(SiteFixture site)
 
         string first = site.Get($"novel/admin_userlistWAP2.aspx?{q}");
         Assert.Equal(10, Items(first));
-        string second = site.Get(Link(first, "下一页"));
+        string second = site.Get(SiteFixture.Link(first, "下一页"));
         Assert.Equal(2, Items(second));
         Assert.Contains("检索书卷", second); // the oldest volume comes last
         Assert.Equal(1, Items(site.Get($"novel/admin_userlistWAP2.aspx?{q}{Key("翻页卷10")}")));
@@ -102,9 +93,9 @@ public class AdminListTests(SiteFixture site)
         Assert.Equal(2, Items(site.Get($"novel/admin_userlistWAP400.aspx?{q}{Key("超管书评")}")));
 
         // 回复 of the other site's book: its 审核通过 and 设为待审 change that site's comment
-        string comments = site.Get(Link(site.Get(Link(books, "回复")), "审核通过"));
+        string comments = site.Get(SiteFixture.Link(site.Get(SiteFixture.Link(books, "回复")), "审核通过"));
         Assert.Equal(1, site.Num("select count(*) from wap_novel_comments where bookid=@id and ischeck=0", "@id", b.Id));
-        site.Get(Link(comments, "设为待审"));
+        site.Get(SiteFixture.Link(comments, "设为待审"));
         Assert.Equal(0, site.Num("select count(*) from wap_novel_comments where bookid=@id and ischeck=0", "@id", b.Id));
         // a site manager's review changes only his own site's comments
         site.Get($"novel/admin_userlistWAP4.aspx?siteid=1&classid=0&sid=sid01&action=gocheck&state=0&id={b.Comments[0]}");

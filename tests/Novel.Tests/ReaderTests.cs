@@ -66,8 +66,8 @@ public class ReaderTests(SiteFixture site)
         try
         {
             string page2 = site.Get($"novel/book_listsect.aspx?{Book1}&page=2");
-            string chapter = site.Get(Link(page2, "book_view.aspx"));
-            Assert.Equal(Sections(page2), Sections(site.Get(Link(chapter, "book_listsect.aspx"))));
+            string chapter = site.Get(SiteFixture.Link(page2, "book_view.aspx"));
+            Assert.Equal(Sections(page2), Sections(site.Get(SiteFixture.Link(chapter, "book_listsect.aspx"))));
         }
         finally
         {
@@ -76,9 +76,6 @@ public class ReaderTests(SiteFixture site)
     }
 
     private static string Sections(string html) => Regex.Match(html, "<ul class=\"sections\">.*?</ul>", RegexOptions.Singleline).Value;
-
-    private static string Link(string html, string page) =>
-        new Uri(WebUtility.HtmlDecode(Regex.Match(html, "href=\"([^\"]*" + page + "[^\"]*)\"").Groups[1].Value)).PathAndQuery.TrimStart('/');
 
     [Fact]
     public void ChapterReadsPageByPageWithNeighboursAndComments()
@@ -117,7 +114,7 @@ public class ReaderTests(SiteFixture site)
         using var browser = new HttpClient { BaseAddress = site.Address };
         string offer = browser.GetStringAsync(url + "&sid=sid03").Result;
         Assert.DoesNotContain("传说东海的最深处", offer);
-        Assert.Contains("传说东海的最深处", browser.GetStringAsync(Link(offer, "buy=yes")).Result);
+        Assert.Contains("传说东海的最深处", browser.GetStringAsync(SiteFixture.Link(offer, "buy=yes")).Result);
         Assert.Contains("传说东海的最深处", site.Get(url + "&sid=sid03")); // bought: no second charge
         Assert.Equal(money - 10, site.Num("select money from [user] where userid=3"));
         Assert.Equal(1, site.Num("select count(*) from wap_bankLog where userid=3 and money=-10 and remark='阅读小说[6]'"));

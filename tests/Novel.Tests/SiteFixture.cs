@@ -86,6 +86,14 @@ public sealed class SiteFixture : IDisposable
         return fields;
     }
 
+    /// <summary>A link of the page (by its text or a part of its address) as a path below the site root.</summary>
+    public static string Link(string html, string pattern)
+    {
+        Match m = Regex.Match(html, "href=\"([^\"]*)\">" + pattern + "<|href=\"([^\"]*" + pattern + "[^\"]*)\"");
+        Assert.True(m.Success, html);
+        return new Uri(WebUtility.HtmlDecode(m.Groups[1].Value + m.Groups[2].Value)).PathAndQuery.TrimStart('/');
+    }
+
     private static string Attr(string tag, string name)
     {
         Match m = Regex.Match(tag, "\\s" + name + "=\"([^\"]*)\"", RegexOptions.IgnoreCase);
