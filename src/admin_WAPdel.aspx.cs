@@ -34,7 +34,7 @@ namespace BralaRia.WebSite.novel
                 {
                     wap_novel_BLL bll = new wap_novel_BLL(InstanceName);
                     wap_novel_Model vo = bll.GetModel(long.Parse(id));
-                    if (vo.book_img != "")
+                    if (vo.book_img != "" && vo.siteid.ToString() == siteid)
                     {
                         try
                         {

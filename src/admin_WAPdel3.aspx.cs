@@ -40,7 +40,7 @@ namespace BralaRia.WebSite.novel
                     wap_novel_sections_BLL sectionBll = new wap_novel_sections_BLL(InstanceName);
                     wap_novel_sections_Model ssvo = sectionBll.GetModel(long.Parse(id));
                     string fullfilename = Server.MapPath(ssvo.ContentURL);
-                    if (System.IO.File.Exists(fullfilename))
+                    if (ssvo.Siteid.ToString() == siteid && System.IO.File.Exists(fullfilename))
                     {
                         System.IO.File.Delete(fullfilename);
                     }

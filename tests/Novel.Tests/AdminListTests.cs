@@ -191,6 +191,19 @@ public class AdminListTests(SiteFixture site)
     }
 
     [Fact]
+    public void DeletionLeavesTheFilesOfAnotherSite()
+    {
+        var (s, sid) = NewSite();
+        var (other, _) = NewSite();
+        Book b = NewBook(other, "他站书");
+        ConfirmThenDelete($"novel/admin_WAPdel3.aspx?siteid={s}&classid=0&bookid={b.Id}&id={b.Sections[0]}&sid={sid}");
+        ConfirmThenDelete($"novel/admin_WAPdel.aspx?siteid={s}&classid=0&id={b.Id}&sid={sid}");
+        Assert.True(FileLeft(b.Files[1]), "chapter file");
+        Assert.True(FileLeft(b.Files[0]), "cover");
+        Assert.Equal(1, site.Num("select count(*) from wap_novel where id=@id", "@id", b.Id));
+    }
+
+    [Fact]
     public void VolumeDeletionTakesTheVolumeOnly()
     {
         foreach (string page in new[] { "admin_WAPdel2", "admin_WAPdel200" })
