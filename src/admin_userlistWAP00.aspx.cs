@@ -106,7 +106,7 @@ namespace BralaRia.WebSite.novel
                 linkTOP = WapTool.GetPageLinkShowTOP(ver, lang, total, pageSize, CurrentPage, linkURL);
                 linkURL = WapTool.GetPageLink(ver, lang, total, pageSize, CurrentPage, linkURL);
                 //把此内容总数更新进去
-                if (CurrentPage == 1)
+                if (CurrentPage == 1 && key.Trim() == "" && GetRequestValue("getTotal") == "")
                 {
                     if (classVo.total != total)
                     {

@@ -121,7 +121,7 @@ namespace BralaRia.WebSite.novel
                 linkURL = WapTool.GetPageLink(ver, lang, total, pageSize, CurrentPage, linkURL);
                 if (CurrentPage == 1)
                 {
-                    if (bookid != "0")
+                    if (bookid != "0" && key.Trim() == "" && base.GetRequestValue("getTotal") == "")
                     {
                         MainBll.UpdateSQL("update wap_novel set volumenum=" + total + " where id=" + bookid);
                     }

@@ -136,7 +136,7 @@ namespace BralaRia.WebSite.novel
                 //由于删除，需要重从计算书评的数量
                 if (CurrentPage == 1)
                 {
-                    if (bookid != "0")
+                    if (bookid != "0" && key.Trim() == "" && GetRequestValue("getTotal") == "")
                     {
                         MainBll.UpdateSQL("update wap_novel set book_re=" + total + " where id=" + bookid);
                     }

@@ -145,7 +145,7 @@ namespace BralaRia.WebSite.novel
 
                     if (CurrentPage == 1)
                     {
-                        if (bookid != "0")
+                        if (bookid != "0" && key.Trim() == "" && GetRequestValue("getTotal") == "")
                         {
                             MainBll.UpdateSQL("update wap_novel set book_re=" + total + " where id=" + bookid);
                         }

@@ -110,7 +110,7 @@ namespace BralaRia.WebSite.novel {
                 #endregion
 
                 if (CurrentPage == 1) {
-                    if (bookid != "0")
+                    if (bookid != "0" && key.Trim() == "" && this.GetRequestValue("getTotal") == "")
                     {
                         MainBll.UpdateSQL("update wap_novel set volumenum=" + total + " where id=" + bookid);
                     }

@@ -79,6 +79,18 @@ public class AdminListTests(SiteFixture site)
     }
 
     [Fact]
+    public void SearchOrPagedFirstPageKeepsTheBooksChapterCount()
+    {
+        var (s, sid) = NewSite();
+        Book b = NewBook(s, "章数书");
+        string url = $"novel/admin_userlistWAP3.aspx?siteid={s}&classid=0&bookid={b.Id}&sid={sid}";
+        site.Get(url);
+        site.Get(url + Key("章2"));
+        site.Get(url + "&getTotal=5");
+        Assert.Equal(2, site.Num("select sectionsnum from wap_novel where id=@id", "@id", b.Id));
+    }
+
+    [Fact]
     public void SuperListsReachEverySite()
     {
         var (s, _) = NewSite();
