@@ -101,7 +101,7 @@ namespace BralaRia.WebSite.novel
                 }
                 CurrentPage = WapTool.CheckCurrpage(total, pageSize, CurrentPage);
                 index = pageSize * (CurrentPage - 1);
-                linkURL = http_start + "novel/admin_userlistWAP00.aspx?action=class&amp;siteid=" + siteid + "&amp;classid=" + classid + "&amp;key=" + HttpUtility.UrlEncode(key) + "&amp;getTotal=" + total;
+                linkURL = http_start + "novel/admin_userlistWAP00.aspx?action=class&amp;siteid=" + siteid + "&amp;classid=" + classid + "&amp;key=" + HttpUtility.UrlEncode(key) + "&amp;tositeid=" + tositeid + "&amp;getTotal=" + total;
 
                 linkTOP = WapTool.GetPageLinkShowTOP(ver, lang, total, pageSize, CurrentPage, linkURL);
                 linkURL = WapTool.GetPageLink(ver, lang, total, pageSize, CurrentPage, linkURL);

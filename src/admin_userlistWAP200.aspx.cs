@@ -116,6 +116,7 @@ namespace BralaRia.WebSite.novel
                     + "&amp;classid=" + classid
                     + "&amp;bookid=" + bookid
                     + "&amp;key=" + HttpUtility.UrlEncode(key)
+                    + "&amp;tositeid=" + tositeid
                     + "&amp;getTotal=" + total + "";
                 linkTOP = WapTool.GetPageLinkShowTOP(ver, lang, total, pageSize, CurrentPage, linkURL);
                 linkURL = WapTool.GetPageLink(ver, lang, total, pageSize, CurrentPage, linkURL);

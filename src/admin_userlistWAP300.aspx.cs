@@ -119,7 +119,7 @@ namespace BralaRia.WebSite.novel
                 }
                 CurrentPage = WapTool.CheckCurrpage(total, pageSize, CurrentPage);//当前页数
                 index = pageSize * (CurrentPage - 1);//当前记录，主要用于继续
-                linkURL = http_start + "novel/admin_userlistWAP300.aspx?action=class&amp;siteid=" + siteid + "&amp;classid=" + classid + "&amp;bookid=" + bookid + "&amp;key=" + System.Web.HttpUtility.UrlEncode(key) + "&amp;getTotal=" + total;
+                linkURL = http_start + "novel/admin_userlistWAP300.aspx?action=class&amp;siteid=" + siteid + "&amp;classid=" + classid + "&amp;bookid=" + bookid + "&amp;key=" + System.Web.HttpUtility.UrlEncode(key) + "&amp;tositeid=" + tositeid + "&amp;getTotal=" + total;
                 linkTOP = WapTool.GetPageLinkShowTOP(ver, lang, total, pageSize, CurrentPage, linkURL);//WAP标准分页样式上
                 linkURL = WapTool.GetPageLink(ver, lang, total, pageSize, CurrentPage, linkURL);//WAP标准分页样式下
                 listVo = logic.GetListVo(pageSize, CurrentPage, condition, "*",

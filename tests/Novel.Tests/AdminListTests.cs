@@ -91,6 +91,19 @@ public class AdminListTests(SiteFixture site)
     }
 
     [Fact]
+    public void SuperChapterListKeepsTheSiteFilterOnTheNextPage()
+    {
+        var (s, _) = NewSite();
+        Book b = NewBook(s, "筛站书");
+        for (int i = 0; i < 9; i++) site.Exec("insert into wap_novel_sections (Siteid,BookId,VolumeId,SectionTitle) values (@s,@book,@vol,'筛站书章')", "@s", s, "@book", b.Id, "@vol", b.Volume);
+        string first = site.Get($"novel/admin_userlistWAP300.aspx?siteid={s}&classid=0&tositeid={s}&sid=sid00");
+        Assert.Equal(10, Items(first));
+        string second = site.Get(SiteFixture.Link(first, "下一页"));
+        Assert.Equal(1, Items(second));
+        Assert.Contains("筛站书章", second);
+    }
+
+    [Fact]
     public void SuperListsReachEverySite()
     {
         var (s, _) = NewSite();
