@@ -74,7 +74,7 @@ namespace BralaRia.WebSite.novel
             {
                 //得到类别信息
                 classVo.classname = "审核 "+classVo.classname+":" + key;
-                condition = "  book_classid=" + classid + " ";
+                condition += " and book_classid=" + classid + " ";
             }
             if (key.Trim() != "")
             {
