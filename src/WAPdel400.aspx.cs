@@ -37,7 +37,7 @@ namespace BralaRia.WebSite.novel
                 {
                     BralaRia.ClassManager.Model.wap_novel_comments_Model cvo = new BralaRia.ClassManager.BLL.wap_novel_comments_BLL(InstanceName).GetModel(long.Parse(id));
                     MainBll.UpdateSQL("delete from [wap_novel_comments] where id=" + long.Parse(id));
-                    MainBll.UpdateSQL("update [wap_novel] set book_re=book_re-1 where id=" + long.Parse(bookid));
+                    MainBll.UpdateSQL("update [wap_novel] set book_re=book_re-1 where id=" + cvo.bookId);
                     MainBll.UpdateSQL("update [wap_novel_sections] set book_re=book_re-1 where sectionid=" + cvo.sectionId);
                     INFO = "OK";
                 }

@@ -30,7 +30,7 @@ namespace BralaRia.WebSite.novel
                 {
                     wap_novel_comments_Model cvo = new wap_novel_comments_BLL(InstanceName).GetModel(long.Parse(id));
                     MainBll.UpdateSQL("delete from [wap_novel_comments] where id=" + long.Parse(id) + " and siteid=" + siteid);
-                    MainBll.UpdateSQL("update [wap_novel] set book_re=book_re-1 where id=" + long.Parse(bookid) + " and siteid=" + siteid);
+                    MainBll.UpdateSQL("update [wap_novel] set book_re=book_re-1 where id=" + cvo.bookId + " and siteid=" + siteid);
                     MainBll.UpdateSQL("update [wap_novel_sections] set book_re=book_re-1 where sectionid=" + cvo.sectionId + " and siteid=" + siteid);
 
                     INFO = "OK";
