@@ -41,10 +41,9 @@ namespace BralaRia.WebSite.novel
             #endregion
 
             DateTime pagestarttime = DateTime.Now;
+            CheckManagerLvl("03");//判断是否为管理员及其它权限
             if (!Page.IsPostBack)
             {
-                CheckManagerLvl("03");//判断是否为管理员及其它权限
-
                 #region 绑定数据
                 bindData();
                 #endregion

@@ -43,10 +43,10 @@ namespace BralaRia.WebSite.novel
         {
             DateTime s_time = DateTime.Now;
 
+            CheckManagerLvl("03");
             if (!Page.IsPostBack)
             {
 
-                CheckManagerLvl("03");
                 LoadTree();
                 bindData();
 

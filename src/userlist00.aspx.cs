@@ -34,10 +34,9 @@ namespace BralaRia.WebSite.novel
         {
             DateTime pagestarttime = DateTime.Now;
 
+            CheckManagerLvl("00");//判断是否为管理员及其它权限
             if (!Page.IsPostBack)
             {
-                CheckManagerLvl("00");//判断是否为管理员及其它权限
-
                 #region 绑定数据
                 bindData();
                 #endregion

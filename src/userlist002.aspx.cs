@@ -47,11 +47,10 @@ namespace BralaRia.WebSite.novel
             TextBox4.Text = bookid;
 
             DateTime dtl_start = DateTime.Now;
+            //添加用户管理员权限认证
+            CheckManagerLvl("00");
             if (!Page.IsPostBack)
             {
-                //添加用户管理员权限认证
-                CheckManagerLvl("00");
-
                 //绑定DataGrid
                 bindData();
             }

@@ -196,6 +196,19 @@ public class GridTests(SiteFixture site)
     }
 
     [Fact]
+    public void BookAndVolumeGridsAskTheirLevelOnPostbacksToo()
+    {
+        Data d = NewSite();
+        foreach (Grid g in Grids[..4])
+        {
+            long id = d.Rows[g.Table][1];
+            var form = new Dictionary<string, string> { ["__EVENTTARGET"] = "", ["CommandType"] = "del", ["hidHangBiaoShis"] = id.ToString() };
+            Assert.Contains(Denied, site.Post(Url(g, d, d.Sid[g.Super ? "01" : "02"]), form));
+            Assert.True(site.Num($"select count(*) from {g.Table} where {g.Key}=@id", "@id", id) == 1, g.Page);
+        }
+    }
+
+    [Fact]
     public void SaverankStoresTheRanksOfTheTickedChapters()
     {
         Data d = NewSite();
