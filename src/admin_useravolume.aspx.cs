@@ -37,7 +37,7 @@ namespace BralaRia.WebSite.novel
             #region 获取参数
             classid = GetRequestValue("classid");
             bookid = GetRequestValue("bookid");
-            TextBox4.Text = bookid;
+            if (!Page.IsPostBack) TextBox4.Text = bookid;
             #endregion
 
             DateTime pagestarttime = DateTime.Now;
@@ -212,7 +212,7 @@ namespace BralaRia.WebSite.novel
         {
             strWhere = " siteid=" + SiteId;
 
-            if ((TextBox4.Text.Trim() != "") && (TextBox4.Text.Trim() != "0"))
+            if ((TextBox4.Text.Trim() != "") && (TextBox4.Text.Trim() != "0") && WapTool.IsNumeric(TextBox4.Text.Trim()))
             {
                 bookid = TextBox4.Text.Trim();
                 strWhere = strWhere + " and bookid = " + long.Parse(TextBox4.Text.Trim());

@@ -44,7 +44,7 @@ namespace BralaRia.WebSite.novel
         {
             classid = GetRequestValue("classid");
             bookid = GetRequestValue("bookid");
-            TextBox4.Text = bookid;
+            if (!Page.IsPostBack) TextBox4.Text = bookid;
 
             DateTime dtl_start = DateTime.Now;
             //添加用户管理员权限认证

@@ -209,6 +209,20 @@ public class GridTests(SiteFixture site)
     }
 
     [Fact]
+    public void VolumeSearchTakesTheBookIdTyped()
+    {
+        Data d = NewSite();
+        long[] books = d.Rows["wap_novel"];
+        site.Exec("update wap_novel_volume set BookId=@b where VolumeId=@v", "@b", books[1], "@v", d.Rows["wap_novel_volume"][1]);
+        foreach (Grid g in Grids[2..4])
+        {
+            string url = Url(g, d), html = site.Get(url);
+            Assert.Equal("a", Shown(html, d));
+            Assert.True(Shown(Postback(url, html, ("TextBox4", books[1].ToString()), ("bt_DoSearch", "搜索")), d) == "b", g.Page);
+        }
+    }
+
+    [Fact]
     public void SaverankStoresTheRanksOfTheTickedChapters()
     {
         Data d = NewSite();
