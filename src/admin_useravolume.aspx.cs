@@ -150,6 +150,7 @@ namespace BralaRia.WebSite.novel
                 strIDArray = HangBiaoShi.Split(sp);
                 if (strIDArray != null && strIDArray.Length > 0)
                 {
+                    SqlConnection con = null;
                     try
                     {
                         for (int i = 0; i < strIDArray.Length; i++)
@@ -157,7 +158,7 @@ namespace BralaRia.WebSite.novel
                             wap_novel_volume_Model model = (wap_novel_volume_Model)newsBLL.GetModel(long.Parse(strIDArray[i].ToString()));
                             if (model.SiteId.ToString() != SiteId) Response.End();
                             newsBLL.Delete(Convert.ToInt64(strIDArray[i].ToString()));
-                            SqlConnection con = new SqlConnection(PubConstant.GetConnectionString(InstanceName)); //实例化连接对象
+                            con = new SqlConnection(PubConstant.GetConnectionString(InstanceName)); //实例化连接对象
                             SqlCommand cmd = new SqlCommand("delete from wap_novel_volume where VolumeID=@volumeid", con);
                             cmd.Parameters.AddWithValue("@volumeid", Convert.ToInt64(strIDArray[i].ToString()));
                             //实例化命令对象
@@ -172,6 +173,7 @@ namespace BralaRia.WebSite.novel
                     }
                     finally
                     {
+                        if (con != null) con.Close();
                     }
                     MessageBox.Show(this, "删除成功！");
                     bindData();
@@ -353,7 +355,7 @@ namespace BralaRia.WebSite.novel
                 strIDArray = HangBiaoShi.Split(sp);
                 if (strIDArray != null && strIDArray.Length > 0)
                 {
-                    SqlConnection con;
+                    SqlConnection con = null;
                     try
                     {
                         con = new SqlConnection(BralaRia.ClassManager.PubConstant.GetConnectionString(InstanceName)); //实例化连接对象
@@ -376,6 +378,7 @@ namespace BralaRia.WebSite.novel
                     }
                     finally
                     {
+                        if (con != null) con.Close();
                     }
                     bindData();
                 }
@@ -395,7 +398,7 @@ namespace BralaRia.WebSite.novel
                     return "";
                 }
             }
-            SqlConnection con;
+            SqlConnection con = null;
             string strResult = "";
             string HangBiaoShi = GetRequestValue("hidHangBiaoShis");
             if (HangBiaoShi != "")
@@ -425,6 +428,7 @@ namespace BralaRia.WebSite.novel
                     }
                     finally
                     {
+                        if (con != null) con.Close();
                     }
                     bindData();
                 }

@@ -173,6 +173,7 @@ namespace BralaRia.WebSite.novel
                 string[] arr = CurrentSelectedHangBiaoShis.Split(',');
                 if (arr != null && arr.Length > 0)
                 {
+                    SqlConnection conn = null;
                     try
                     {
                         for (int i = 0; i < arr.Length; i++)
@@ -182,7 +183,7 @@ namespace BralaRia.WebSite.novel
                                 Response.End();
                             bll.Delete(Convert.ToInt64(arr[i].ToString()));
                             //顺便删除目录信息
-                            SqlConnection conn = new SqlConnection(BralaRia.ClassManager.PubConstant.GetConnectionString(InstanceName));
+                            conn = new SqlConnection(BralaRia.ClassManager.PubConstant.GetConnectionString(InstanceName));
                             SqlCommand mycomm = new SqlCommand("delete from wap_novel_sections where bookid=@bookid;delete from wap_novel_volume where bookid=@bookid;delete from wap_novel_comments where bookid=@bookid", conn);
                             mycomm.Parameters.AddWithValue("@bookid", Convert.ToInt64(arr[i].ToString()));
                             conn.Open();
@@ -198,7 +199,7 @@ namespace BralaRia.WebSite.novel
                     }
                     finally
                     {
-
+                        if (conn != null) conn.Close();
                     }
 
                     MessageBox.Show(this, "删除成功！");
@@ -273,7 +274,7 @@ namespace BralaRia.WebSite.novel
                         info = "没有更新到数据！";
                     }
                 }
-
+                conn.Close();
             }
             bindData();
             if (info != "")
@@ -428,9 +429,10 @@ namespace BralaRia.WebSite.novel
                 string[] arr = CurrentSelectedHangBiaoShis.Split(',');
                 if (arr != null && arr.Length > 0)
                 {
+                    SqlConnection conn = null;
                     try
                     {
-                        SqlConnection conn = new SqlConnection(BralaRia.ClassManager.PubConstant.GetConnectionString(InstanceName));
+                        conn = new SqlConnection(BralaRia.ClassManager.PubConstant.GetConnectionString(InstanceName));
                         conn.Open();
                         for (int i = 0; i < arr.Length; i++)
                         {
@@ -448,7 +450,7 @@ namespace BralaRia.WebSite.novel
                     }
                     finally
                     {
-
+                        if (conn != null) conn.Close();
                     }
                 }
                 bindData();
@@ -477,9 +479,10 @@ namespace BralaRia.WebSite.novel
                 string[] arr = CurrentSelectedHangBiaoShis.Split(',');
                 if (arr != null && arr.Length > 0)
                 {
+                    SqlConnection conn = null;
                     try
                     {
-                        SqlConnection conn = new SqlConnection(BralaRia.ClassManager.PubConstant.GetConnectionString(InstanceName));
+                        conn = new SqlConnection(BralaRia.ClassManager.PubConstant.GetConnectionString(InstanceName));
                         conn.Open();
                         for (int i = 0; i < arr.Length; i++)
                         {
@@ -497,7 +500,7 @@ namespace BralaRia.WebSite.novel
                     }
                     finally
                     {
-
+                        if (conn != null) conn.Close();
                     }
                 }
                 bindData();

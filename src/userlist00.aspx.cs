@@ -151,13 +151,14 @@ namespace BralaRia.WebSite.novel
                 strIDArray = HangBiaoShi.Split(sp);
                 if (strIDArray != null && strIDArray.Length > 0)
                 {
+                    SqlConnection con = null;
                     try
                     {
                         for (int i = 0; i < strIDArray.Length; i++)
                         {
                             wap_novel_Model model = (wap_novel_Model)newsBLL.GetModel(long.Parse(strIDArray[i].ToString()));
                             newsBLL.Delete(Convert.ToInt64(strIDArray[i].ToString()));
-                            SqlConnection con = new SqlConnection(PubConstant.GetConnectionString(InstanceName)); //实例化连接对象
+                            con = new SqlConnection(PubConstant.GetConnectionString(InstanceName)); //实例化连接对象
                             SqlCommand cmd = new SqlCommand("delete from wap_novel_sections where bookid=@bookid;delete from wap_novel_volume where bookid=@bookid;delete from wap_novel_comments where bookid=@bookid", con);
                             cmd.Parameters.AddWithValue("@bookid", Convert.ToInt64(strIDArray[i].ToString()));
                             //实例化命令对象
@@ -172,6 +173,7 @@ namespace BralaRia.WebSite.novel
                     }
                     finally
                     {
+                        if (con != null) con.Close();
                     }
                     MessageBox.Show(this, "删除成功！");
                     bindData();
@@ -360,7 +362,7 @@ namespace BralaRia.WebSite.novel
                 strIDArray = HangBiaoShi.Split(sp);
                 if (strIDArray != null && strIDArray.Length > 0)
                 {
-                    SqlConnection con;
+                    SqlConnection con = null;
                     try
                     {
                         con = new SqlConnection(BralaRia.ClassManager.PubConstant.GetConnectionString(InstanceName)); //实例化连接对象
@@ -383,6 +385,7 @@ namespace BralaRia.WebSite.novel
                     }
                     finally
                     {
+                        if (con != null) con.Close();
                     }
                     bindData();
                 }
@@ -402,7 +405,7 @@ namespace BralaRia.WebSite.novel
                     return "";
                 }
             }
-            SqlConnection con;
+            SqlConnection con = null;
             string strResult = "";
             string HangBiaoShi = GetRequestValue("hidHangBiaoShis");
             if (HangBiaoShi != "")
@@ -432,6 +435,7 @@ namespace BralaRia.WebSite.novel
                     }
                     finally
                     {
+                        if (con != null) con.Close();
                     }
                     bindData();
                 }
