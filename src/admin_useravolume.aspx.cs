@@ -175,7 +175,7 @@ namespace BralaRia.WebSite.novel
                     {
                         if (con != null) con.Close();
                     }
-                    MessageBox.Show(this, "删除成功！");
+                    MessageBox.Show(this, strResult == "" ? "删除成功！" : strResult);
                     bindData();
                 }
             }

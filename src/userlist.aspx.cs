@@ -202,7 +202,7 @@ namespace BralaRia.WebSite.novel
                         if (conn != null) conn.Close();
                     }
 
-                    MessageBox.Show(this, "删除成功！");
+                    MessageBox.Show(this, Err == "" ? "删除成功！" : Err);
                     bindData();
                 }
             }

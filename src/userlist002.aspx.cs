@@ -184,7 +184,7 @@ namespace BralaRia.WebSite.novel
                     	//有异常，写入错误提示
                         sReturn = e.Message;
                     }
-                    MessageBox.Show(this, "删除成功！");
+                    MessageBox.Show(this, sReturn == "" ? "删除成功！" : sReturn);
                     bindData();
                 }
             }
