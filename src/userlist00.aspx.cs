@@ -84,7 +84,7 @@ namespace BralaRia.WebSite.novel
             {
                 strWhere = " 1=1 ";
 
-                if (TextBox1.Text.Trim() != "")
+                if (TextBox1.Text.Trim() != "" && WapTool.IsNumeric(TextBox1.Text.Trim()))
                 {
                     strWhere = strWhere + " and siteid = " + long.Parse(TextBox1.Text.Trim());
                 }
@@ -213,7 +213,7 @@ namespace BralaRia.WebSite.novel
         protected void bt_DoSearch_Click(object sender, EventArgs e)
         {
             strWhere = " 1=1 ";
-            if (TextBox1.Text.Trim() != "")
+            if (TextBox1.Text.Trim() != "" && WapTool.IsNumeric(TextBox1.Text.Trim()))
             {
                 strWhere = strWhere + " and siteid = " + long.Parse(TextBox1.Text.Trim());
             }
@@ -221,7 +221,7 @@ namespace BralaRia.WebSite.novel
             {
                 strWhere = strWhere + " and ischeck = " + long.Parse(DropDownList1.SelectedValue.Trim());
             }
-            if ((TextBox4.Text.Trim() != "") && (TextBox4.Text.Trim() != "0"))
+            if ((TextBox4.Text.Trim() != "") && (TextBox4.Text.Trim() != "0") && WapTool.IsNumeric(TextBox4.Text.Trim()))
             {
                 classid = TextBox4.Text.Trim();
                 strWhere = strWhere + " and book_classid = " + long.Parse(TextBox4.Text.Trim());
