@@ -37,14 +37,13 @@ namespace BralaRia.WebSite.novel
             #region 获取参数
             classid = GetRequestValue("classid");
             bookid = GetRequestValue("bookid");
-            TextBox4.Text = bookid;
+            if (!Page.IsPostBack) TextBox4.Text = bookid;
             #endregion
 
             DateTime pagestarttime = DateTime.Now;
+            CheckManagerLvl("03");//判断是否为管理员及其它权限
             if (!Page.IsPostBack)
             {
-                CheckManagerLvl("03");//判断是否为管理员及其它权限
-
                 #region 绑定数据
                 bindData();
                 #endregion
@@ -151,6 +150,7 @@ namespace BralaRia.WebSite.novel
                 strIDArray = HangBiaoShi.Split(sp);
                 if (strIDArray != null && strIDArray.Length > 0)
                 {
+                    SqlConnection con = null;
                     try
                     {
                         for (int i = 0; i < strIDArray.Length; i++)
@@ -158,7 +158,7 @@ namespace BralaRia.WebSite.novel
                             wap_novel_volume_Model model = (wap_novel_volume_Model)newsBLL.GetModel(long.Parse(strIDArray[i].ToString()));
                             if (model.SiteId.ToString() != SiteId) Response.End();
                             newsBLL.Delete(Convert.ToInt64(strIDArray[i].ToString()));
-                            SqlConnection con = new SqlConnection(PubConstant.GetConnectionString(InstanceName)); //实例化连接对象
+                            con = new SqlConnection(PubConstant.GetConnectionString(InstanceName)); //实例化连接对象
                             SqlCommand cmd = new SqlCommand("delete from wap_novel_volume where VolumeID=@volumeid", con);
                             cmd.Parameters.AddWithValue("@volumeid", Convert.ToInt64(strIDArray[i].ToString()));
                             //实例化命令对象
@@ -173,8 +173,9 @@ namespace BralaRia.WebSite.novel
                     }
                     finally
                     {
+                        if (con != null) con.Close();
                     }
-                    MessageBox.Show(this, "删除成功！");
+                    MessageBox.Show(this, strResult == "" ? "删除成功！" : strResult);
                     bindData();
                 }
             }
@@ -213,7 +214,7 @@ namespace BralaRia.WebSite.novel
         {
             strWhere = " siteid=" + SiteId;
 
-            if ((TextBox4.Text.Trim() != "") && (TextBox4.Text.Trim() != "0"))
+            if ((TextBox4.Text.Trim() != "") && (TextBox4.Text.Trim() != "0") && WapTool.IsNumeric(TextBox4.Text.Trim()))
             {
                 bookid = TextBox4.Text.Trim();
                 strWhere = strWhere + " and bookid = " + long.Parse(TextBox4.Text.Trim());
@@ -354,7 +355,7 @@ namespace BralaRia.WebSite.novel
                 strIDArray = HangBiaoShi.Split(sp);
                 if (strIDArray != null && strIDArray.Length > 0)
                 {
-                    SqlConnection con;
+                    SqlConnection con = null;
                     try
                     {
                         con = new SqlConnection(BralaRia.ClassManager.PubConstant.GetConnectionString(InstanceName)); //实例化连接对象
@@ -377,6 +378,7 @@ namespace BralaRia.WebSite.novel
                     }
                     finally
                     {
+                        if (con != null) con.Close();
                     }
                     bindData();
                 }
@@ -396,7 +398,7 @@ namespace BralaRia.WebSite.novel
                     return "";
                 }
             }
-            SqlConnection con;
+            SqlConnection con = null;
             string strResult = "";
             string HangBiaoShi = GetRequestValue("hidHangBiaoShis");
             if (HangBiaoShi != "")
@@ -426,6 +428,7 @@ namespace BralaRia.WebSite.novel
                     }
                     finally
                     {
+                        if (con != null) con.Close();
                     }
                     bindData();
                 }

@@ -34,10 +34,9 @@ namespace BralaRia.WebSite.novel
         {
             DateTime pagestarttime = DateTime.Now;
 
+            CheckManagerLvl("00");//判断是否为管理员及其它权限
             if (!Page.IsPostBack)
             {
-                CheckManagerLvl("00");//判断是否为管理员及其它权限
-
                 #region 绑定数据
                 bindData();
                 #endregion
@@ -85,7 +84,7 @@ namespace BralaRia.WebSite.novel
             {
                 strWhere = " 1=1 ";
 
-                if (TextBox1.Text.Trim() != "")
+                if (TextBox1.Text.Trim() != "" && WapTool.IsNumeric(TextBox1.Text.Trim()))
                 {
                     strWhere = strWhere + " and siteid = " + long.Parse(TextBox1.Text.Trim());
                 }
@@ -152,13 +151,14 @@ namespace BralaRia.WebSite.novel
                 strIDArray = HangBiaoShi.Split(sp);
                 if (strIDArray != null && strIDArray.Length > 0)
                 {
+                    SqlConnection con = null;
                     try
                     {
                         for (int i = 0; i < strIDArray.Length; i++)
                         {
                             wap_novel_Model model = (wap_novel_Model)newsBLL.GetModel(long.Parse(strIDArray[i].ToString()));
                             newsBLL.Delete(Convert.ToInt64(strIDArray[i].ToString()));
-                            SqlConnection con = new SqlConnection(PubConstant.GetConnectionString(InstanceName)); //实例化连接对象
+                            con = new SqlConnection(PubConstant.GetConnectionString(InstanceName)); //实例化连接对象
                             SqlCommand cmd = new SqlCommand("delete from wap_novel_sections where bookid=@bookid;delete from wap_novel_volume where bookid=@bookid;delete from wap_novel_comments where bookid=@bookid", con);
                             cmd.Parameters.AddWithValue("@bookid", Convert.ToInt64(strIDArray[i].ToString()));
                             //实例化命令对象
@@ -173,8 +173,9 @@ namespace BralaRia.WebSite.novel
                     }
                     finally
                     {
+                        if (con != null) con.Close();
                     }
-                    MessageBox.Show(this, "删除成功！");
+                    MessageBox.Show(this, strResult == "" ? "删除成功！" : strResult);
                     bindData();
                 }
             }
@@ -212,7 +213,7 @@ namespace BralaRia.WebSite.novel
         protected void bt_DoSearch_Click(object sender, EventArgs e)
         {
             strWhere = " 1=1 ";
-            if (TextBox1.Text.Trim() != "")
+            if (TextBox1.Text.Trim() != "" && WapTool.IsNumeric(TextBox1.Text.Trim()))
             {
                 strWhere = strWhere + " and siteid = " + long.Parse(TextBox1.Text.Trim());
             }
@@ -220,7 +221,7 @@ namespace BralaRia.WebSite.novel
             {
                 strWhere = strWhere + " and ischeck = " + long.Parse(DropDownList1.SelectedValue.Trim());
             }
-            if ((TextBox4.Text.Trim() != "") && (TextBox4.Text.Trim() != "0"))
+            if ((TextBox4.Text.Trim() != "") && (TextBox4.Text.Trim() != "0") && WapTool.IsNumeric(TextBox4.Text.Trim()))
             {
                 classid = TextBox4.Text.Trim();
                 strWhere = strWhere + " and book_classid = " + long.Parse(TextBox4.Text.Trim());
@@ -361,7 +362,7 @@ namespace BralaRia.WebSite.novel
                 strIDArray = HangBiaoShi.Split(sp);
                 if (strIDArray != null && strIDArray.Length > 0)
                 {
-                    SqlConnection con;
+                    SqlConnection con = null;
                     try
                     {
                         con = new SqlConnection(BralaRia.ClassManager.PubConstant.GetConnectionString(InstanceName)); //实例化连接对象
@@ -384,6 +385,7 @@ namespace BralaRia.WebSite.novel
                     }
                     finally
                     {
+                        if (con != null) con.Close();
                     }
                     bindData();
                 }
@@ -403,7 +405,7 @@ namespace BralaRia.WebSite.novel
                     return "";
                 }
             }
-            SqlConnection con;
+            SqlConnection con = null;
             string strResult = "";
             string HangBiaoShi = GetRequestValue("hidHangBiaoShis");
             if (HangBiaoShi != "")
@@ -433,6 +435,7 @@ namespace BralaRia.WebSite.novel
                     }
                     finally
                     {
+                        if (con != null) con.Close();
                     }
                     bindData();
                 }

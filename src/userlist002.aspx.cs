@@ -44,14 +44,13 @@ namespace BralaRia.WebSite.novel
         {
             classid = GetRequestValue("classid");
             bookid = GetRequestValue("bookid");
-            TextBox4.Text = bookid;
+            if (!Page.IsPostBack) TextBox4.Text = bookid;
 
             DateTime dtl_start = DateTime.Now;
+            //添加用户管理员权限认证
+            CheckManagerLvl("00");
             if (!Page.IsPostBack)
             {
-                //添加用户管理员权限认证
-                CheckManagerLvl("00");
-
                 //绑定DataGrid
                 bindData();
             }
@@ -185,7 +184,7 @@ namespace BralaRia.WebSite.novel
                     	//有异常，写入错误提示
                         sReturn = e.Message;
                     }
-                    MessageBox.Show(this, "删除成功！");
+                    MessageBox.Show(this, sReturn == "" ? "删除成功！" : sReturn);
                     bindData();
                 }
             }
