@@ -190,6 +190,9 @@ public class ReaderTests(SiteFixture site)
         Assert.Contains("bbs/myfav.aspx?siteid=1", response.Headers.Location.ToString());
         Assert.Equal(1, site.Num("select count(*) from favdetail where userid=4 and url like 'novel/book_view.aspx?siteid=1&amp;%vpage=905%'"));
         Assert.Equal(collected + 1, site.Num("select collectionnum from wap_novel where id=1"));
+        WaitOut();
+        site.Send($"novel/share.aspx?{Book1}&action=fav&sid=sidmember"); // the whole book
+        Assert.Equal(1, site.Num("select count(*) from favdetail where userid=4 and url=@url", "@url", "novel/book_listsect.aspx?siteid=1&amp;classid=10&amp;bookid=1"));
     }
 
     [Fact]
