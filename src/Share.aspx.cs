@@ -138,7 +138,7 @@ namespace BralaRia.WebSite.novel
         }
         public void goTXT()
         {
-            string fileName = bookVo.id.ToString() + "_" + sectionVo.SectionId.ToString();
+            string fileName = bookVo.id.ToString() + "_" + id;
             string aaa = WapTool.getArryString(siteVo.Version, '|', 24);
             //0|--:不编码;1|--:IE_URLencode;2|--:其它URLencode
             if ("1".Equals(aaa))
@@ -174,7 +174,7 @@ namespace BralaRia.WebSite.novel
         public void goJar()
         {
             //生成一个文件,返回指定文件名,并且把文件下载链接发下去   
-            filename = bookVo.id.ToString() + "_" + sectionVo.SectionId.ToString() + ".jar";
+            filename = bookVo.id.ToString() + "_" + id + ".jar";
             string host = Request.ServerVariables["HTTP_HOST"];
             string rPath = Server.MapPath("/");
             if (!rPath.EndsWith("\\")) rPath = rPath + @"\";
@@ -217,7 +217,7 @@ namespace BralaRia.WebSite.novel
         public void goUmd()
         {
             //生成一个文件,返回指定文件名,并且把文件下载链接发下去   
-            filename = bookVo.id.ToString() + "_" + sectionVo.SectionId.ToString() + ".umd";
+            filename = bookVo.id.ToString() + "_" + id + ".umd";
             string host = Request.ServerVariables["HTTP_HOST"];
             string rPath = Server.MapPath("/");
             if (!rPath.EndsWith("\\")) rPath = rPath + @"\";
@@ -245,7 +245,7 @@ namespace BralaRia.WebSite.novel
         public void goPdf()
         {
             //生成一个文件,返回指定文件名,并且把文件下载链接发下去                
-            filename = bookVo.id.ToString() + "_" + sectionVo.SectionId.ToString() + ".pdf";
+            filename = bookVo.id.ToString() + "_" + id + ".pdf";
             string host = Request.ServerVariables["HTTP_HOST"];
             string rPath = Server.MapPath("/");
             if (!rPath.EndsWith("\\")) rPath = rPath + @"\";
@@ -273,7 +273,7 @@ namespace BralaRia.WebSite.novel
         public void goEpub()
         {
             //生成一个文件,返回指定文件名,并且把文件下载链接发下去  
-            filename = bookVo.id.ToString() + "_" + sectionVo.SectionId.ToString() + ".epub";
+            filename = bookVo.id.ToString() + "_" + id + ".epub";
             string host = Request.ServerVariables["HTTP_HOST"];
             string rPath = Server.MapPath("/");
             if (!rPath.EndsWith("\\")) rPath = rPath + @"\";
@@ -334,7 +334,7 @@ namespace BralaRia.WebSite.novel
         public void goEml()
         {
             //生成一个文件,返回指定文件名,并且把文件下载链接发下去
-            filename = bookVo.id.ToString() + "_" + sectionVo.SectionId.ToString() + ".eml";
+            filename = bookVo.id.ToString() + "_" + id + ".eml";
 
 
             string host = Request.ServerVariables["HTTP_HOST"];

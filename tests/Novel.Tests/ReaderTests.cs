@@ -196,6 +196,16 @@ public class ReaderTests(SiteFixture site)
     }
 
     [Fact]
+    public void WholeBookDownloadsFromTheSharePageWithoutAChapterId()
+    {
+        string url = $"novel/share.aspx?{Book1}&action=", info = "山里少年林远离开家乡";
+        Assert.StartsWith(info, Encoding.UTF8.GetString(Download(url + "txt", "application/octet-stream")));
+        Assert.Contains(info, ZipEntry(Download(url + "jar", "application/java-archive"), "book.txt"));
+        foreach (var (action, type) in new[] { ("umd", "application/octet-stream"), ("pdf", "application/pdf"), ("epub", "application/epub+zip"), ("eml", "message/rfc822") })
+            Download(url + action, type);
+    }
+
+    [Fact]
     public void DownloadsClosedByTheColumnAreRefused()
     {
         long classid = ClosedColumn();
