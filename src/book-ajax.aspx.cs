@@ -54,7 +54,7 @@ namespace BralaRia.WebSite.novel
             {
                 if (action != "" && action != "fav")
                 {
-                    if (id != "0")
+                    if (id == "0")
                     {
                         ShowTipInfo("站长已关闭此功能！", "novel/book_listsect.aspx?siteid=" + siteid + "&amp;classid=" + classid + "&amp;bookid=" + bookid);
                     }
