@@ -110,13 +110,11 @@ namespace BralaRia.WebSite.novel
             }
 
             // CurrentPage is still its default of 1 here, because the page parameter is read
-            // later, so this runs on every request.
-            if (CurrentPage == 1)
+            // later, so the page parameter itself tells the first page.
+            if (GetRequestValue("page") == "" || GetRequestValue("page") == "1")
             {
                 string upSQL = "update wap_novel set book_click=book_click+1 ";
-                // Compares the month number only, not the year: a click in the same month one year
-                // later still increments rather than resets.
-                if (DateTime.Now.Month == bookVo.LastClickTime.Month)
+                if (DateTime.Now.Year == bookVo.LastClickTime.Year && DateTime.Now.Month == bookVo.LastClickTime.Month)
                 {
                     upSQL += " ,monthclick=monthclick+1 ";
                 }
@@ -137,9 +135,7 @@ namespace BralaRia.WebSite.novel
                     upSQL += " ,weekclick=0 ";
                 }
 
-                // Compares the day of the month only, so the 5th of two different months counts as
-                // the same day.
-                if (DateTime.Now.Day == bookVo.LastClickTime.Day)
+                if (DateTime.Now.Date == bookVo.LastClickTime.Date)
                 {
                     upSQL += " ,dayclick=dayclick+1 ";
                 }

@@ -144,7 +144,7 @@ namespace BralaRia.WebSite.novel
                     //更新点击
                     string csql = "update wap_novel set book_click=book_click+1 ";
                     //月更新
-                    if (DateTime.Now.Month == bookVo.LastClickTime.Month)
+                    if (DateTime.Now.Year == bookVo.LastClickTime.Year && DateTime.Now.Month == bookVo.LastClickTime.Month)
                     {
                         csql += " ,monthclick=monthclick+1 ";
                     }
@@ -163,7 +163,7 @@ namespace BralaRia.WebSite.novel
                     {
                         csql += " ,weekclick=0 ";
                     }
-                    if (DateTime.Now.Day == bookVo.LastClickTime.Day)
+                    if (DateTime.Now.Date == bookVo.LastClickTime.Date)
                     {
                         csql += " ,dayclick=dayclick+1 ";
                     }
