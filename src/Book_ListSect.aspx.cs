@@ -95,7 +95,7 @@ namespace BralaRia.WebSite.novel
                 string subMoneyFlag = BralaRia.ClassManager.Tool.WapTool.getFcountSubMoneyFlag(siteid, userid, IP);
                 // The fcount SubMoneyFlag string records "NOVFL<bookid>," markers, so each visitor
                 // can vote for a book only once.
-                if (subMoneyFlag.IndexOf("NOVFL" + bookid) < 0)//无点击行为
+                if (subMoneyFlag.IndexOf("NOVFL" + bookid + ",") < 0)//无点击行为
                 {
                     // Any flower value other than "1" counts as an egg.
                     if (flower == "1")
