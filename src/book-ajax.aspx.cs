@@ -196,7 +196,7 @@ namespace BralaRia.WebSite.novel
         public void goJar()
         {
             string body="";
-            if (GetRequestValue("vpage") != "")
+            if (BralaRia.ClassManager.Tool.WapTool.IsNumeric(GetRequestValue("vpage")))
             {
                 CurrentPage = int.Parse(GetRequestValue("vpage")); if (CurrentPage < 1) CurrentPage = 1;
             }

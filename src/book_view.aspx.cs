@@ -73,7 +73,7 @@ namespace BralaRia.WebSite.novel
             view = GetRequestValue("view");
             viewLeave = GetRequestValue("viewleave");
             rank = GetRequestValue("rank");
-            if (GetRequestValue("pview") != "")
+            if (WapTool.IsNumeric(GetRequestValue("pview")))
             {
                 pview = int.Parse(GetRequestValue("pview"));  
             }
@@ -122,7 +122,7 @@ namespace BralaRia.WebSite.novel
             pageSize = Convert.ToInt32(userVo.MaxPerPage_Content);
             if (pageSize < 100)   pageSize = Convert.ToInt32(siteVo.MaxPerPage_Content);
             if (pageSize < 100) pageSize = 100;
-            if (GetRequestValue("vpage") != "")
+            if (WapTool.IsNumeric(GetRequestValue("vpage")))
             {
                 CurrentPage = int.Parse(GetRequestValue("vpage"));
                 if (CurrentPage < 1) CurrentPage = 1;
@@ -257,6 +257,7 @@ namespace BralaRia.WebSite.novel
                         }
                         else
                         {
+                            if (CurrentPage > totalPage) CurrentPage = totalPage;//最后一页
                             content = cc[CurrentPage - 1];//不支持分页的页！取一页
                         }
                     }
