@@ -25,7 +25,7 @@ namespace NovelWeb.Novel
                 wap_novel_Model bookVo = bookBll.GetModel(sectionVo.BookId);
                 Server.Transfer(
                     "/novel/book_view.aspx?siteid=" + sectionVo.Siteid
-                    + "&classid=" + bookVo.book_classid
+                    + "&classid=" + (bookVo == null ? 0 : bookVo.book_classid)
                     + "&id=" + id
                     + "&bookid=" + sectionVo.BookId + "&lpage=" + lpage);
             }
