@@ -390,9 +390,10 @@ namespace BralaRia.WebSite.novel
                 //以下是从文件读取的内容
                 string vFilename = Server.MapPath("/novel/");
                 vFilename = vFilename + path;
-                StreamReader objReader = new StreamReader(vFilename, true);
-                fileContent = objReader.ReadToEnd();
-                objReader.Close();
+                using (StreamReader objReader = new StreamReader(vFilename, true))
+                {
+                    fileContent = objReader.ReadToEnd();
+                }
             }
             catch (Exception exp)
             {

@@ -272,11 +272,11 @@ namespace BralaRia.WebSite.novel
                 //打开文件   
                 string input = Server.MapPath("/novel/");
                 input += path;
-                System.IO.StreamReader sr = new System.IO.StreamReader(input, System.Text.Encoding.UTF8);
-                //读取所有字符串   
-                content = sr.ReadToEnd();
-                //关闭文件   
-                sr.Close();
+                using (System.IO.StreamReader sr = new System.IO.StreamReader(input, System.Text.Encoding.UTF8))
+                {
+                    //读取所有字符串   
+                    content = sr.ReadToEnd();
+                }
             }
             catch (Exception e)
             {

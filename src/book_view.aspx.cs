@@ -367,9 +367,10 @@ namespace BralaRia.WebSite.novel
             {
                 string fileName = Server.MapPath("/novel/");
                 fileName += path;
-                StreamReader sr = new StreamReader(fileName, true);
-                content = sr.ReadToEnd();
-                sr.Close();
+                using (StreamReader sr = new StreamReader(fileName, true))
+                {
+                    content = sr.ReadToEnd();
+                }
             }
             catch (Exception ex)
             {
