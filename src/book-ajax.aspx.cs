@@ -54,7 +54,7 @@ namespace BralaRia.WebSite.novel
             {
                 if (action != "" && action != "fav")
                 {
-                    if (id != "0")
+                    if (id == "0")
                     {
                         ShowTipInfo("站长已关闭此功能！", "novel/book_listsect.aspx?siteid=" + siteid + "&amp;classid=" + classid + "&amp;bookid=" + bookid);
                     }
@@ -196,7 +196,7 @@ namespace BralaRia.WebSite.novel
         public void goJar()
         {
             string body="";
-            if (GetRequestValue("vpage") != "")
+            if (BralaRia.ClassManager.Tool.WapTool.IsNumeric(GetRequestValue("vpage")))
             {
                 CurrentPage = int.Parse(GetRequestValue("vpage")); if (CurrentPage < 1) CurrentPage = 1;
             }
@@ -272,11 +272,11 @@ namespace BralaRia.WebSite.novel
                 //打开文件   
                 string input = Server.MapPath("/novel/");
                 input += path;
-                System.IO.StreamReader sr = new System.IO.StreamReader(input, System.Text.Encoding.UTF8);
-                //读取所有字符串   
-                content = sr.ReadToEnd();
-                //关闭文件   
-                sr.Close();
+                using (System.IO.StreamReader sr = new System.IO.StreamReader(input, System.Text.Encoding.UTF8))
+                {
+                    //读取所有字符串   
+                    content = sr.ReadToEnd();
+                }
             }
             catch (Exception e)
             {

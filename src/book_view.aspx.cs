@@ -73,7 +73,7 @@ namespace BralaRia.WebSite.novel
             view = GetRequestValue("view");
             viewLeave = GetRequestValue("viewleave");
             rank = GetRequestValue("rank");
-            if (GetRequestValue("pview") != "")
+            if (WapTool.IsNumeric(GetRequestValue("pview")))
             {
                 pview = int.Parse(GetRequestValue("pview"));  
             }
@@ -122,7 +122,7 @@ namespace BralaRia.WebSite.novel
             pageSize = Convert.ToInt32(userVo.MaxPerPage_Content);
             if (pageSize < 100)   pageSize = Convert.ToInt32(siteVo.MaxPerPage_Content);
             if (pageSize < 100) pageSize = 100;
-            if (GetRequestValue("vpage") != "")
+            if (WapTool.IsNumeric(GetRequestValue("vpage")))
             {
                 CurrentPage = int.Parse(GetRequestValue("vpage"));
                 if (CurrentPage < 1) CurrentPage = 1;
@@ -144,7 +144,7 @@ namespace BralaRia.WebSite.novel
                     //更新点击
                     string csql = "update wap_novel set book_click=book_click+1 ";
                     //月更新
-                    if (DateTime.Now.Month == bookVo.LastClickTime.Month)
+                    if (DateTime.Now.Year == bookVo.LastClickTime.Year && DateTime.Now.Month == bookVo.LastClickTime.Month)
                     {
                         csql += " ,monthclick=monthclick+1 ";
                     }
@@ -163,7 +163,7 @@ namespace BralaRia.WebSite.novel
                     {
                         csql += " ,weekclick=0 ";
                     }
-                    if (DateTime.Now.Day == bookVo.LastClickTime.Day)
+                    if (DateTime.Now.Date == bookVo.LastClickTime.Date)
                     {
                         csql += " ,dayclick=dayclick+1 ";
                     }
@@ -257,6 +257,7 @@ namespace BralaRia.WebSite.novel
                         }
                         else
                         {
+                            if (CurrentPage > totalPage) CurrentPage = totalPage;//最后一页
                             content = cc[CurrentPage - 1];//不支持分页的页！取一页
                         }
                     }
@@ -366,9 +367,10 @@ namespace BralaRia.WebSite.novel
             {
                 string fileName = Server.MapPath("/novel/");
                 fileName += path;
-                StreamReader sr = new StreamReader(fileName, true);
-                content = sr.ReadToEnd();
-                sr.Close();
+                using (StreamReader sr = new StreamReader(fileName, true))
+                {
+                    content = sr.ReadToEnd();
+                }
             }
             catch (Exception ex)
             {
