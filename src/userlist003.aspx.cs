@@ -43,11 +43,11 @@ namespace BralaRia.WebSite.novel
             TextBox4.Text = bookid;
 
             System.DateTime s = System.DateTime.Now;
+            //用户权限检查开始
+            base.CheckManagerLvl("00");
+            //用户权限检查结束
             if (!this.Page.IsPostBack)
             {
-                //用户权限检查开始
-                base.CheckManagerLvl("00");
-                //用户权限检查结束
                 bindData();
             }
             strCommandType = GetRequestValue("CommandType");

@@ -37,9 +37,9 @@ namespace BralaRia.WebSite.novel
             bookid = GetRequestValue("bookid");//频道id
             TextBox4.Text = bookid;
             
+            CheckManagerLvl("00");
             if (!this.Page.IsPostBack)
             {
-                CheckManagerLvl("00");
                 bindData();
             }
 

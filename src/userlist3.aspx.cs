@@ -58,11 +58,11 @@ namespace BralaRia.WebSite.novel
             TextBox4.Text = bookid;
             DateTime t1 = DateTime.Now;
 
-            // The manager-level check and the first bind run only on the initial GET; postbacks
-            // rely on the grid's view state until an action rebinds it.
+            // The manager-level check runs on every request; the first bind only on the initial
+            // GET, and postbacks rely on the grid's view state until an action rebinds it.
+            CheckManagerLvl("03");//检查
             if (!Page.IsPostBack)
             {
-                CheckManagerLvl("03");//检查
                 bindData();
             }
             strCommandType = GetRequestValue("CommandType");

@@ -45,10 +45,10 @@ namespace BralaRia.WebSite.novel
             bookid = GetRequestValue("bookid");
             this.TextBox4.Text = bookid;
 
+            CheckManagerLvl("03");
             if (!Page.IsPostBack)
             {//第一次加载
 
-                CheckManagerLvl("03");
                 //基本资料
                 bindData();
             }

@@ -254,4 +254,18 @@ public class GridTests(SiteFixture site)
         Assert.Contains(Denied, Command(chapters, d, "check", id.ToString(), d.Sid["03"]));
         Assert.Equal(1, State(chapters, id));
     }
+
+    [Fact]
+    public void PostbackOfAVisitorBelowThePagesLevelIsRefused()
+    {
+        Data d = NewSite();
+        // a manager's page of the chapter and comment grids posted back with the del command by a member (the super manager's, by a level 01 manager)
+        foreach (Grid g in Grids.Skip(4))
+        {
+            long id = d.Rows[g.Table][g.Super ? 1 : 0];
+            string html = Postback(Url(g, d, d.Sid[g.Super ? "01" : "02"]), site.Get(Url(g, d)), ("CommandType", "del"), ("hidHangBiaoShis", id.ToString()));
+            Assert.True(html.Contains(Denied), g.Page);
+            Assert.True(site.Num($"select count(*) from {g.Table} where {g.Key}=@id", "@id", id) == 1, g.Page);
+        }
+    }
 }
