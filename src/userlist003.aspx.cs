@@ -40,7 +40,8 @@ namespace BralaRia.WebSite.novel
         {
             classid = GetRequestValue("classid");
             bookid = GetRequestValue("bookid");
-            TextBox4.Text = bookid;
+            if (!this.Page.IsPostBack)
+                TextBox4.Text = bookid;
 
             System.DateTime s = System.DateTime.Now;
             //用户权限检查开始

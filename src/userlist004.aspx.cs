@@ -35,7 +35,8 @@ namespace BralaRia.WebSite.novel
 
             classid = GetRequestValue("classid");//类型id
             bookid = GetRequestValue("bookid");//频道id
-            TextBox4.Text = bookid;
+            if (!this.Page.IsPostBack)
+                TextBox4.Text = bookid;
             
             CheckManagerLvl("00");
             if (!this.Page.IsPostBack)

@@ -51,11 +51,12 @@ namespace BralaRia.WebSite.novel
         protected void Page_Load(object sender, EventArgs e)
         {
             
-            // Read on every request, including postbacks, so the bookid from the query string is
-            // written back into TextBox4 each time and overrides what was typed there.
+            // Read on every request; the bookid from the query string fills TextBox4 only on the
+            // initial GET, so a postback keeps what was typed there.
             classid = GetRequestValue("classid");
             bookid = GetRequestValue("bookid");
-            TextBox4.Text = bookid;
+            if (!Page.IsPostBack)
+                TextBox4.Text = bookid;
             DateTime t1 = DateTime.Now;
 
             // The manager-level check runs on every request; the first bind only on the initial

@@ -43,7 +43,8 @@ namespace BralaRia.WebSite.novel
             #region 代码
             classid = GetRequestValue("classid");
             bookid = GetRequestValue("bookid");
-            this.TextBox4.Text = bookid;
+            if (!Page.IsPostBack)
+                this.TextBox4.Text = bookid;
 
             CheckManagerLvl("03");
             if (!Page.IsPostBack)

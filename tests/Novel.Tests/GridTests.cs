@@ -268,4 +268,17 @@ public class GridTests(SiteFixture site)
             Assert.True(site.Num($"select count(*) from {g.Table} where {g.Key}=@id", "@id", id) == 1, g.Page);
         }
     }
+
+    [Fact]
+    public void SearchTakesTheBookTypedInTheBox()
+    {
+        Data d = NewSite();
+        long other = d.Rows["wap_novel"][1];
+        foreach (Grid g in new[] { Grids[4], Grids[6], Grids[7] })
+        {
+            site.Exec($"update {g.Table} set bookid=@book where {g.Key}=@id", "@book", other, "@id", d.Rows[g.Table][1]);
+            string url = Url(g, d);
+            Assert.True(Shown(Postback(url, site.Get(url), ("TextBox4", other.ToString()), ("bt_DoSearch", "搜索")), d) == "b", g.Page);
+        }
+    }
 }
