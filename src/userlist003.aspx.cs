@@ -212,16 +212,16 @@ namespace BralaRia.WebSite.novel
 
                 if (strHBSs != null && strHBSs.Length > 0)
                 {
+                    SqlConnection conn1 = null;
                     try
                     {
-                        SqlConnection conn1 = new SqlConnection(BralaRia.ClassManager.PubConstant.GetConnectionString(InstanceName));
+                        conn1 = new SqlConnection(BralaRia.ClassManager.PubConstant.GetConnectionString(InstanceName));
                         conn1.Open();
                         for (int i = 0; i < strHBSs.Length; i++)
                         {
                             SqlCommand myCommand = new SqlCommand("update wap_novel_sections set rank=" + long.Parse(myranks[i]) + " where siteid=" + SiteId + " and sectionid=" + long.Parse(strHBSs[i].ToString()), conn1);
                             myCommand.ExecuteNonQuery();
                         }
-                        conn1.Close();
                     }
                     catch (Exception ex)
                     {
@@ -229,6 +229,7 @@ namespace BralaRia.WebSite.novel
                     }
                     finally
                     {
+                        if (conn1 != null) conn1.Close();
                     }
                     MessageBox.Show(this, "更新成功！");
                     bindData();
@@ -396,16 +397,16 @@ namespace BralaRia.WebSite.novel
                 string[] strHBSs = strHangBiaoShis.Split(',');
                 if (strHBSs != null && strHBSs.Length > 0)
                 {
+                    SqlConnection conn1 = null;
                     try
                     {
-                        SqlConnection conn1 = new SqlConnection(BralaRia.ClassManager.PubConstant.GetConnectionString(InstanceName));
+                        conn1 = new SqlConnection(BralaRia.ClassManager.PubConstant.GetConnectionString(InstanceName));
                         conn1.Open();
                         for (int i = 0; i < strHBSs.Length; i++)
                         {
                             SqlCommand myCommand = new SqlCommand("update wap_novel_sections set ischeck=0 where sectionid=" + long.Parse(strHBSs[i].ToString()) +" and siteid="+ SiteId, conn1);
                             myCommand.ExecuteNonQuery();
                         }
-                        conn1.Close();
                     }
                     catch (Exception ex)
                     {
@@ -413,6 +414,7 @@ namespace BralaRia.WebSite.novel
                     }
                     finally
                     {
+                        if (conn1 != null) conn1.Close();
                     }
                 }
                 bindData();
@@ -443,16 +445,16 @@ namespace BralaRia.WebSite.novel
                 string[] strHBSs = strHangBiaoShis.Split(',');
                 if (strHBSs != null && strHBSs.Length > 0)
                 {
+                    SqlConnection conn1 = null;
                     try
                     {
-                        SqlConnection conn1 = new SqlConnection(BralaRia.ClassManager.PubConstant.GetConnectionString(InstanceName));
+                        conn1 = new SqlConnection(BralaRia.ClassManager.PubConstant.GetConnectionString(InstanceName));
                         conn1.Open();
                         for (int i = 0; i < strHBSs.Length; i++)
                         {
                             SqlCommand myCommand = new SqlCommand("update wap_novel_sections set ischeck=1 where sectionid=" + long.Parse(strHBSs[i].ToString()) + " and siteid=" + SiteId, conn1);
                             myCommand.ExecuteNonQuery();
                         }
-                        conn1.Close();
                     }
                     catch (Exception ex)
                     {
@@ -460,6 +462,7 @@ namespace BralaRia.WebSite.novel
                     }
                     finally
                     {
+                        if (conn1 != null) conn1.Close();
                     }
                 }
                 bindData();

@@ -369,9 +369,10 @@ namespace BralaRia.WebSite.novel
                 {
                     if (hidHangBiaoShis.Length > 0)
                     {
+                        System.Data.SqlClient.SqlConnection wdhtml_conn = null;
                         try
                         {
-                            System.Data.SqlClient.SqlConnection wdhtml_conn = new System.Data.SqlClient.SqlConnection(PubConstant.GetConnectionString(InstanceName));
+                            wdhtml_conn = new System.Data.SqlClient.SqlConnection(PubConstant.GetConnectionString(InstanceName));
                             wdhtml_conn.Open();
                             for (int i = 0; i < hidHangBiaoShis.Length; i++)
                             {
@@ -381,7 +382,6 @@ namespace BralaRia.WebSite.novel
                                 wdhtml_command.Parameters.AddWithValue("@siteid", SiteId);
                                 wdhtml_command.ExecuteNonQuery();
                             }
-                            wdhtml_conn.Close();
                         }
                         catch (Exception e)
                         {
@@ -389,6 +389,7 @@ namespace BralaRia.WebSite.novel
                         }
                         finally
                         {
+                            if (wdhtml_conn != null) wdhtml_conn.Close();
                         }
                     }
                 }
@@ -430,10 +431,11 @@ namespace BralaRia.WebSite.novel
                 {
                     if (hidHangBiaoShis.Length > 0)
                     {
+                        System.Data.SqlClient.SqlConnection wdhtml_conn = null;
                         try
                         {
 
-                            System.Data.SqlClient.SqlConnection wdhtml_conn = new System.Data.SqlClient.SqlConnection(PubConstant.GetConnectionString(InstanceName));
+                            wdhtml_conn = new System.Data.SqlClient.SqlConnection(PubConstant.GetConnectionString(InstanceName));
                             wdhtml_conn.Open();
                             for (int i = 0; i < hidHangBiaoShis.Length; i++)
                             {
@@ -443,7 +445,6 @@ namespace BralaRia.WebSite.novel
                                 wdhtml_command.Parameters.AddWithValue("@siteid", SiteId);
                                 wdhtml_command.ExecuteNonQuery();
                             }
-                            wdhtml_conn.Close();
                         }
                         catch (Exception e)
                         {
@@ -451,6 +452,7 @@ namespace BralaRia.WebSite.novel
                         }
                         finally
                         {
+                            if (wdhtml_conn != null) wdhtml_conn.Close();
                         }
                     }
                 }

@@ -251,11 +251,11 @@ namespace BralaRia.WebSite.novel
                 string[] myrank = GetRequestValue("myrank").Split(',');
                 if (strCheckValue != null && strCheckValue.Length > 0)
                 {
+                    SqlConnection myConnect = null;
                     try
                     {
-                        // The connection is closed only on the success path; on an exception it is
-                        // left to the pool's finalizer.
-                        SqlConnection myConnect = new SqlConnection(PubConstant.GetConnectionString(InstanceName));
+                        // The connection is closed in the finally block, on an exception too.
+                        myConnect = new SqlConnection(PubConstant.GetConnectionString(InstanceName));
                         myConnect.Open();//
                         for (int i = 0; i < strCheckValue.Length; i++)
                         {
@@ -265,7 +265,6 @@ namespace BralaRia.WebSite.novel
                             SqlCommand objCmd = new SqlCommand("update wap_novel_sections set rank=" + long.Parse(myrank[i]) + " where siteid=" + SiteId + " and sectionid=" + long.Parse(strCheckValue[i].ToString()), myConnect);
                             objCmd.ExecuteNonQuery();
                         }
-                        myConnect.Close();
                     }
                     catch (System.Exception e)
                     {
@@ -273,7 +272,7 @@ namespace BralaRia.WebSite.novel
                     }
                     finally
                     {
-
+                        if (myConnect != null) myConnect.Close();
                     }
                     MessageBox.Show(this, "更新成功！");
                     bindData();
@@ -481,16 +480,16 @@ namespace BralaRia.WebSite.novel
                 string[] strCheckValue = hangbiaoshi.Split(',');
                 if (strCheckValue != null && strCheckValue.Length > 0)
                 {
+                    SqlConnection myConnect = null;
                     try
                     {
-                        SqlConnection myConnect = new SqlConnection(PubConstant.GetConnectionString(InstanceName));
+                        myConnect = new SqlConnection(PubConstant.GetConnectionString(InstanceName));
                         myConnect.Open();//
                         for (int i = 0; i < strCheckValue.Length; i++)
                         {
                             SqlCommand objCmd = new SqlCommand("update wap_novel_sections set ischeck=0 where sectionid=" + long.Parse(strCheckValue[i].ToString()) + " and siteid=" + SiteId, myConnect);
                             objCmd.ExecuteNonQuery();
                         }
-                        myConnect.Close();
                     }
                     catch (System.Exception e)
                     {
@@ -498,7 +497,7 @@ namespace BralaRia.WebSite.novel
                     }
                     finally
                     {
-
+                        if (myConnect != null) myConnect.Close();
                     }
                 }
                 bindData();
@@ -532,16 +531,16 @@ namespace BralaRia.WebSite.novel
                 string[] strCheckValue = hangbiaoshi.Split(',');
                 if (strCheckValue != null && strCheckValue.Length > 0)
                 {
+                    SqlConnection myConnect = null;
                     try
                     {
-                        SqlConnection myConnect = new SqlConnection(PubConstant.GetConnectionString(InstanceName));
+                        myConnect = new SqlConnection(PubConstant.GetConnectionString(InstanceName));
                         myConnect.Open();//
                         for (int i = 0; i < strCheckValue.Length; i++)
                         {
                             SqlCommand objCmd = new SqlCommand("update wap_novel_sections set ischeck=1 where sectionid=" + long.Parse(strCheckValue[i].ToString()) + " and siteid=" + SiteId, myConnect);
                             objCmd.ExecuteNonQuery();
                         }
-                        myConnect.Close();
                     }
                     catch (System.Exception e)
                     {
@@ -549,7 +548,7 @@ namespace BralaRia.WebSite.novel
                     }
                     finally
                     {
-
+                        if (myConnect != null) myConnect.Close();
                     }
                 }
                 bindData();

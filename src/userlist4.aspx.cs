@@ -404,9 +404,10 @@ namespace BralaRia.WebSite.novel
                 string[] strIdGroup = strId.Split(",".ToCharArray());
                 if (strIdGroup != null && strIdGroup.Length > 0)
                 {
+                    SqlConnection conn = null;
                     try
                     {
-                        SqlConnection conn = new SqlConnection(BralaRia.ClassManager.PubConstant.GetConnectionString(InstanceName));
+                        conn = new SqlConnection(BralaRia.ClassManager.PubConstant.GetConnectionString(InstanceName));
                         conn.Open();
                         for (int i = 0; i < strIdGroup.Length; i++)
                         {
@@ -416,11 +417,14 @@ namespace BralaRia.WebSite.novel
                             cmdUP.Parameters.AddWithValue("@siteid", SiteId);
                             cmdUP.ExecuteNonQuery();
                         }
-                        conn.Close();
                     }
                     catch (Exception ex)
                     {
                         strResult = ex.Message;
+                    }
+                    finally
+                    {
+                        if (conn != null) conn.Close();
                     }
 
                 }
@@ -453,9 +457,10 @@ namespace BralaRia.WebSite.novel
                 string[] strIdGroup = strId.Split(",".ToCharArray());
                 if (strIdGroup != null && strIdGroup.Length > 0)
                 {
+                    SqlConnection conn = null;
                     try
                     {
-                        SqlConnection conn = new SqlConnection(BralaRia.ClassManager.PubConstant.GetConnectionString(InstanceName));
+                        conn = new SqlConnection(BralaRia.ClassManager.PubConstant.GetConnectionString(InstanceName));
                         conn.Open();
                         for (int i = 0; i < strIdGroup.Length; i++)
                         {
@@ -465,11 +470,14 @@ namespace BralaRia.WebSite.novel
                             cmdUP.Parameters.AddWithValue("@siteid", SiteId);
                             cmdUP.ExecuteNonQuery();
                         }
-                        conn.Close();
                     }
                     catch (Exception ex)
                     {
                         strResult = ex.Message;
+                    }
+                    finally
+                    {
+                        if (conn != null) conn.Close();
                     }
 
                 }
