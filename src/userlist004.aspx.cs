@@ -180,7 +180,7 @@ namespace BralaRia.WebSite.novel
                         finally
                         {
                         }
-                        BralaRia.WebSite.ExUtility.MessageBox.Show(this, "删除成功！");
+                        BralaRia.WebSite.ExUtility.MessageBox.Show(this, strErr == "" ? "删除成功！" : strErr);
                         bindData();
                     }
                 }

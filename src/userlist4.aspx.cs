@@ -205,7 +205,7 @@ namespace BralaRia.WebSite.novel
                     }
 
 
-                    MessageBox.Show(this, "删除成功！");
+                    MessageBox.Show(this, strResult == "" ? "删除成功！" : strResult);
                     bindData();
                 }
             }
