@@ -35,11 +35,12 @@ namespace BralaRia.WebSite.novel
 
             classid = GetRequestValue("classid");//类型id
             bookid = GetRequestValue("bookid");//频道id
-            TextBox4.Text = bookid;
+            if (!this.Page.IsPostBack)
+                TextBox4.Text = bookid;
             
+            CheckManagerLvl("00");
             if (!this.Page.IsPostBack)
             {
-                CheckManagerLvl("00");
                 bindData();
             }
 
@@ -179,7 +180,7 @@ namespace BralaRia.WebSite.novel
                         finally
                         {
                         }
-                        BralaRia.WebSite.ExUtility.MessageBox.Show(this, "删除成功！");
+                        BralaRia.WebSite.ExUtility.MessageBox.Show(this, strErr == "" ? "删除成功！" : strErr);
                         bindData();
                     }
                 }
@@ -368,9 +369,10 @@ namespace BralaRia.WebSite.novel
                 {
                     if (hidHangBiaoShis.Length > 0)
                     {
+                        System.Data.SqlClient.SqlConnection wdhtml_conn = null;
                         try
                         {
-                            System.Data.SqlClient.SqlConnection wdhtml_conn = new System.Data.SqlClient.SqlConnection(PubConstant.GetConnectionString(InstanceName));
+                            wdhtml_conn = new System.Data.SqlClient.SqlConnection(PubConstant.GetConnectionString(InstanceName));
                             wdhtml_conn.Open();
                             for (int i = 0; i < hidHangBiaoShis.Length; i++)
                             {
@@ -380,7 +382,6 @@ namespace BralaRia.WebSite.novel
                                 wdhtml_command.Parameters.AddWithValue("@siteid", SiteId);
                                 wdhtml_command.ExecuteNonQuery();
                             }
-                            wdhtml_conn.Close();
                         }
                         catch (Exception e)
                         {
@@ -388,6 +389,7 @@ namespace BralaRia.WebSite.novel
                         }
                         finally
                         {
+                            if (wdhtml_conn != null) wdhtml_conn.Close();
                         }
                     }
                 }
@@ -429,10 +431,11 @@ namespace BralaRia.WebSite.novel
                 {
                     if (hidHangBiaoShis.Length > 0)
                     {
+                        System.Data.SqlClient.SqlConnection wdhtml_conn = null;
                         try
                         {
 
-                            System.Data.SqlClient.SqlConnection wdhtml_conn = new System.Data.SqlClient.SqlConnection(PubConstant.GetConnectionString(InstanceName));
+                            wdhtml_conn = new System.Data.SqlClient.SqlConnection(PubConstant.GetConnectionString(InstanceName));
                             wdhtml_conn.Open();
                             for (int i = 0; i < hidHangBiaoShis.Length; i++)
                             {
@@ -442,7 +445,6 @@ namespace BralaRia.WebSite.novel
                                 wdhtml_command.Parameters.AddWithValue("@siteid", SiteId);
                                 wdhtml_command.ExecuteNonQuery();
                             }
-                            wdhtml_conn.Close();
                         }
                         catch (Exception e)
                         {
@@ -450,6 +452,7 @@ namespace BralaRia.WebSite.novel
                         }
                         finally
                         {
+                            if (wdhtml_conn != null) wdhtml_conn.Close();
                         }
                     }
                 }

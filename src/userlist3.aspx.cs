@@ -51,18 +51,19 @@ namespace BralaRia.WebSite.novel
         protected void Page_Load(object sender, EventArgs e)
         {
             
-            // Read on every request, including postbacks, so the bookid from the query string is
-            // written back into TextBox4 each time and overrides what was typed there.
+            // Read on every request; the bookid from the query string fills TextBox4 only on the
+            // initial GET, so a postback keeps what was typed there.
             classid = GetRequestValue("classid");
             bookid = GetRequestValue("bookid");
-            TextBox4.Text = bookid;
+            if (!Page.IsPostBack)
+                TextBox4.Text = bookid;
             DateTime t1 = DateTime.Now;
 
-            // The manager-level check and the first bind run only on the initial GET; postbacks
-            // rely on the grid's view state until an action rebinds it.
+            // The manager-level check runs on every request; the first bind only on the initial
+            // GET, and postbacks rely on the grid's view state until an action rebinds it.
+            CheckManagerLvl("03");//检查
             if (!Page.IsPostBack)
             {
-                CheckManagerLvl("03");//检查
                 bindData();
             }
             strCommandType = GetRequestValue("CommandType");
@@ -250,11 +251,11 @@ namespace BralaRia.WebSite.novel
                 string[] myrank = GetRequestValue("myrank").Split(',');
                 if (strCheckValue != null && strCheckValue.Length > 0)
                 {
+                    SqlConnection myConnect = null;
                     try
                     {
-                        // The connection is closed only on the success path; on an exception it is
-                        // left to the pool's finalizer.
-                        SqlConnection myConnect = new SqlConnection(PubConstant.GetConnectionString(InstanceName));
+                        // The connection is closed in the finally block, on an exception too.
+                        myConnect = new SqlConnection(PubConstant.GetConnectionString(InstanceName));
                         myConnect.Open();//
                         for (int i = 0; i < strCheckValue.Length; i++)
                         {
@@ -264,7 +265,6 @@ namespace BralaRia.WebSite.novel
                             SqlCommand objCmd = new SqlCommand("update wap_novel_sections set rank=" + long.Parse(myrank[i]) + " where siteid=" + SiteId + " and sectionid=" + long.Parse(strCheckValue[i].ToString()), myConnect);
                             objCmd.ExecuteNonQuery();
                         }
-                        myConnect.Close();
                     }
                     catch (System.Exception e)
                     {
@@ -272,7 +272,7 @@ namespace BralaRia.WebSite.novel
                     }
                     finally
                     {
-
+                        if (myConnect != null) myConnect.Close();
                     }
                     MessageBox.Show(this, "更新成功！");
                     bindData();
@@ -480,16 +480,16 @@ namespace BralaRia.WebSite.novel
                 string[] strCheckValue = hangbiaoshi.Split(',');
                 if (strCheckValue != null && strCheckValue.Length > 0)
                 {
+                    SqlConnection myConnect = null;
                     try
                     {
-                        SqlConnection myConnect = new SqlConnection(PubConstant.GetConnectionString(InstanceName));
+                        myConnect = new SqlConnection(PubConstant.GetConnectionString(InstanceName));
                         myConnect.Open();//
                         for (int i = 0; i < strCheckValue.Length; i++)
                         {
                             SqlCommand objCmd = new SqlCommand("update wap_novel_sections set ischeck=0 where sectionid=" + long.Parse(strCheckValue[i].ToString()) + " and siteid=" + SiteId, myConnect);
                             objCmd.ExecuteNonQuery();
                         }
-                        myConnect.Close();
                     }
                     catch (System.Exception e)
                     {
@@ -497,7 +497,7 @@ namespace BralaRia.WebSite.novel
                     }
                     finally
                     {
-
+                        if (myConnect != null) myConnect.Close();
                     }
                 }
                 bindData();
@@ -531,16 +531,16 @@ namespace BralaRia.WebSite.novel
                 string[] strCheckValue = hangbiaoshi.Split(',');
                 if (strCheckValue != null && strCheckValue.Length > 0)
                 {
+                    SqlConnection myConnect = null;
                     try
                     {
-                        SqlConnection myConnect = new SqlConnection(PubConstant.GetConnectionString(InstanceName));
+                        myConnect = new SqlConnection(PubConstant.GetConnectionString(InstanceName));
                         myConnect.Open();//
                         for (int i = 0; i < strCheckValue.Length; i++)
                         {
                             SqlCommand objCmd = new SqlCommand("update wap_novel_sections set ischeck=1 where sectionid=" + long.Parse(strCheckValue[i].ToString()) + " and siteid=" + SiteId, myConnect);
                             objCmd.ExecuteNonQuery();
                         }
-                        myConnect.Close();
                     }
                     catch (System.Exception e)
                     {
@@ -548,7 +548,7 @@ namespace BralaRia.WebSite.novel
                     }
                     finally
                     {
-
+                        if (myConnect != null) myConnect.Close();
                     }
                 }
                 bindData();

@@ -43,12 +43,13 @@ namespace BralaRia.WebSite.novel
             #region 代码
             classid = GetRequestValue("classid");
             bookid = GetRequestValue("bookid");
-            this.TextBox4.Text = bookid;
+            if (!Page.IsPostBack)
+                this.TextBox4.Text = bookid;
 
+            CheckManagerLvl("03");
             if (!Page.IsPostBack)
             {//第一次加载
 
-                CheckManagerLvl("03");
                 //基本资料
                 bindData();
             }
@@ -204,7 +205,7 @@ namespace BralaRia.WebSite.novel
                     }
 
 
-                    MessageBox.Show(this, "删除成功！");
+                    MessageBox.Show(this, strResult == "" ? "删除成功！" : strResult);
                     bindData();
                 }
             }
@@ -403,9 +404,10 @@ namespace BralaRia.WebSite.novel
                 string[] strIdGroup = strId.Split(",".ToCharArray());
                 if (strIdGroup != null && strIdGroup.Length > 0)
                 {
+                    SqlConnection conn = null;
                     try
                     {
-                        SqlConnection conn = new SqlConnection(BralaRia.ClassManager.PubConstant.GetConnectionString(InstanceName));
+                        conn = new SqlConnection(BralaRia.ClassManager.PubConstant.GetConnectionString(InstanceName));
                         conn.Open();
                         for (int i = 0; i < strIdGroup.Length; i++)
                         {
@@ -415,11 +417,14 @@ namespace BralaRia.WebSite.novel
                             cmdUP.Parameters.AddWithValue("@siteid", SiteId);
                             cmdUP.ExecuteNonQuery();
                         }
-                        conn.Close();
                     }
                     catch (Exception ex)
                     {
                         strResult = ex.Message;
+                    }
+                    finally
+                    {
+                        if (conn != null) conn.Close();
                     }
 
                 }
@@ -452,9 +457,10 @@ namespace BralaRia.WebSite.novel
                 string[] strIdGroup = strId.Split(",".ToCharArray());
                 if (strIdGroup != null && strIdGroup.Length > 0)
                 {
+                    SqlConnection conn = null;
                     try
                     {
-                        SqlConnection conn = new SqlConnection(BralaRia.ClassManager.PubConstant.GetConnectionString(InstanceName));
+                        conn = new SqlConnection(BralaRia.ClassManager.PubConstant.GetConnectionString(InstanceName));
                         conn.Open();
                         for (int i = 0; i < strIdGroup.Length; i++)
                         {
@@ -464,11 +470,14 @@ namespace BralaRia.WebSite.novel
                             cmdUP.Parameters.AddWithValue("@siteid", SiteId);
                             cmdUP.ExecuteNonQuery();
                         }
-                        conn.Close();
                     }
                     catch (Exception ex)
                     {
                         strResult = ex.Message;
+                    }
+                    finally
+                    {
+                        if (conn != null) conn.Close();
                     }
 
                 }
