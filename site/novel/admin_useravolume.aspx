@@ -18,7 +18,7 @@ function doCommand(type) {
 <form id="form1" runat="server">
 <input type="hidden" name="CommandType" id="CommandType" value="" />
 <input type="hidden" name="hidHangBiaoShis" id="hidHangBiaoShis" value="" />
-<div>本书 <asp:TextBox ID="TextBox4" runat="server" Columns="6" ReadOnly="true" /> 卷名 <asp:TextBox ID="TextBox5" runat="server" />
+<div>本书 <asp:TextBox ID="TextBox4" runat="server" Columns="6" /> 卷名 <asp:TextBox ID="TextBox5" runat="server" />
  <asp:Button ID="bt_DoSearch" runat="server" Text="搜索" OnClick="bt_DoSearch_Click" /></div>
 <asp:DataGrid ID="DataGrid1" runat="server" AutoGenerateColumns="false" AllowSorting="true" OnSortCommand="DataGrid1_SortCommand">
 <Columns>

@@ -25,7 +25,7 @@ function doCommand(type) {
 <input type="hidden" name="hidHangBiaoShis" id="hidHangBiaoShis" value="" />
 <input type="hidden" name="myrank" id="myrank" value="" />
 <div>书本ID <asp:TextBox ID="TextBox1" runat="server" Columns="6" /> 状态 <asp:DropDownList ID="DropDownList1" runat="server"><asp:ListItem Value="">全部</asp:ListItem><asp:ListItem Value="0">已审核</asp:ListItem><asp:ListItem Value="1">待审核</asp:ListItem></asp:DropDownList>
- 本书 <asp:TextBox ID="TextBox4" runat="server" Columns="6" ReadOnly="true" /> 章节名 <asp:TextBox ID="TextBox5" runat="server" />
+ 本书 <asp:TextBox ID="TextBox4" runat="server" Columns="6" /> 章节名 <asp:TextBox ID="TextBox5" runat="server" />
  <asp:Button ID="bt_DoSearch" runat="server" Text="搜索" OnClick="bt_DoSearch_Click" /></div>
 <asp:DataGrid ID="DataGrid1" runat="server" AutoGenerateColumns="false" AllowSorting="true" OnSortCommand="DataGrid1_SortCommand">
 <Columns>

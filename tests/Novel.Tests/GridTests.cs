@@ -196,33 +196,6 @@ public class GridTests(SiteFixture site)
     }
 
     [Fact]
-    public void BookAndVolumeGridsAskTheirLevelOnPostbacksToo()
-    {
-        Data d = NewSite();
-        foreach (Grid g in Grids[..4])
-        {
-            long id = d.Rows[g.Table][1];
-            var form = new Dictionary<string, string> { ["__EVENTTARGET"] = "", ["CommandType"] = "del", ["hidHangBiaoShis"] = id.ToString() };
-            Assert.Contains(Denied, site.Post(Url(g, d, d.Sid[g.Super ? "01" : "02"]), form));
-            Assert.True(site.Num($"select count(*) from {g.Table} where {g.Key}=@id", "@id", id) == 1, g.Page);
-        }
-    }
-
-    [Fact]
-    public void VolumeSearchTakesTheBookIdTyped()
-    {
-        Data d = NewSite();
-        long[] books = d.Rows["wap_novel"];
-        site.Exec("update wap_novel_volume set BookId=@b where VolumeId=@v", "@b", books[1], "@v", d.Rows["wap_novel_volume"][1]);
-        foreach (Grid g in Grids[2..4])
-        {
-            string url = Url(g, d), html = site.Get(url);
-            Assert.Equal("a", Shown(html, d));
-            Assert.True(Shown(Postback(url, html, ("TextBox4", books[1].ToString()), ("bt_DoSearch", "搜索")), d) == "b", g.Page);
-        }
-    }
-
-    [Fact]
     public void SaverankStoresTheRanksOfTheTickedChapters()
     {
         Data d = NewSite();
@@ -286,8 +259,8 @@ public class GridTests(SiteFixture site)
     public void PostbackOfAVisitorBelowThePagesLevelIsRefused()
     {
         Data d = NewSite();
-        // a manager's page of the chapter and comment grids posted back with the del command by a member (the super manager's, by a level 01 manager)
-        foreach (Grid g in Grids.Skip(4))
+        // a manager's grid posted back with the del command by a member (the super manager's, by a level 01 manager)
+        foreach (Grid g in Grids)
         {
             long id = d.Rows[g.Table][g.Super ? 1 : 0];
             string html = Postback(Url(g, d, d.Sid[g.Super ? "01" : "02"]), site.Get(Url(g, d)), ("CommandType", "del"), ("hidHangBiaoShis", id.ToString()));
@@ -301,7 +274,7 @@ public class GridTests(SiteFixture site)
     {
         Data d = NewSite();
         long other = d.Rows["wap_novel"][1];
-        foreach (Grid g in new[] { Grids[4], Grids[6], Grids[7] })
+        foreach (Grid g in Grids.Skip(2))
         {
             site.Exec($"update {g.Table} set bookid=@book where {g.Key}=@id", "@book", other, "@id", d.Rows[g.Table][1]);
             string url = Url(g, d);
