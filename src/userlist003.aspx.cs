@@ -189,7 +189,7 @@ namespace BralaRia.WebSite.novel
                     {
                     }
 
-                    MessageBox.Show(this, "删除成功！");
+                    MessageBox.Show(this, re == "" ? "删除成功！" : re);
                     bindData();
 
                 }
@@ -231,7 +231,7 @@ namespace BralaRia.WebSite.novel
                     {
                         if (conn1 != null) conn1.Close();
                     }
-                    MessageBox.Show(this, "更新成功！");
+                    MessageBox.Show(this, re == "" ? "更新成功！" : re);
                     bindData();
 
                 }

@@ -225,9 +225,7 @@ namespace BralaRia.WebSite.novel
                     {
 
                     }
-                    // Shown even when the catch has recorded an error; the real outcome is in the
-                    // returned string.
-                    MessageBox.Show(this, "删除成功！");
+                    MessageBox.Show(this, strResult == "" ? "删除成功！" : strResult);
                     bindData();
                 }
             }
@@ -274,7 +272,7 @@ namespace BralaRia.WebSite.novel
                     {
                         if (myConnect != null) myConnect.Close();
                     }
-                    MessageBox.Show(this, "更新成功！");
+                    MessageBox.Show(this, strResult == "" ? "更新成功！" : strResult);
                     bindData();
                 }
             }
