@@ -46,7 +46,7 @@ namespace BralaRia.WebSite.novel
             if (BralaRia.ClassManager.Tool.WapTool.IsNumeric(bookid) ==true)
             {
                 bookVo = bookBLL.GetModel(long.Parse(bookid));
-                if (bookVo == null)
+                if (bookVo == null || bookVo.siteid.ToString() != siteid)
                 {
                     ShowTipInfo("请先返回书本管理选择一本书，才能添加目录章节！(在书籍列表中，书本对应的行，点击【目录】)", "novel/admin_userlistwap.aspx?siteid=" + siteid + "&amp;classid=" + classid);
                 }
@@ -64,7 +64,7 @@ namespace BralaRia.WebSite.novel
             {
                 dostate = "修改";
                 vo = bll.GetModel(long.Parse(id));
-                if (vo == null)
+                if (vo == null || vo.Siteid.ToString() != siteid)
                 {
                     ShowTipInfo("无效目录章节ID", "");
                 }

@@ -42,7 +42,7 @@ namespace BralaRia.WebSite.novel
             if (WapTool.IsNumeric(bookid))
             {
                 bookVo = bll.GetModel(long.Parse(bookid));
-                if (null == bookVo)
+                if (null == bookVo || bookVo.siteid.ToString() != siteid)
                 {
                     ShowTipInfo("请先返回书本管理选择一本书，才能续传目录章节！(在书籍列表中，书本对应的行，点击【目录】)", "novel/admin_userlistwap.aspx?siteid=" + siteid + "&amp;classid=" + classid);
                 }
@@ -55,7 +55,7 @@ namespace BralaRia.WebSite.novel
                 {
                     dostate = "续传";
                     vo = infobll.GetModel(long.Parse(id));
-                    if (null == vo)
+                    if (null == vo || vo.Siteid.ToString() != siteid)
                     {
                         ShowTipInfo("无效目录章节ID", "");
                     }

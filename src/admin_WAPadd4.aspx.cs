@@ -62,7 +62,7 @@ namespace BralaRia.WebSite.novel
                 dostate = "修改";
                 vo = bll.GetModel(long.Parse(id));
 
-                if (vo == null)
+                if (vo == null || vo.siteid.ToString() != siteid)
                 {
                     ShowTipInfo("无效回复内容ID", "");
                 }

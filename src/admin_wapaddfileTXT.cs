@@ -73,7 +73,7 @@ namespace BralaRia.WebSite.novel
             if (BralaRia.ClassManager.Tool.WapTool.IsNumeric(bookid))
             {
                 bookVo = novBll.GetModel(long.Parse(bookid));
-                if (bookVo == null)
+                if (bookVo == null || bookVo.siteid.ToString() != siteid)
                 {
                     ShowTipInfo("请先返回书本管理选择一本书，才能添加目录章节！(在书籍列表中，书本对应的行，点击【目录】)", "novel/admin_userlistwap.aspx?siteid=" + siteid + "&amp;classid=" + classid);
                 }

@@ -181,6 +181,16 @@ public class AdminFormTests(SiteFixture site)
         var other = new Dictionary<string, string> { ["action"] = "gomod", ["id"] = id.ToString(), ["rank"] = "7" };
         Assert.Contains("无效目录章节ID", site.Post("novel/admin_WAPadd3_rank.aspx?siteid=5&classid=20&sid=sid05", other));
         Assert.Equal(99, site.Num("select rank from wap_novel_sections where SectionId=@id", "@id", id));
+
+        // site 5's manager, with book 3 of his site, can neither edit nor append to this chapter, nor add to this book
+        other["bookid"] = "3"; other["VolumeId"] = "0"; other["SectionTitle"] = "x"; other["book_content"] = "x";
+        Assert.Contains("无效目录章节ID", site.Post("novel/admin_WAPadd3.aspx?siteid=5&classid=20&sid=sid05", other));
+        Assert.Contains("无效目录章节ID", site.Post("novel/admin_WAPadd3_add.aspx?siteid=5&classid=20&sid=sid05", other));
+        other.Remove("id"); other["bookid"] = book.ToString();
+        Assert.Contains("请先返回书本管理", site.Post("novel/admin_WAPadd3.aspx?siteid=5&classid=20&sid=sid05", other));
+        Assert.Equal($"{t}|{book}|1", Str("select SectionTitle||'|'||BookId||'|'||count(*) from wap_novel_sections where BookId=@book", "@book", book));
+        Assert.Matches(@"^开头\s*\[br\]接着\s*$", TextOf(url));
+        Assert.Equal("", Str("select lastupdatebook from wap_novel where id=@book", "@book", book));
     }
 
     [Fact]
@@ -213,6 +223,7 @@ public class AdminFormTests(SiteFixture site)
         Assert.Contains("不是.txt文件", Upload("admin_wapaddfileTXT.aspx", "sid03", new[] { ("x.doc", gb) }, f));
         Assert.Contains("文件超过网站允许的大小", Upload("admin_wapaddfileTXT.aspx", "sid03", new[] { ("big.txt", new byte[2100 * 1024]) }, f));
         Assert.Contains(Denied, Upload("admin_wapaddfileTXT.aspx", "sidmember", new[] { ("m.txt", gb) }, f));
+        Assert.Contains("请先返回书本管理", Upload("admin_wapaddfileTXT.aspx", "sid03", new[] { ("m.txt", gb) }, f.Select(v => v == book.ToString() ? "3" : v).ToArray()));
         Assert.Equal(2, site.Num("select count(*) from wap_novel_sections where BookId=@book", "@book", book));
     }
 
