@@ -89,7 +89,7 @@ namespace BralaRia.WebSite.novel
                 }
                 vo.Siteid = siteVo.siteid;//网站ID
                 vo.BookId = long.Parse(bookid);//书本ID
-                vo.VolumeId = long.Parse(GetRequestValue("VolumeId"));//分卷ID
+                vo.VolumeId = long.Parse(NumberOrZero(GetRequestValue("VolumeId")));//分卷ID
 
                 vo.SectionTitle = GetRequestValue("SectionTitle");//标题
                 if (vo.SectionTitle.Length > 50) vo.SectionTitle = vo.SectionTitle.Substring(0,50);

@@ -136,7 +136,7 @@ namespace BralaRia.WebSite.novel
                 if(vo.SectionTitle.Length>50)vo.SectionTitle=vo.SectionTitle.Substring(0,50);
                 vo.ischeck = siteVo.isCheck;
                 vo.AddTime = DateTime.Now;
-                vo.needMoney = long.Parse(GetRequestValue("needMoney"));
+                vo.needMoney = long.Parse(NumberOrZero(GetRequestValue("needMoney")));
 
                     book_content = Page.Request.Form.Get("book_content");
                     vo.CharNum = book_content.Length;

@@ -164,6 +164,7 @@ public class AdminFormTests(SiteFixture site)
         Assert.Contains("新正文", site.Get($"novel/book_view.aspx?siteid=1&classid=10&bookid={book}&id={id}"));
         Assert.Contains("请不要重复提交", Post("admin_WAPadd3.aspx", "sid03", 10, Fields(t + "改", "又一次", id.ToString())));
         Assert.Contains("章节标题不能为空", Post("admin_WAPadd3.aspx", "sid03", 10, Fields(" ", "x", "")));
+        Assert.Contains("添加成功", Post("admin_WAPadd3.aspx", "sid03", 10, "bookid", book.ToString(), "SectionTitle", t + "无卷", "book_content", "x"));
     }
 
     [Fact]
