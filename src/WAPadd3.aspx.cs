@@ -146,7 +146,7 @@ namespace BralaRia.WebSite.novel
                             MainBll.UpdateSQL("update wap_novel_sections set rank="+clonenum+" where SectionId="+clonenum);
                             }
 
-                            MainBll.UpdateSQL("update wap_novel set charnum=charnum+ " + book_content.Length + ",lastupdatetime=getdate(),lastupdatebook='<a href=\"" + http_start + "novel/book_view.aspx?siteid=" + siteid + "&amp;classid=" + classid + "&amp;bookid=" + vo.BookId + "&amp;id=" + clonenum + "&amp;sid=[sid]\">" + vo.SectionTitle.Replace("'", "''") + "</a>' where id=" + bookid);//写入书籍目录
+                            MainBll.UpdateSQL("update wap_novel set charnum=charnum+ " + book_content.Length + ",lastupdatetime=getdate(),lastupdatebook='<a href=\"" + http_start + "novel/book_view.aspx?siteid=" + siteid + "&amp;classid=" + classid + "&amp;bookid=" + vo.BookId + "&amp;id=" + clonenum + "&amp;sid=[sid]\">" + ToHtm(vo.SectionTitle).Replace("'", "''") + "</a>' where id=" + bookid);//写入书籍目录
                             #endregion
                         }
                     }

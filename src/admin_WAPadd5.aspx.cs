@@ -138,12 +138,12 @@ namespace BralaRia.WebSite.novel
                 vo.AddTime = DateTime.Now;
                 vo.needMoney = long.Parse(NumberOrZero(GetRequestValue("needMoney")));
 
-                    book_content = Page.Request.Form.Get("book_content");
+                    book_content = ToHtm(Page.Request.Form.Get("book_content"));
                     vo.CharNum = book_content.Length;
                 String cc = WapTool.getArryString(classVo.smallimg, '|', 4);
                 if(cc!="1")//查看是否重复
                 {
-                    Svo = MainBll1.GetModel(" siteid=" + siteid + " and SectionTitle='" + vo.SectionTitle.Replace("'", "''") + "'");
+                    Svo = MainBll1.GetModel(" siteid=" + siteid + " and BookId=" + vo.BookId + " and SectionTitle='" + vo.SectionTitle.Replace("'", "''") + "'");
                     if (Svo != null)
 			        {
 				        INFO = "REPEAT";
@@ -165,7 +165,7 @@ namespace BralaRia.WebSite.novel
                             INFO = "ADDOK";
                             if(rank=="0")
                                 MainBll.UpdateSQL("update wap_novel_sections set rank="+id+" where SectionId="+id+"");
-                            MainBll.UpdateSQL("update wap_novel set charnum=charnum+ " + book_content.Length + ",lastupdatetime=getdate(),lastupdatebook='<a href=\"" + http_start + "novel/book_view.aspx?siteid=" + siteid + "&amp;classid=" + classid + "&amp;bookid=" + vo.BookId + "&amp;id=" + id + "&amp;sid=[sid]\">" + vo.SectionTitle.Replace("'", "''") + "</a>' where id=" + bookid);
+                            MainBll.UpdateSQL("update wap_novel set charnum=charnum+ " + book_content.Length + ",lastupdatetime=getdate(),lastupdatebook='<a href=\"" + http_start + "novel/book_view.aspx?siteid=" + siteid + "&amp;classid=" + classid + "&amp;bookid=" + vo.BookId + "&amp;id=" + id + "&amp;sid=[sid]\">" + ToHtm(vo.SectionTitle).Replace("'", "''") + "</a>' where id=" + bookid);
                         }
                     }
                 }

@@ -167,7 +167,7 @@ namespace BralaRia.WebSite.novel
                                 long sectionid = k.Add(vo);
                                 INFO = "ADDOK";
                                 MainBll.UpdateSQL("update wap_novel_sections set rank=" + sectionid + " where SectionId=" + sectionid + "");
-                                MainBll.UpdateSQL("update wap_novel set charnum=charnum+ " + book_content.Length + ",lastupdatetime=getdate(),lastupdatebook='<a href=\"" + http_start + "novel/book_view.aspx?siteid=" + siteid + "&amp;classid=" + classid + "&amp;bookid=" + vo.BookId + "&amp;id=" + sectionid + "&amp;sid=[sid]\">" + vo.SectionTitle.Replace("'", "''") + "</a>' where id=" + bookid);
+                                MainBll.UpdateSQL("update wap_novel set charnum=charnum+ " + book_content.Length + ",lastupdatetime=getdate(),lastupdatebook='<a href=\"" + http_start + "novel/book_view.aspx?siteid=" + siteid + "&amp;classid=" + classid + "&amp;bookid=" + vo.BookId + "&amp;id=" + sectionid + "&amp;sid=[sid]\">" + ToHtm(vo.SectionTitle).Replace("'", "''") + "</a>' where id=" + bookid);
 
                                 INFO = "OK";
 
