@@ -177,11 +177,13 @@ namespace BralaRia.WebSite.novel
                 //打开文件   
                 string input = Server.MapPath("/");
                 input += path;
-                System.IO.StreamReader sr = new System.IO.StreamReader(input, System.Text.Encoding.UTF8);
+                using (System.IO.StreamReader sr = new System.IO.StreamReader(input, System.Text.Encoding.UTF8))
+                {
                 //读取所有字符串   
                 content = sr.ReadToEnd();
                 //关闭文件   
                 sr.Close();
+                }
             }
             catch (Exception e)
             {
@@ -243,6 +245,7 @@ namespace BralaRia.WebSite.novel
             catch (Exception e)
             {
                 ERROR = BralaRia.ClassManager.Tool.WapTool.ErrorToString(e.ToString());
+                throw;
             }
             return turnpath;
         }

@@ -67,13 +67,13 @@ namespace BralaRia.WebSite.novel
                 vo.CharNum = book_content.Length;
                 try
                 {
-                    if (book_content == "")
+                    if (String.IsNullOrEmpty(Request.Form.Get("book_content")))
                     {
                         INFO = "NULL";
                     }
                     else
                     {
-                        if (WapTool.IsNumeric(id))
+                        if (WapTool.IsNumeric(id) && ERROR == "")
                         {
                             SaveNovel2TXT(book_content, vo.ContentURL);
                             //修改信息
@@ -160,6 +160,7 @@ namespace BralaRia.WebSite.novel
             catch (Exception ex)
             {
                 ERROR = WapTool.ErrorToString(ex.ToString());
+                throw;
             }
 
             return relativePath;

@@ -240,6 +240,7 @@ namespace BralaRia.WebSite.novel
             catch (Exception err)
             {
                 ERROR = WapTool.ErrorToString(err.ToString());
+                throw;
             }
             return outFileSrc;
         }

@@ -237,6 +237,7 @@ namespace BralaRia.WebSite.novel
             catch (Exception ex)
             {
                 ERROR = BralaRia.ClassManager.Tool.WapTool.ErrorToString(ex.ToString());
+                throw;
             }
             return tempurl;
         }

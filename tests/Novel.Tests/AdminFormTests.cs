@@ -198,6 +198,11 @@ public class AdminFormTests(SiteFixture site)
         Assert.Equal($"{t}|{book}|1", Str("select SectionTitle||'|'||BookId||'|'||count(*) from wap_novel_sections where BookId=@book", "@book", book));
         Assert.Matches(@"^开头\s*\[br\]接着\s*$", TextOf(url));
         Assert.Equal("", Str("select lastupdatebook from wap_novel where id=@book", "@book", book));
+
+        // appending to a chapter whose text file cannot be read keeps the text it has
+        long lost = site.Exec("insert into wap_novel_sections (Siteid,BookId,SectionTitle,ContentURL) values (1,@book,@t,@url)", "@book", book, "@t", t + "失", "@url", url + ".gone");
+        Assert.DoesNotContain("续传成功", Post("admin_WAPadd3_add.aspx", "sid01", 10, "bookid", book.ToString(), "id", lost.ToString(), "book_content", "接着"));
+        Assert.False(File.Exists(Path.Combine(site.SiteDir, "novel", url + ".gone")));
     }
 
     [Fact]
