@@ -105,7 +105,7 @@ namespace BralaRia.WebSite.novel
                         img = BralaRia.ClassManager.Tool.WapTool.filePathFilter(finfo.Name);
                         fsize = thefile.InputStream.Length / 1024;
                         countSize += fsize;
-                        long usersite = Convert.ToInt64(siteVo.myspace) + fsize;
+                        long usersite = Convert.ToInt64(siteVo.myspace) + countSize;
                         Random rd = new Random();
                         r = rd.Next(5000, 99999).ToString();
                         if ("txt" != filetype.Replace(".", "").ToLower())

@@ -99,7 +99,7 @@ namespace BralaRia.WebSite.novel
                         totalfilesize += fileSize;
 
 
-                        long space = Convert.ToInt64(siteVo.myspace) + fileSize;
+                        long space = Convert.ToInt64(siteVo.myspace) + totalfilesize;
 
                         //获得随机数
                         Random ran = new Random();
