@@ -46,7 +46,7 @@ namespace BralaRia.WebSite.novel
             if (BralaRia.ClassManager.Tool.WapTool.IsNumeric(bookid) ==true)
             {
                 bookVo = bookBLL.GetModel(long.Parse(bookid));
-                if (bookVo == null)
+                if (bookVo == null || bookVo.siteid.ToString() != siteid)
                 {
                     ShowTipInfo("请先返回书本管理选择一本书，才能添加目录章节！(在书籍列表中，书本对应的行，点击【目录】)", "novel/admin_userlistwap.aspx?siteid=" + siteid + "&amp;classid=" + classid);
                 }
@@ -64,7 +64,7 @@ namespace BralaRia.WebSite.novel
             {
                 dostate = "修改";
                 vo = bll.GetModel(long.Parse(id));
-                if (vo == null)
+                if (vo == null || vo.Siteid.ToString() != siteid)
                 {
                     ShowTipInfo("无效目录章节ID", "");
                 }
@@ -89,7 +89,7 @@ namespace BralaRia.WebSite.novel
                 }
                 vo.Siteid = siteVo.siteid;//网站ID
                 vo.BookId = long.Parse(bookid);//书本ID
-                vo.VolumeId = long.Parse(GetRequestValue("VolumeId"));//分卷ID
+                vo.VolumeId = long.Parse(NumberOrZero(GetRequestValue("VolumeId")));//分卷ID
 
                 vo.SectionTitle = GetRequestValue("SectionTitle");//标题
                 if (vo.SectionTitle.Length > 50) vo.SectionTitle = vo.SectionTitle.Substring(0,50);
@@ -146,7 +146,7 @@ namespace BralaRia.WebSite.novel
                             MainBll.UpdateSQL("update wap_novel_sections set rank="+clonenum+" where SectionId="+clonenum);
                             }
 
-                            MainBll.UpdateSQL("update wap_novel set charnum=charnum+ " + book_content.Length + ",lastupdatetime=getdate(),lastupdatebook='<a href=\"" + http_start + "novel/book_view.aspx?siteid=" + siteid + "&amp;classid=" + classid + "&amp;bookid=" + vo.BookId + "&amp;id=" + clonenum + "&amp;sid=[sid]\">" + vo.SectionTitle.Replace("'", "''") + "</a>' where id=" + bookid);//写入书籍目录
+                            MainBll.UpdateSQL("update wap_novel set charnum=charnum+ " + book_content.Length + ",lastupdatetime=getdate(),lastupdatebook='<a href=\"" + http_start + "novel/book_view.aspx?siteid=" + siteid + "&amp;classid=" + classid + "&amp;bookid=" + vo.BookId + "&amp;id=" + clonenum + "&amp;sid=[sid]\">" + ToHtm(vo.SectionTitle).Replace("'", "''") + "</a>' where id=" + bookid);//写入书籍目录
                             #endregion
                         }
                     }
@@ -177,11 +177,13 @@ namespace BralaRia.WebSite.novel
                 //打开文件   
                 string input = Server.MapPath("/");
                 input += path;
-                System.IO.StreamReader sr = new System.IO.StreamReader(input, System.Text.Encoding.UTF8);
+                using (System.IO.StreamReader sr = new System.IO.StreamReader(input, System.Text.Encoding.UTF8))
+                {
                 //读取所有字符串   
                 content = sr.ReadToEnd();
                 //关闭文件   
                 sr.Close();
+                }
             }
             catch (Exception e)
             {
@@ -243,6 +245,7 @@ namespace BralaRia.WebSite.novel
             catch (Exception e)
             {
                 ERROR = BralaRia.ClassManager.Tool.WapTool.ErrorToString(e.ToString());
+                throw;
             }
             return turnpath;
         }

@@ -73,7 +73,7 @@ namespace BralaRia.WebSite.novel
             if (BralaRia.ClassManager.Tool.WapTool.IsNumeric(bookid))
             {
                 bookVo = novBll.GetModel(long.Parse(bookid));
-                if (bookVo == null)
+                if (bookVo == null || bookVo.siteid.ToString() != siteid)
                 {
                     ShowTipInfo("请先返回书本管理选择一本书，才能添加目录章节！(在书籍列表中，书本对应的行，点击【目录】)", "novel/admin_userlistwap.aspx?siteid=" + siteid + "&amp;classid=" + classid);
                 }
@@ -105,7 +105,7 @@ namespace BralaRia.WebSite.novel
                         img = BralaRia.ClassManager.Tool.WapTool.filePathFilter(finfo.Name);
                         fsize = thefile.InputStream.Length / 1024;
                         countSize += fsize;
-                        long usersite = Convert.ToInt64(siteVo.myspace) + fsize;
+                        long usersite = Convert.ToInt64(siteVo.myspace) + countSize;
                         Random rd = new Random();
                         r = rd.Next(5000, 99999).ToString();
                         if ("txt" != filetype.Replace(".", "").ToLower())
@@ -167,7 +167,7 @@ namespace BralaRia.WebSite.novel
                                 long sectionid = k.Add(vo);
                                 INFO = "ADDOK";
                                 MainBll.UpdateSQL("update wap_novel_sections set rank=" + sectionid + " where SectionId=" + sectionid + "");
-                                MainBll.UpdateSQL("update wap_novel set charnum=charnum+ " + book_content.Length + ",lastupdatetime=getdate(),lastupdatebook='<a href=\"" + http_start + "novel/book_view.aspx?siteid=" + siteid + "&amp;classid=" + classid + "&amp;bookid=" + vo.BookId + "&amp;id=" + sectionid + "&amp;sid=[sid]\">" + vo.SectionTitle.Replace("'", "''") + "</a>' where id=" + bookid);
+                                MainBll.UpdateSQL("update wap_novel set charnum=charnum+ " + book_content.Length + ",lastupdatetime=getdate(),lastupdatebook='<a href=\"" + http_start + "novel/book_view.aspx?siteid=" + siteid + "&amp;classid=" + classid + "&amp;bookid=" + vo.BookId + "&amp;id=" + sectionid + "&amp;sid=[sid]\">" + ToHtm(vo.SectionTitle).Replace("'", "''") + "</a>' where id=" + bookid);
 
                                 INFO = "OK";
 
@@ -237,6 +237,7 @@ namespace BralaRia.WebSite.novel
             catch (Exception ex)
             {
                 ERROR = BralaRia.ClassManager.Tool.WapTool.ErrorToString(ex.ToString());
+                throw;
             }
             return tempurl;
         }

@@ -126,6 +126,12 @@ public class AdminFormTests(SiteFixture site)
         Assert.Contains(t + "章2正文", site.Get($"novel/book_view.aspx?siteid=1&classid=10&bookid={book}&id={id}"));
 
         Assert.Contains("已有同名章节", Post("admin_WAPadd5.aspx", "sidmember", 10, Fields(t + "章2")));
+        // the same title in another book is no repeat; "<" and ">" in a title or text stay text
+        string[] Other(string chapter) => Fields(chapter).Select(v => v == t ? t + "乙" : v).ToArray();
+        Assert.Contains("投稿成功", Post("admin_WAPadd5.aspx", "sidmember", 10, Other(t + "章2")));
+        Assert.Contains("投稿成功", Post("admin_WAPadd5.aspx", "sidmember", 10, Other(t + "<章3>")));
+        Assert.Contains($">{t}&lt;章3&gt;</a>", Str("select lastupdatebook from wap_novel where book_title=@t", "@t", t + "乙"));
+        Assert.Equal($"{t}&lt;章3&gt;正文", TextOf(Str("select ContentURL from wap_novel_sections where SectionTitle=@t", "@t", t + "<章3>")).TrimEnd());
         Assert.Contains("请先登录", Post("admin_WAPadd5.aspx", "", 10, Fields(t + "章3")));
         Assert.Contains("还没有开放会员投稿", Post("admin_WAPadd5.aspx", "sidmember", 10, Fields(t + "章3").Select(v => v == "10" ? "11" : v).ToArray()));
         Assert.Equal(2, site.Num("select count(*) from wap_novel_sections where BookId=@book", "@book", book));
@@ -164,6 +170,7 @@ public class AdminFormTests(SiteFixture site)
         Assert.Contains("新正文", site.Get($"novel/book_view.aspx?siteid=1&classid=10&bookid={book}&id={id}"));
         Assert.Contains("请不要重复提交", Post("admin_WAPadd3.aspx", "sid03", 10, Fields(t + "改", "又一次", id.ToString())));
         Assert.Contains("章节标题不能为空", Post("admin_WAPadd3.aspx", "sid03", 10, Fields(" ", "x", "")));
+        Assert.Contains("添加成功", Post("admin_WAPadd3.aspx", "sid03", 10, "bookid", book.ToString(), "SectionTitle", t + "无卷", "book_content", "x"));
     }
 
     [Fact]
@@ -181,6 +188,21 @@ public class AdminFormTests(SiteFixture site)
         var other = new Dictionary<string, string> { ["action"] = "gomod", ["id"] = id.ToString(), ["rank"] = "7" };
         Assert.Contains("无效目录章节ID", site.Post("novel/admin_WAPadd3_rank.aspx?siteid=5&classid=20&sid=sid05", other));
         Assert.Equal(99, site.Num("select rank from wap_novel_sections where SectionId=@id", "@id", id));
+
+        // site 5's manager, with book 3 of his site, can neither edit nor append to this chapter, nor add to this book
+        other["bookid"] = "3"; other["VolumeId"] = "0"; other["SectionTitle"] = "x"; other["book_content"] = "x";
+        Assert.Contains("无效目录章节ID", site.Post("novel/admin_WAPadd3.aspx?siteid=5&classid=20&sid=sid05", other));
+        Assert.Contains("无效目录章节ID", site.Post("novel/admin_WAPadd3_add.aspx?siteid=5&classid=20&sid=sid05", other));
+        other.Remove("id"); other["bookid"] = book.ToString();
+        Assert.Contains("请先返回书本管理", site.Post("novel/admin_WAPadd3.aspx?siteid=5&classid=20&sid=sid05", other));
+        Assert.Equal($"{t}|{book}|1", Str("select SectionTitle||'|'||BookId||'|'||count(*) from wap_novel_sections where BookId=@book", "@book", book));
+        Assert.Matches(@"^开头\s*\[br\]接着\s*$", TextOf(url));
+        Assert.Equal("", Str("select lastupdatebook from wap_novel where id=@book", "@book", book));
+
+        // appending to a chapter whose text file cannot be read keeps the text it has
+        long lost = site.Exec("insert into wap_novel_sections (Siteid,BookId,SectionTitle,ContentURL) values (1,@book,@t,@url)", "@book", book, "@t", t + "失", "@url", url + ".gone");
+        Assert.DoesNotContain("续传成功", Post("admin_WAPadd3_add.aspx", "sid01", 10, "bookid", book.ToString(), "id", lost.ToString(), "book_content", "接着"));
+        Assert.False(File.Exists(Path.Combine(site.SiteDir, "novel", url + ".gone")));
     }
 
     [Fact]
@@ -213,6 +235,7 @@ public class AdminFormTests(SiteFixture site)
         Assert.Contains("不是.txt文件", Upload("admin_wapaddfileTXT.aspx", "sid03", new[] { ("x.doc", gb) }, f));
         Assert.Contains("文件超过网站允许的大小", Upload("admin_wapaddfileTXT.aspx", "sid03", new[] { ("big.txt", new byte[2100 * 1024]) }, f));
         Assert.Contains(Denied, Upload("admin_wapaddfileTXT.aspx", "sidmember", new[] { ("m.txt", gb) }, f));
+        Assert.Contains("请先返回书本管理", Upload("admin_wapaddfileTXT.aspx", "sid03", new[] { ("m.txt", gb) }, f.Select(v => v == book.ToString() ? "3" : v).ToArray()));
         Assert.Equal(2, site.Num("select count(*) from wap_novel_sections where BookId=@book", "@book", book));
     }
 
