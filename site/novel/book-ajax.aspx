@@ -11,7 +11,7 @@
 <div><a href="<%= http_start %>novel/book-ajax.aspx?<%= q %>&amp;action=up">推荐</a>
  <a href="<%= http_start %>novel/book-ajax.aspx?<%= q %>&amp;action=txt">全本txt</a>
 <% for (int p = 1; p <= totalPage; p++) { %> <a href="<%= http_start %>novel/book-ajax.aspx?<%= q %>&amp;action=jar&amp;vpage=<%= p %>">jar(<%= p %>)</a><% } %></div>
-<ul><% if (sectionListVo != null) foreach (var s in sectionListVo) { %><li><a href="<%= http_start %>novel/book_view.aspx?<%= q %>&amp;id=<%= s.SectionId %>"><%= s.SectionTitle %></a></li><% } %></ul>
+<ul><% if (sectionListVo != null) foreach (var s in sectionListVo) { %><li><a href="<%= http_start %>novel/book_view.aspx?<%= q %>&amp;id=<%= s.SectionId %>"><%= ToHtm(s.SectionTitle) %></a></li><% } %></ul>
 <a href="<%= http_start %>novel/book_listsect.aspx?<%= q %>">返回目录</a>
 <% } %>
 </body></html>

@@ -1,8 +1,8 @@
 <%@ Page Language="C#" AutoEventWireup="true" Inherits="BralaRia.WebSite.novel.Book_ListSect" %>
 <!DOCTYPE html>
-<html><head><meta charset="utf-8"/><title><%= bookVo.book_title %></title></head>
+<html><head><meta charset="utf-8"/><title><%= ToHtm(bookVo.book_title) %></title></head>
 <body>
-<h1><%= bookVo.book_title %><%= volumeName != "" ? " - " + volumeName : "" %></h1>
+<h1><%= ToHtm(bookVo.book_title) %><%= volumeName != "" ? " - " + volumeName : "" %></h1>
 <div class="info">作者：<%= bookVo.book_author %> 点击：<%= GetChanrNum(bookVo.book_click) %> 日：<%= bookVo.DayClick %> 周：<%= bookVo.WeekClick %> 月：<%= bookVo.MonthClick %>
  鲜花：<%= bookVo.FlowerClick %> 鸡蛋：<%= bookVo.EggClick %></div>
 <div class="vote"><a href="<%= http_start %>novel/book_listsect.aspx?siteid=<%= siteid %>&amp;classid=<%= classid %>&amp;bookid=<%= bookid %>&amp;flower=1&amp;sid=<%= sid %>">献花</a>
@@ -16,7 +16,7 @@
  <a href="<%= http_start %>novel/book_listsect.aspx?siteid=<%= siteid %>&amp;classid=<%= classid %>&amp;bookid=<%= bookid %>&amp;volumeid=<%= volumeid %>&amp;ordertype=1&amp;sid=<%= sid %>">倒序</a></div>
 <%= linkTOP %>
 <ul class="sections">
-<% if (listVo != null) foreach (var s in listVo) { index++; %><li><%= index %>. <a href="<%= http_start %>novel/book_view.aspx?siteid=<%= siteid %>&amp;classid=<%= classid %>&amp;bookid=<%= bookid %>&amp;id=<%= s.SectionId %>&amp;lpage=<%= CurrentPage %>&amp;sid=<%= sid %>"><%= s.SectionTitle %></a></li>
+<% if (listVo != null) foreach (var s in listVo) { index++; %><li><%= index %>. <a href="<%= http_start %>novel/book_view.aspx?siteid=<%= siteid %>&amp;classid=<%= classid %>&amp;bookid=<%= bookid %>&amp;id=<%= s.SectionId %>&amp;lpage=<%= CurrentPage %>&amp;sid=<%= sid %>"><%= ToHtm(s.SectionTitle) %></a></li>
 <% } %>
 </ul>
 <%= linkURL %>

@@ -1,12 +1,12 @@
 <%@ Page Language="C#" AutoEventWireup="true" Inherits="BralaRia.WebSite.novel.Book_View" %>
 <!DOCTYPE html>
-<html><head><meta charset="utf-8"/><title><%= sectionVo != null ? sectionVo.SectionTitle : "" %></title></head>
+<html><head><meta charset="utf-8"/><title><%= sectionVo != null ? ToHtm(sectionVo.SectionTitle) : "" %></title></head>
 <body>
 <% if (ERROR != "") { %><div class="error"><%= ERROR %></div><% } %>
 <% if (sectionVo != null) {
    string q = "siteid=" + siteid + "&amp;classid=" + classid + "&amp;bookid=" + bookid + "&amp;sid=" + sid; %>
-<h1><%= sectionVo.SectionTitle %></h1>
-<div class="info"><a href="<%= http_start %>novel/book_listsect.aspx?<%= q %>&amp;page=<%= lpage %>"><%= bookVo.book_title %></a><%= volumeName != "" ? " - " + volumeName : "" %> 字数：<%= charnum %></div>
+<h1><%= ToHtm(sectionVo.SectionTitle) %></h1>
+<div class="info"><a href="<%= http_start %>novel/book_listsect.aspx?<%= q %>&amp;page=<%= lpage %>"><%= ToHtm(bookVo.book_title) %></a><%= volumeName != "" ? " - " + volumeName : "" %> 字数：<%= charnum %></div>
 <% if (adVo != null) { %><div class="ad"><%= adVo.threeShowTop %></div><% } %>
 <div class="content"><%= content %></div>
 <%= linkURL %>

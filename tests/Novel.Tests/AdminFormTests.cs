@@ -132,6 +132,7 @@ public class AdminFormTests(SiteFixture site)
         Assert.Contains("投稿成功", Post("admin_WAPadd5.aspx", "sidmember", 10, Other(t + "<章3>")));
         Assert.Contains($">{t}&lt;章3&gt;</a>", Str("select lastupdatebook from wap_novel where book_title=@t", "@t", t + "乙"));
         Assert.Equal($"{t}&lt;章3&gt;正文", TextOf(Str("select ContentURL from wap_novel_sections where SectionTitle=@t", "@t", t + "<章3>")).TrimEnd());
+        Assert.Contains($">{t}&lt;章3&gt;</a>", site.Get($"novel/book_listsect.aspx?siteid=1&classid=10&bookid={Str("select id from wap_novel where book_title=@t", "@t", t + "乙")}"));
         Assert.Contains("请先登录", Post("admin_WAPadd5.aspx", "", 10, Fields(t + "章3")));
         Assert.Contains("还没有开放会员投稿", Post("admin_WAPadd5.aspx", "sidmember", 10, Fields(t + "章3").Select(v => v == "10" ? "11" : v).ToArray()));
         Assert.Equal(2, site.Num("select count(*) from wap_novel_sections where BookId=@book", "@book", book));
