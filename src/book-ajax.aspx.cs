@@ -121,7 +121,7 @@ namespace BralaRia.WebSite.novel
                     downloadpath += "temp\\novel\\";
                     for (int cp = 1; cp <= totalPage; cp++)
                     {
-                        filename = bookVo.id + "_" + cp + ".jar";
+                        filename = bookVo.id + "_page" + cp + ".jar";
                         #region 文件已存在
                         if (System.IO.File.Exists(downloadpath + filename))
                         {
@@ -200,7 +200,7 @@ namespace BralaRia.WebSite.novel
             {
                 CurrentPage = int.Parse(GetRequestValue("vpage")); if (CurrentPage < 1) CurrentPage = 1;
             }
-            filename = bookVo.id.ToString() + "_" + CurrentPage + ".jar";
+            filename = bookVo.id.ToString() + "_page" + CurrentPage + ".jar";
             string appname = Request.ServerVariables["HTTP_HOST"];
             downloadpath = Server.MapPath("/");
             if (!downloadpath.EndsWith("\\")) downloadpath += "\\";

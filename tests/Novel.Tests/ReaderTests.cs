@@ -225,6 +225,8 @@ public class ReaderTests(SiteFixture site)
         Assert.StartsWith("书名:山海行记", txt);
         Assert.Contains("●第四章 海上初程", txt);
         Assert.DoesNotContain("第五章 孤岛来客", txt);
+        // a chapter's jar made on the share page is not taken for the whole book's first page
+        Download($"novel/share.aspx?{Book1}&id=1&action=jar", "application/java-archive");
         string jar = ZipEntry(Download($"novel/book-ajax.aspx?{Book1}&action=jar&vpage=1", "application/java-archive"), "book.txt");
         Assert.Contains("●第一章 少年离乡", jar);
         Assert.Contains("●第六章 龙宫秘宝", jar);
