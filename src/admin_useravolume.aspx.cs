@@ -86,7 +86,7 @@ namespace BralaRia.WebSite.novel
         private void bindData()
         {
             classid = GetRequestValue("classid");
-            TextBox4.Text = bookid;
+            if (!Page.IsPostBack) TextBox4.Text = bookid;
             if (strWhere == "")
             {
                 strWhere = " siteid=" + SiteId;

@@ -88,7 +88,7 @@ namespace BralaRia.WebSite.novel
         private void bindData()
         {
             classid = GetRequestValue("classid");
-            TextBox4.Text = bookid;
+            if (!Page.IsPostBack) TextBox4.Text = bookid;
             if (strWhere == "")
             {
                 //查询条件

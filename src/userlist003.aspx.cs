@@ -94,7 +94,7 @@ namespace BralaRia.WebSite.novel
         private void bindData()
         {
             classid = GetRequestValue("classid");
-            TextBox4.Text = bookid;
+            if (!Page.IsPostBack) TextBox4.Text = bookid;
             if (strWhere == "")
             {
                 strWhere = " 1=1 ";

@@ -87,7 +87,7 @@ namespace BralaRia.WebSite.novel
         private void bindData()
         {
             classid = GetRequestValue("classid");//类型id
-            TextBox4.Text = bookid;
+            if (!Page.IsPostBack) TextBox4.Text = bookid;
 
             if (this.strWhere == "")
             {//第一次加载数据

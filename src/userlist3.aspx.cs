@@ -108,7 +108,7 @@ namespace BralaRia.WebSite.novel
         private void bindData()
         {
             classid = GetRequestValue("classid");
-            TextBox4.Text = bookid;
+            if (!Page.IsPostBack) TextBox4.Text = bookid;
 
             // strWhere is empty unless the search button set it earlier in the same request, so a
             // page or sort change rebuilds the filter from the current controls.

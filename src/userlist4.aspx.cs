@@ -98,7 +98,7 @@ namespace BralaRia.WebSite.novel
 
             classid = GetRequestValue("classid");
 
-            this.TextBox4.Text = bookid;
+            if (!Page.IsPostBack) this.TextBox4.Text = bookid;
             
             //搜索条件
             if (strWhere == "")

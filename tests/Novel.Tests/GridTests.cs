@@ -278,7 +278,11 @@ public class GridTests(SiteFixture site)
         {
             site.Exec($"update {g.Table} set bookid=@book where {g.Key}=@id", "@book", other, "@id", d.Rows[g.Table][1]);
             string url = Url(g, d);
-            Assert.True(Shown(Postback(url, site.Get(url), ("TextBox4", other.ToString()), ("bt_DoSearch", "搜索")), d) == "b", g.Page);
+            string html = Postback(url, site.Get(url), ("TextBox4", other.ToString()), ("bt_DoSearch", "搜索"));
+            Assert.True(Shown(html, d) == "b", g.Page);
+            // sorting the result keeps the book typed
+            string link = Regex.Match(html, "__doPostBack\\(&#39;([^&]+)&#39;,&#39;&#39;\\)\">" + g.Header + "<").Groups[1].Value;
+            Assert.True(Shown(Postback(url, html, ("__EVENTTARGET", link)), d) == "b", g.Page);
         }
     }
 }
