@@ -179,10 +179,8 @@ namespace BralaRia.WebSite.novel
                 input += path;
                 using (System.IO.StreamReader sr = new System.IO.StreamReader(input, System.Text.Encoding.UTF8))
                 {
-                //读取所有字符串   
-                content = sr.ReadToEnd();
-                //关闭文件   
-                sr.Close();
+                    //读取所有字符串   
+                    content = sr.ReadToEnd();
                 }
             }
             catch (Exception e)
